@@ -1,0 +1,149 @@
+using PackageAssistant.DI;
+using PackageAssistant.DI.Interfaces;
+using PackageAssistant.ViewModels.Controls;
+using PackageAssistant.ViewModels.Pages;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+
+namespace App
+{
+    public partial class ApkManager2 : IApkManager
+    {
+        private readonly ISettingManager _settingManager;
+        private readonly ILocalDriveManager _googleDriveManager;
+        private Dictionary<string, Apk> _apksInMarket;
+        public Dictionary<string, Apk> ApksByPackageName;
+
+        private bool IsSetupAble(AndroidDevice device, ApkFileInfo apkFile)
+            => device.SupportedArchitecture.Intersect(apkFile.Architectutres, StringComparer.OrdinalIgnoreCase).Any() && !(apkFile.SupportedSdkVersion > device.MaxSdkVersion);
+
+        public ApkManager2(ISettingManager settingManager, ILocalDriveManager googleDriveManager)
+        {
+            _settingManager = settingManager;
+            _googleDriveManager = googleDriveManager;
+
+            ClearMarket();
+        }
+
+        public event EventHandler ApksChangedEvent;
+
+        public IReadOnlyCollection<Apk> GetAllApks()
+            => _apksInMarket.Values.ToList().AsReadOnly();
+
+        public IReadOnlyCollection<Apk> GetAllSelectedApks()
+        {
+            var checkedApks = _apksInMarket.Values.Where(a => a.IsChecked).ToList();
+            ClearAllSelected();
+
+            return checkedApks;
+        }
+
+        public void SetNewMarket(List<Apk> apksInMarket)
+        {
+            if (apksInMarket != null)
+            {
+                _apksInMarket = apksInMarket.ToDictionary(k => k.ServerId, v => v);
+                ApksByPackageName = apksInMarket.ToDictionary(k => k.PackageName, v => v);
+
+                ApksChangedEvent?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public void ClearMarket()
+        {
+            _apksInMarket = new Dictionary<string, Apk>();
+            ApksByPackageName = new Dictionary<string, Apk>();
+        }
+
+        public List<Apk> GetApksForSynchronization()
+            => _apksInMarket.Values.Where(a => a.IsNeedToDownload).ToList();
+
+        public List<Apk> GetApksWithoutIcons()
+            => _apksInMarket.Values.Where(a => !a.IconExist).ToList();
+
+        public OperationStatus2 SaveApkFilesDownloadInfoLocal()
+        {
+            var apkFiles = _apksInMarket.Values.SelectMany(a => a.FileList).Select(a => a.ToFileHashInfo()).ToList();
+            return _googleDriveManager.SaveApkFilesDownloadInfo(apkFiles);
+        }
+
+        public List<Apk> GetApksBy(string[] apkIds)
+            => apkIds.Select(apkId => DictionaryExtensions2.GetValueOrDefault(_apksInMarket, apkId)).Where(a => a != null).ToList();
+
+        public List<Apk> GetApksByPackageName(string[] apkPackageNames)
+            => apkPackageNames.Select(apkPackageName => DictionaryExtensions2.GetValueOrDefault(ApksByPackageName, apkPackageName)).Where(a => a != null).ToList();
+
+        public void StartLookingForCorruptedApkFiles(Action<int> listener, CancellationToken cancellationToken)
+        {
+            var checkAbleApks = _apksInMarket.Values.ToArray();
+
+            for (var i = 0; i < checkAbleApks.Length; i++)
+            {
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    return;
+                }
+
+                listener(i * 100 / checkAbleApks.Length);
+                checkAbleApks[i].CheckForCorruption(cancellationToken);
+            }
+        }
+
+        public ApkFileInfo GetSupportedApkFile(AndroidDevice device, Apk apk)
+        {
+            return apk.FileList.Where(a => IsSetupAble(device, a)).OrderByDescending(a => a.VersionCode).FirstOrDefault();
+        }
+
+        public IReadOnlyCollection<Apk> SetRequiredIn(IReadOnlyCollection<Apk> apks)
+        {
+            var apksWithDependencies = apks.Where(a => !a.Required).ToList();
+            apksWithDependencies.AddRange(_apksInMarket.Values.Where(a => a.Required));
+
+            return apksWithDependencies.AsReadOnly();
+        }
+
+        public IReadOnlyCollection<Apk> AddApksBySimOperatorTo(IReadOnlyCollection<Apk> apks, string[] operatorNames)
+        {
+            if (operatorNames.Length == 0)
+            {
+                return apks;
+            }
+
+            // ignore special chars
+            for (var i = 0; i < operatorNames.Length; i++)
+            {
+                operatorNames[i] = System.Text.RegularExpressions.Regex.Replace(operatorNames[i], "[^\\da-zA-Z]", string.Empty).ToLower();
+            }
+
+            return _apksInMarket.Values.Where(a => operatorNames.Contains(a.SimOperator)).Where(a => a.FileListExist).Where(a => !apks.Contains(a)).Concat(apks).ToList().AsReadOnly();
+        }
+
+        public IReadOnlyCollection<Apk> AddApksByOperatorCompanyIdTo(IReadOnlyCollection<Apk> apks)
+        {
+            return _apksInMarket.Values.Where(a => ServiceLocator.SettingManager.LocalSettings.CurrentUser.OperatorIds.Contains(a.CompanyOperatorId)).Where(a => a.FileListExist).Where(a => !apks.Contains(a)).Concat(apks).ToList().AsReadOnly();
+        }
+
+        public bool TryToFill(InstalledPackage installedPackage)
+        {
+            return installedPackage.GetInfoFrom(DictionaryExtensions2.GetValueOrDefault(ApksByPackageName, installedPackage.PackageName));
+        }
+
+        public AppShortcut FindTinyApkInfoByPackageName(string packageName)
+        {
+            if (packageName == null)
+            {
+                return null;
+            }
+            return DictionaryExtensions2.GetValueOrDefault(ApksByPackageName, packageName)?.GetTinyInfo();
+        }
+
+        public List<string> GetAllNeededFilePathes()
+        {
+            var downloadPathes = _apksInMarket.Values.SelectMany(a => a.FileList).Select(a => a.MyDownloadPath).ToList();
+
+            return _apksInMarket.Values.Where(a => a.IconExist).Select(a => a.IconPath).Concat(downloadPathes).ToList();
+        }
+    }
+}

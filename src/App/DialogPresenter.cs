@@ -1,0 +1,313 @@
+using PackageAssistant.DI.Interfaces;
+using PackageAssistant.ViewModels.Controls.Controls;
+using PackageAssistant.DI;
+using System;
+using System.Threading.Tasks;
+using Plugin.Localization;
+using PackageAssistant.ViewModels.Controls.Information;
+using System.Windows;
+using PackageAssistant.ViewModels.Pages;
+using System.Windows.Threading;
+using PackageAssistant.Interfaces.Pages;
+using PackageAssistant.DI.Common;
+using Autofac;
+using PackageAssistant.DI.DIModules.ViewModels.ControlsViewModels;
+using PackageAssistant.ViewModels.Controls.InputDevices.HardKeyboard;
+using System.Linq;
+using PackageAssistant.DI.DIModules.ViewModels.PagesViewModels;
+using PackageAssistant.Common;
+using PackageAssistant.ViewModels.Controls.WebApi.Backup;
+using PackageAssistant.ViewModels.Controls.WebApi;
+using PackageAssistant.Models;
+
+namespace App
+{
+    public class DialogPresenter
+    {
+        #region Чтобы каждый раз не писать
+
+        private static dynamic lp =>
+            new WrapLocalizationDynamicObject(CrossLocalization.Current.Dynamic);
+
+        #endregion // Чтобы каждый раз не писать
+
+
+        public static async Task ShowTitledInfoBox(string title)
+        {
+            await ServiceLocator.UIManager.ShowInformationBox(
+                        new InformationBoxViewModel()
+                        {
+                            Title = title,
+
+                            ImagePath =
+                            AppPaths.GetUsbDebuggingImagePath(CrossLocalization.Current.CurrentCulture.Name),
+
+                            ImageHeight = 300,
+                            ImageWidth = 800
+                        });
+        }
+
+        public static async Task ShowTransferItemCheck()
+        {
+            await ServiceLocator.UIManager.ShowInformationBox(
+                        new InformationBoxViewModel()
+                        {
+                            Title = lp.Message,
+
+                            Message = lp
+                            .PleaseCheckAtLeastOneTransferItem
+                        });
+        }
+        public static async Task ShowSaveDataDialog()
+        {
+            await ServiceLocator.UIManager.ShowInformationBox(
+                        new InformationBoxViewModel()
+                        {
+                            Title = lp.Message,
+
+                            Message = lp
+           .SaveDataDialog
+                        });
+        }
+        public static async Task ShowSelectedFolderMissing()
+        {
+            await ServiceLocator.UIManager.ShowInformationBox(
+                        new InformationBoxViewModel()
+                        {
+                            Title = lp.Message,
+
+                            Message = lp
+           .SelectedFolderNoLongerExists
+                        });
+        }
+        public static async Task ShowSelectedFileMissing()
+        {
+            await ServiceLocator.UIManager.ShowInformationBox(new InformationBoxViewModel()
+            {
+                Title = lp.Message,
+                Message = lp.SelectedFileNoLongerExists
+            });
+        }
+        public static async Task ShowLoadDataDialog()
+        {
+            await ServiceLocator.UIManager.ShowInformationBox(new InformationBoxViewModel()
+            {
+                Title = lp.Message,
+                Message = lp.LoadDataDialog
+            });
+        }
+        public static async Task ShowPreparationDeviceError()
+        {
+            await ServiceLocator.UIManager.ShowTextInformationBox(new TextInformationBoxViewModel()
+            {
+                Title = lp.Error,
+                TextTitle = lp.PreparationDeviceError,
+                Message = lp.PAHelperInstallationError,
+                WindowMaxWidth = 500
+            }
+            );
+        }
+        public static async Task ShowDevicesNotReady()
+        {
+            await ServiceLocator.UIManager.ShowTextInformationBox(new TextInformationBoxViewModel()
+            {
+                Title = lp.Error,
+                TextTitle = lp.DevicesNotReady,
+                Message = lp.PleaseWaitALittleAndTryAgain
+            }
+            );
+        }
+        public static async Task ShowBackupNotFound()
+        {
+            await ServiceLocator.UIManager.ShowInformationBox(
+                          new InformationBoxViewModel()
+                          {
+                              Title = lp.Message,
+
+                              Message = lp
+                              .BackupNotFound
+                          });
+        }
+        public static async Task ShowDamagedArchive()
+        {
+            await ServiceLocator.UIManager.ShowInformationBox(
+                          new InformationBoxViewModel()
+                          {
+                              Title = lp.Message,
+
+                              Message = lp
+                              .DamagedArchive
+                          });
+        }
+        public static async Task ShowInterferingProgram(string title = null)
+        {
+            await ServiceLocator.UIManager
+                          .ShowInformationBox(
+                          new InformationBoxViewModel()
+                          {
+                              Title =
+
+                              string.IsNullOrEmpty(title) ?
+
+                                  lp.Error : title
+
+                              ,
+                              Message =
+                              CrossLocalization.Current.Dynamic.CloseInterferingProgram
+                          });
+        }
+        public static async Task ShowAdminAccess()
+        {
+            await ServiceLocator.UIManager.ShowInformationBox(
+                        new InformationBoxViewModel()
+                        {
+                            Title = lp.Message,
+
+                            Message = lp
+                            .ToAccessThisFunctionalityContactYourAdministrator
+                        });
+        }
+        public static async Task ShowApplicationSelection()
+        {
+            await ServiceLocator.UIManager.ShowInformationBox(new InformationBoxViewModel()
+            {
+                Title = lp.Message,
+                Message = lp.PleaseSelectAtLeastOneApplication
+            });
+        }
+        public static async Task ShowLowMemory(string title = null)
+        {
+            await ServiceLocator.UIManager
+                    .ShowInformationBox(
+                      new InformationBoxViewModel()
+                      {
+                          Title =
+
+                              string.IsNullOrEmpty(title) ?
+
+                              lp.Error : title
+
+                          ,
+
+                          Message =
+
+                          lp.NotEnoughMemoryOnTheComputer
+
+                      });
+        }
+        /// <summary>
+        /// Показывает окно
+        /// с рекламой другого
+        /// приложения. Разработчик за
+        /// это получает монетки,
+        /// как и пользаватель.
+        /// </summary>
+        /// <param name="device"></param>
+        /// <param name="delayMs">
+        /// Задержка после события,
+        /// после которой будет показано
+        /// окно.
+        /// </param>
+        public static void ShowEarnMoneyPrompt(
+            AndroidDevice device,
+            int delayMs = 2000
+            )
+        {
+            if (ServiceLocator.MarketingManager
+                .GetAccessibleRewards()
+                .Values.Sum() == 0)
+            {
+                return;
+            }
+
+            new Task(() =>
+            {
+                Task.Delay(delayMs).Wait();
+
+                ServiceLocator.UIManager
+                  .ShowEarnMoneyInformationWindow(
+                  new EarnMoneyViewModel(device));
+            }).Start();
+        }
+        public static async Task ShowWiFiUnlock(string title = null)
+        {
+            await ServiceLocator.UIManager
+                    .ShowInformationBox(
+                      new InformationBoxViewModel()
+                      {
+                          Title =
+
+                              string.IsNullOrEmpty(title) ?
+
+                              lp.Error : title
+
+                          ,
+
+                          Message =
+
+                          lp.ForConnectToWiFiUnlockScreen,
+
+                          WindowMaxWidth = 500
+
+                      });
+        }
+        public static async Task ShowUnlockSuccess(string title = null)
+        {
+            await ServiceLocator.UIManager
+                    .ShowInformationBox(
+                      new InformationBoxViewModel()
+                      {
+                          Title =
+
+                              string.IsNullOrEmpty(title) ?
+
+                              lp.Error : title
+
+                          ,
+
+                          Message =
+
+                          lp.ForSuccessUnlockScreen,
+
+                          WindowMaxWidth = 500
+
+                      });
+        }
+        public static async Task ShowSalesPointFailure()
+        {
+            await ServiceLocator.UIManager.ShowInformationBox(new InformationBoxViewModel()
+            {
+                Title = lp.Warning,
+                Message = lp.FailedToGetInfoAboutSalesPoint,
+                WindowMaxWidth = 500
+            });
+        }
+        public static async Task ShowInactiveUser()
+        {
+            await ServiceLocator.UIManager.ShowInformationBox(new InformationBoxViewModel()
+            {
+                Title = lp.Error,
+                Message = lp.TheUserIsNotActive,
+                WindowMaxWidth = 500
+            });
+        }
+        public static async Task ShowSilenceStart(int minutes)
+        {
+            InformationBoxViewModel box;
+
+            box = new InformationBoxViewModel()
+            {
+                Title = lp.Warning,
+                Message =
+                      string.Format(lp.SilenceMinWillStartSoon, minutes),
+                WindowMaxWidth = 500
+            };
+
+            box.InitAutoCloseTimer(
+                TimeSpan.FromMinutes(minutes));
+
+            await ServiceLocator.UIManager
+                .ShowInformationBox(box);
+        }
+    }
+}

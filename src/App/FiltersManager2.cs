@@ -1,0 +1,146 @@
+using PackageAssistant.DI;
+using PackageAssistant.DI.Interfaces;
+using PackageAssistant.ViewModels.Controls;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace App;
+
+public class FiltersManager2 : IFiltersManager
+{
+    public event EventHandler<GlobalFiltersChangedEventArgs> GlobalFiltersChangedEvent;
+
+    private List<GlobalApkFilter> globalFilters = new();
+
+    public void SetNewGlobalFilters(List<GlobalApkFilter> newFilters)
+    {
+        if (newFilters is null)
+            return;
+
+        List<GlobalApkFilter> oldFilters = globalFilters;
+        globalFilters = newFilters;
+
+        oldFilters.ForEach((x) => x.Dispose());
+        GlobalFiltersChangedEvent?.Invoke(this, new GlobalFiltersChangedEventArgs(globalFilters, oldFilters));
+    }
+
+    public IReadOnlyCollection<GlobalApkFilter> GetAllGlobalFilters()
+    {
+        return globalFilters.OrderBy(x => x.Name).ToList().AsReadOnly();
+    }
+
+    public IReadOnlyCollection<GlobalApkFilter> GetAllGlobalFilters(string search)
+    {
+        return globalFilters.Where(x => x.Name.IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0).OrderBy(x => x.Name).ToList().AsReadOnly();
+    }
+
+    public event EventHandler<LocalFiltersChangedEventArgs> LocalFiltersChangedEvent;
+
+    private List<LocalApkFilter> localFilters = new();
+
+    private List<PackageGroup> GetLocalFilterDtos() => localFilters.Select(x => x.GetFilterDto()).ToList();
+
+    public void SaveLocalFiltersInAnotherThread()
+    {
+        System.Threading.Tasks.Task.Run(() => ServiceLocator.LocalDriveManager.SaveLocalApkFilters(GetLocalFilterDtos()));
+    }
+
+    public void LoadLocalFilters()
+    {
+        if (localFilters.Count == 0)
+        {
+            var currentFilters = localFilters;
+            currentFilters?.ForEach(x => x.Dispose());
+
+            localFilters = ServiceLocator.LocalDriveManager.LoadLocalApkFilters().Select(x => new LocalApkFilter(x)).ToList();
+
+            LocalFiltersChangedEvent?.Invoke(this, new LocalFiltersChangedEventArgs(localFilters, currentFilters));
+        }
+    }
+
+    public IReadOnlyCollection<LocalApkFilter> GetAllLocalFilters()
+    {
+        return localFilters.OrderBy(x => x.Name).ToList().AsReadOnly();
+    }
+
+    public IReadOnlyCollection<LocalApkFilter> GetAllLocalFilters(string search)
+    {
+        return localFilters.Where(x => x.Name.IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0).OrderBy(x => x.Name).ToList().AsReadOnly();
+    }
+
+    public void AddNewLocalFilter(LocalApkFilter newLocalFilter)
+    {
+        if (newLocalFilter is not null)
+        {
+            localFilters.Add(newLocalFilter);
+            SaveLocalFiltersInAnotherThread();
+
+            LocalFiltersChangedEvent?.Invoke(this, new LocalFiltersChangedEventArgs(new() { newLocalFilter }, null));
+        }
+    }
+
+    public void DeleteLocalFilter(LocalApkFilter baseApkFilter)
+    {
+        if (baseApkFilter is not null)
+        {
+            localFilters.Remove(baseApkFilter);
+            SaveLocalFiltersInAnotherThread();
+
+            LocalFiltersChangedEvent?.Invoke(this, new LocalFiltersChangedEventArgs(null, new() { baseApkFilter }));
+        }
+    }
+
+    public void SetEditClickHendlersForLocalFilters(EventHandler<EventArgs> handleEditFilterClick)
+    {
+        foreach (var item in localFilters)
+        {
+            item.EditFilterWasClicked += handleEditFilterClick;
+        }
+    }
+
+    public void ClearEditClickHendlersForLocalFilters(EventHandler<EventArgs> handleEditFilterClick)
+    {
+        foreach (var item in localFilters)
+        {
+            item.EditFilterWasClicked -= handleEditFilterClick;
+        }
+    }
+
+    public void UncheckAllFilters()
+    {
+        globalFilters.ForEach(x => x.IsChecked = false);
+        localFilters.ForEach(x => x.IsChecked = false);
+    }
+
+    public BaseApkFilter GetCurrentFilter()
+    {
+        return globalFilters.Select(x => x as BaseApkFilter).Concat(localFilters).FirstOrDefault(x => x.IsChecked);
+    }
+
+    public void SetClickHendlersForAll(EventHandler<EventArgs> handleApkFilterClick)
+    {
+        foreach (var item in globalFilters)
+        {
+            item.IWasClicked += handleApkFilterClick;
+        }
+
+        foreach (var item in localFilters)
+        {
+            item.IWasClicked += handleApkFilterClick;
+        }
+    }
+
+    public void ClearClickHendlersForAll(EventHandler<EventArgs> handleApkFilterClick)
+    {
+        foreach (var item in globalFilters)
+        {
+            item.IWasClicked -= handleApkFilterClick;
+        }
+
+        foreach (var item in localFilters)
+        {
+            item.IWasClicked -= handleApkFilterClick;
+        }
+    }
+}

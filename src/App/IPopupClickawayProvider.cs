@@ -1,0 +1,9 @@
+using System.Windows.Input;
+
+namespace App
+{
+    public interface IPopupClickawayProvider
+    {
+        ICommand PopupClickawayCommand { get; }
+    }
+}

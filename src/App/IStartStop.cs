@@ -1,0 +1,8 @@
+namespace App
+{
+    public interface IStartStop
+    {
+        void Start();
+        void End();
+    }
+}

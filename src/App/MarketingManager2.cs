@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PackageAssistant.Api.Models;
+using PackageAssistant.DI.Interfaces;
+
+namespace App{
+    public class MarketingManager2 : IMarketingManager{
+        private List<MarketingOfferViewModel2> offers;
+        private Dictionary<long, string> currencies;
+
+        public event EventHandler OffersChangedEvent;
+
+        public MarketingManager2(){
+            offers = new List<MarketingOfferViewModel2>();
+            currencies = new Dictionary<long, string>();
+        }
+
+        public IReadOnlyCollection<MarketingOfferViewModel2> GetMarketingOffers(){
+            return offers.AsReadOnly();
+        }
+
+        public void SetMarketingOffers(List<MarketingOfferViewModel2> marketingOffers){
+            if(marketingOffers.Count != 0){
+                offers = marketingOffers;
+                OffersChangedEvent.Invoke(this, EventArgs.Empty);
+            }else 
+                offers.Clear();
+        }
+
+        public void SetMarketingOfferPrefs(OfferPrefsApiModel offerPrefsApiModels){
+            if(offerPrefsApiModels.currencies != null)
+                currencies = offerPrefsApiModels.currencies.ToDictionary(currency => currency.Id, currency => currency.Name.ToLower());
+            else
+                currencies.Clear();
+        }
+
+        public string GetCurrencyById(long id){
+            return currencies.GetValueOrDefault(id);
+        }
+
+        public Dictionary<string, double> GetAccessibleRewards(){
+            var result = new Dictionary<string, double>();
+            
+            foreach(string currency in currencies.Values){
+                double total = offers.Where(offer => offer.Currency.Equals(currency)).Select(offer => offer.Reward).Sum();
+                if(total != 0)
+                    result.Add(currency, total);
+            }
+
+            return result;
+        }
+    }
+}

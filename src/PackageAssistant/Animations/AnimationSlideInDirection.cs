@@ -1,0 +1,9 @@
+namespace PackageAssistant.Animations;
+
+public enum AnimationSlideInDirection
+{
+    Left,
+    Right,
+    Top,
+    Bottom,
+}

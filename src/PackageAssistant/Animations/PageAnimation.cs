@@ -1,0 +1,9 @@
+namespace PackageAssistant.Animations;
+
+public enum PageAnimation
+{
+    None,
+    SlideAndFadeInFromRight,
+    SlideAndFadeOutToLeft,
+    SlideAndFadeOutToRight,
+}

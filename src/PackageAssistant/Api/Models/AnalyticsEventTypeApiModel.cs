@@ -1,0 +1,12 @@
+namespace PackageAssistant.Api.Models
+{
+    public enum AnalyticsEventTypeApiModel
+    {
+        BACKUPDATA,
+        RESTOREDATA,
+        TRANSFERDATA,
+        CONNECTWIFI,
+        QUICKINSTALL,
+        NONE,
+    }
+}

@@ -1,0 +1,70 @@
+using App;
+using Newtonsoft.Json;
+using PackageAssistant.DI.Interfaces;
+using PackageAssistant.ViewModels.Controls;
+using System;
+
+namespace PackageAssistant.Api.Models
+{
+    public class MobileAppApiModel
+    {
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public string id { get; set; } = string.Empty;
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public string packageName { get; set; } = string.Empty;
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public string appLabel { get; set; } = string.Empty;
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public string parentNodeId { get; set; } = string.Empty;
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        private long operatorId;
+        [JsonProperty(PropertyName = "mobileAppAttributes")]
+        public MobileAppAttribute[] attributes { get; set; }
+        public ApkApiModel[] apks { get; set; }
+
+        private class MobileAppAttributesInfo
+        {
+            public bool APKRequiredForInstall { get; private set; }
+            public bool APKRunAfterInstall { get; private set; }
+            public byte APKPriority { get; private set; } = 255;
+            public string APKOperator { get; private set; }
+
+            public MobileAppAttributesInfo(MobileAppAttribute[] attributes)
+            {
+                if (attributes == null)
+                    return;
+
+                foreach (var attribute in attributes)
+                {
+                    if (attribute.attributeInfo == null)
+                        continue;
+
+                    if (attribute.attributeInfo.label.Equals(AppConfig.SettingKeys.MobileAppAttributes.RequiredForInstallName))
+                    {
+                        APKRequiredForInstall = attribute.value.Equals("true", StringComparison.CurrentCultureIgnoreCase);
+                    }
+                    else if (attribute.attributeInfo.label.Equals(AppConfig.SettingKeys.MobileAppAttributes.RunAfterInstallName))
+                    {
+                        APKRunAfterInstall = attribute.value.Equals("true", StringComparison.CurrentCultureIgnoreCase);
+                    }
+                    else if (attribute.attributeInfo.label.Equals(AppConfig.SettingKeys.MobileAppAttributes.PriorityName))
+                    {
+                        byte outVal = 0;
+                        if (Byte.TryParse(attribute.value, out outVal))
+                            APKPriority = outVal;
+                    }
+                    else if (attribute.attributeInfo.label.Equals(AppConfig.SettingKeys.MobileAppAttributes.OperatorName))
+                    {
+                        APKOperator = attribute.value.ToLower();
+                    }
+                }
+            }
+        }
+    }
+
+    public class MobileAppAttribute : BaseAttribute
+    {
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public string mobileAppId { get; set; } = string.Empty;
+    }
+}

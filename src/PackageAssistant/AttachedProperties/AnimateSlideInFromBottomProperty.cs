@@ -1,0 +1,26 @@
+/*
+ * Slides and fades the element in from the bottom when the value is true and out when it is false.
+ * On first load the duration is 0, so the element goes straight to its end state; later changes
+ * animate over 0.3.
+ */
+using PackageAssistant.Animations;
+using System.Windows;
+namespace PackageAssistant.AttachedProperties
+{
+    public class AnimateSlideInFromBottomProperty : AnimateBaseProperty<AnimateSlideInFromBottomProperty>
+    {
+        protected override async void DoAnimation(FrameworkElement element, bool value, bool firstLoad)
+        {
+            if (value)
+            {
+                await FrameworkElementAnimations.SlideAndFadeInAsync(element, 
+                                        AnimationSlideInDirection.Bottom, firstLoad, firstLoad ? 0 : 0.3f, false);
+            }
+            else
+            {
+                await FrameworkElementAnimations.SlideAndFadeOutAsync(element, 
+                                        AnimationSlideInDirection.Bottom, firstLoad ? 0 : 0.3f, false);
+            }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+/*
+ * Slides and fades the element in from the left when the value is true and out when it is false.
+ * On first load the duration is 0, so the element goes straight to its end state; later changes
+ * animate over 0.3.
+ */
+using PackageAssistant.Animations;
+using System.Windows;
+namespace PackageAssistant.AttachedProperties
+{
+    public class AnimateSlideInFromLeftProperty : AnimateBaseProperty<AnimateSlideInFromLeftProperty>
+    {
+        protected override async void DoAnimation(FrameworkElement element, bool value, bool firstLoad)
+        {
+            if (value)
+            {
+                await FrameworkElementAnimations.SlideAndFadeInAsync(element, 
+                                    AnimationSlideInDirection.Left, firstLoad, firstLoad ? 0 : 0.3f,false);
+            }
+            else
+            {
+                await FrameworkElementAnimations.SlideAndFadeOutAsync(element, 
+                                    AnimationSlideInDirection.Left, firstLoad ? 0 : 0.3f, false);
+            }
+        }
+    }
+}

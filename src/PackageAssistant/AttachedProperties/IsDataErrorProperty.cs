@@ -1,0 +1,9 @@
+/*
+ * Declares a string attached property with no handling of its own.
+ */
+namespace PackageAssistant.AttachedProperties
+{
+    public class IsDataErrorProperty : BaseAttachedProperty<IsDataErrorProperty, string>
+    {
+    }
+}

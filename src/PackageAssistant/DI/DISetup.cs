@@ -1,0 +1,58 @@
+/*
+ * Builds the Autofac container that ServiceLocator and ViewModelLocator resolve from, mapping each
+ * service interface to its implementation. CreateContainer collects every registration through
+ * RegisterDependencies first and only then calls Build.
+ */
+using Autofac;
+using App;
+using PackageAssistant.DI.Interfaces;
+using PackageAssistant.ViewModels;
+
+namespace PackageAssistant.DI
+{
+    internal class DISetup
+    {
+        /// <summary>
+        /// Creates the container.
+        /// </summary>
+        /// <returns>The built container.</returns>
+        internal IContainer CreateContainer()
+        {
+            var builder = new ContainerBuilder();
+
+            // RegisterDependencies is virtual, so a subclass can override it to swap or add
+            // registrations before Build runs.
+            this.RegisterDependencies(builder);
+
+            return builder.Build();
+        }
+
+        /// <summary>
+        /// Registers the dependencies.
+        /// </summary>
+        /// <param name="builder">The builder.</param>
+        protected virtual void RegisterDependencies(ContainerBuilder builder)
+        {
+            // SingleInstance gives one shared object per container for each interface. That object
+            // is created on the first resolve and reused by every later resolve.
+            builder.RegisterType<LoggingManager2>().As<ILoggingManager>().SingleInstance();
+            builder.RegisterType<TaskRunner>().As<ITaskManager>().SingleInstance();
+            builder.RegisterType<UIManager2>().As<IUIManager>().SingleInstance();
+            builder.RegisterType<LocalDriveManager2>().As<ILocalDriveManager>().SingleInstance();
+            builder.RegisterType<SettingsManager>().As<ISettingManager>().SingleInstance();
+            builder.RegisterType<ApkManager2>().As<IApkManager>().SingleInstance();
+            builder.RegisterType<FiltersManager2>().As<IFiltersManager>().SingleInstance();
+            builder.RegisterType<CloudStorageManager2>().As<ICloudStorageManager>().SingleInstance();
+            builder.RegisterType<DeviceManager2>().As<IDeviceManager>().SingleInstance();
+            builder.RegisterType<AnalyticsReporter>().As<IAnalyticsManager>().SingleInstance();
+            builder.RegisterType<BackupManager2>().As<IBackupManager>().SingleInstance();
+            builder.RegisterType<RecoveryManager2>().As<IRecoveryManager>().SingleInstance();
+            builder.RegisterType<MarketingManager2>().As<IMarketingManager>().SingleInstance();
+            builder.RegisterType<UpdateManager2>().As<IUpdateManager>().SingleInstance();
+            builder.RegisterType<PlayerManager2>().As<IPlayerManager>().SingleInstance();
+            // Registered as itself with no interface, so it is resolved by the
+            // ApplicationViewModel type; it is also one shared instance.
+            builder.RegisterType<ApplicationViewModel>().SingleInstance();
+        }
+    }
+}

@@ -1,0 +1,92 @@
+namespace PackageAssistant.DI.Interfaces
+{
+    using App;
+
+    using PackageAssistant.Api.Models;
+
+    using System;
+    using System.Collections.Generic;
+    using System.Threading;
+    using System.Threading.Tasks;
+
+    using ViewModels.Controls;
+
+    public interface ILocalDriveManager
+    {
+        List<Apk> LoadApksInfo();
+
+        OperationStatus2 SaveApksInfo(List<MobileAppInfo> dataList);
+
+        OperationStatus2 SaveClientUpdateInfo(ClientUpdateApiModel dataList);
+
+        ClientUpdateApiModel LoadClientUpdateInfo();
+
+        List<GlobalApkFilter> LoadGlobalApkFilters();
+
+        List<PackageGroup> LoadLocalApkFilters();
+
+        OperationStatus2 SaveApkFilters(List<BundleApiModel> dataList);
+
+        OperationStatus2 SaveLocalApkFilters(List<PackageGroup> dataList);
+
+        GlobalSettings2 LoadGlobalSettings();
+
+        LocalSettingsData LoadLocalSettings();
+
+        bool SaveGlobalSettings(GlobalSettings2 globalSettings);
+
+        bool SaveLocalSettings(LocalSettingsData localSettings);
+
+        string GetWorkTempFolder(PackageAssistant.Data.Enums.TempFolderType tempFolderType = PackageAssistant.Data.Enums.TempFolderType.RootTemp);
+
+        bool ClearAllTempFolders();
+
+        List<AnalyticsItemApiModel> LoadAnalyticItemsCache();
+
+        void AddToAnalyticsItemsCache(AnalyticsItemApiModel currentAnalyticsItem);
+
+        void SaveAnalyticItemsCache(List<AnalyticsItemApiModel> analyticsItemsStore);
+
+        List<TransferAnalyticsItemApiModel> LoadTransferAnalyticItemsCache();
+
+        void AddToTransferAnalyticsItemsCache(TransferAnalyticsItemApiModel currentAnalyticsItem);
+
+        void SaveTransferAnalyticItemsCache(List<TransferAnalyticsItemApiModel> analyticsItemsStore);
+
+        List<EventItemApiModel> LoadEventsCache();
+
+        void AddToEventsCache(EventItemApiModel currentEvent);
+
+        void SaveEventsCache(List<EventItemApiModel> eventsStore);
+
+        bool ClearFolder(string folder, bool recursive = true);
+
+        Task MoveAllFilesAsync(string fromPath, string toPath, CancellationToken cancellationToken, RetryCounter statusInfo = null);
+
+        /// <summary>
+        /// Creates require directories with all parents if not exists or we have no access to source.
+        /// </summary>
+        /// <param name="path">Path to required directory</param>
+        /// <returns>true if exists, else false.</returns>
+        bool EnsureFolderExists(string path);
+
+        bool CheckFileExists(string path);
+
+        bool CheckFileExists(string path, long expectedFileSize, bool deleteIfNot = false);
+
+        bool SaveTokenResponse(TokenResponse tokenResponse);
+
+        Task<TokenResponse> ReadTokenResponseAsync();
+
+        bool TestAccessTo(string path);
+
+        void ClearAllFilesInFolderExcept(string folder, List<string> excludedPathes, Action<int> listener, CancellationToken cancellationToken);
+
+        void SavePlayerStats(PlayerStatsApiModel playerStats);
+
+        List<PlayerStatsApiModel> LoadPlayerStats();
+
+        void DeletePlayerStats();
+
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using App;
+using PackageAssistant.Api.Models;
+
+namespace PackageAssistant.DI.Interfaces
+{
+    public interface IMarketingManager
+    {
+        event EventHandler OffersChangedEvent;
+        IReadOnlyCollection<MarketingOfferViewModel2> GetMarketingOffers();
+        void SetMarketingOffers(List<MarketingOfferViewModel2> marketingOffers);
+        void SetMarketingOfferPrefs(OfferPrefsApiModel offerPrefsApiModel);
+        string GetCurrencyById(long id);
+        Dictionary<string, double> GetAccessibleRewards();
+    }
+}

@@ -1,0 +1,24 @@
+using PackageAssistant.Data.Enums;
+using PackageAssistant.DI;
+using PackageAssistant.DI.Interfaces;
+using System;
+using System.Globalization;
+using System.Windows;
+
+namespace PackageAssistant.ValueConverters
+{
+    public class StyleConverter : BaseValueConverter<StyleConverter>
+    {
+        public override object Convert(object values, Type targetType, object parameter,
+            CultureInfo culture)
+        {
+            return (Style) Application.Current.TryFindResource(values as string);
+        }
+
+        public override object ConvertBack(object value, Type targetTypes, object parameter,
+            CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Windows;
+using PackageAssistant.ViewModels.Base;
+
+namespace PackageAssistant.ViewModels.Controls.Dialogs
+{
+    public class TotalStatsViewModel : BaseDialogViewModel
+    {
+        public TotalStatsViewModel()
+        {
+            Title = Localization.TotalStats;
+        }
+        public Window MainWindow { get; set; }
+        public override Window Window
+        {
+            get => base.Window;
+            set
+            {
+                base.Window = value;
+                Window.SizeToContent = SizeToContent.Manual;
+                Window.Width = 1100;
+                Window.Height = 650;
+            }
+        }
+    }
+}

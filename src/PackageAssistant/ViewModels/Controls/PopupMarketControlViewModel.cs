@@ -1,0 +1,138 @@
+using System;
+using System.Threading.Tasks;
+using App;
+using PackageAssistant.DI;
+using PackageAssistant.DI.Interfaces;
+using PackageAssistant.ViewModels.Base;
+
+namespace PackageAssistant.ViewModels.Controls
+{
+    public class PopupMarketControlViewModel : TinyBasePopupViewModel
+    {
+        protected readonly IFiltersManager _filtersManager;
+        private MarketControlViewModel _marketControlViewModel;
+        private readonly bool _openCloseInstalledApksButtonVisible;
+        
+        protected virtual void InitMarketControl()
+        {
+            MarketControlViewModel = new MarketControlViewModel(_openCloseInstalledApksButtonVisible);
+            MarketControlViewModel.HomeButtonClickEvent += HandleHomeButtonClick;
+        }
+
+        protected virtual void DestroyMarketControl()
+        {
+            _marketControlViewModel.HomeButtonClickEvent -= HandleHomeButtonClick;
+            _marketControlViewModel.Dispose();
+            _marketControlViewModel = null;
+        }
+
+        protected virtual void HandleApkFilterClick(object sender, EventArgs args)
+        {
+            OpenControl(sender);
+        }
+
+        private void HandleHomeButtonClick(object sender, EventArgs args)
+        {
+            CloseControl(sender);
+        }
+        
+        protected override void OpenControl(object executeParam)
+        {
+            Task.Delay(400).GetAwaiter().OnCompleted(() => InitMarketControl());
+            ClearFilterHendlers();
+            base.OpenControl(executeParam);
+        }
+
+        protected override void CloseControl(object executeParam)
+        {
+            SetFilterHendlers();
+            DestroyMarketControl();
+            base.CloseControl(executeParam);
+        }
+        
+        private void HandleAnyFiltersChangedEvent(object sender, EventArgs args)
+        {
+            if (args is GlobalFiltersChangedEventArgs args1)
+            {
+                foreach (var oldFilter in args1.OldFilters)
+                {
+                    oldFilter.IWasClicked -= HandleApkFilterClick;
+                }
+
+                foreach (var newFilter in args1.NewFilters)
+                {
+                    newFilter.IWasClicked += HandleApkFilterClick;
+                }
+            }
+            else
+            {
+                if (!(args is LocalFiltersChangedEventArgs args2)) return;
+                if (args2.OldFilters != null)
+                {
+                    foreach (var oldFilter in args2.OldFilters)
+                    {
+                        oldFilter.IWasClicked -= HandleApkFilterClick;
+                    }
+                }
+
+                if (args2.NewFilters != null)
+                {
+                    foreach (var newFilter in args2.NewFilters)
+                    {
+                        newFilter.IWasClicked += HandleApkFilterClick;
+                    }
+                }
+            }
+        }
+
+        public PopupMarketControlViewModel(bool openCloseButtonVisible)
+        {
+            _filtersManager = ServiceLocator.FiltersManager;
+            _marketControlViewModel = null;
+            _openCloseInstalledApksButtonVisible = openCloseButtonVisible;
+        }
+        
+        public MarketControlViewModel MarketControlViewModel
+        {
+            get => _marketControlViewModel;
+            set
+            {
+                _marketControlViewModel = value;
+                OnPropertyChanged(nameof(MarketControlViewModel));
+            }
+        }
+
+        public virtual void SetFilterHendlers()
+        {
+            _filtersManager.GlobalFiltersChangedEvent += HandleAnyFiltersChangedEvent;
+            _filtersManager.LocalFiltersChangedEvent += HandleAnyFiltersChangedEvent;
+            _filtersManager.SetClickHendlersForAll(HandleApkFilterClick);
+        }
+
+        public virtual void ClearFilterHendlers()
+        {
+            _filtersManager.ClearClickHendlersForAll(HandleApkFilterClick);
+            _filtersManager.GlobalFiltersChangedEvent -= HandleAnyFiltersChangedEvent;
+            _filtersManager.LocalFiltersChangedEvent -= HandleAnyFiltersChangedEvent;
+        }
+
+        public void CloseCurrentControlIfNeed()
+        {
+            if (ControlVisible)
+            {
+                CloseControl(null);
+            }
+        }
+        
+        public override void Dispose()
+        {
+            base.Dispose();
+            ClearFilterHendlers();
+
+            if (_marketControlViewModel != null)
+            {
+                DestroyMarketControl();
+            }
+        }
+    }
+}
