@@ -3,15 +3,7 @@
  * checks and pass passwords as SecureString without knowing the concrete page type.
  */
 using Microsoft.Win32;
-using PackageAssistant.AdbUtilities;
-using PackageAssistant.AdbUtilities.DataReceivers;
 using PackageAssistant.Animations;
-using PackageAssistant.DataGridElements;
-using PackageAssistant.Developers;
-using PackageAssistant.Helpers;
-using PackageAssistant.Pages;
-using PackageAssistant.SourcesCode;
-using PackageAssistant.UserControls;
 using System.Windows;
 using Newtonsoft.Json.Linq;
 using System.Net.NetworkInformation;

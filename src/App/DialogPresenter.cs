@@ -1,5 +1,4 @@
 using PackageAssistant.DI.Interfaces;
-using PackageAssistant.ViewModels.Controls.Controls;
 using PackageAssistant.DI;
 using System;
 using System.Threading.Tasks;
@@ -8,17 +7,8 @@ using PackageAssistant.ViewModels.Controls.Information;
 using System.Windows;
 using PackageAssistant.ViewModels.Pages;
 using System.Windows.Threading;
-using PackageAssistant.Interfaces.Pages;
-using PackageAssistant.DI.Common;
 using Autofac;
-using PackageAssistant.DI.DIModules.ViewModels.ControlsViewModels;
-using PackageAssistant.ViewModels.Controls.InputDevices.HardKeyboard;
 using System.Linq;
-using PackageAssistant.DI.DIModules.ViewModels.PagesViewModels;
-using PackageAssistant.Common;
-using PackageAssistant.ViewModels.Controls.WebApi.Backup;
-using PackageAssistant.ViewModels.Controls.WebApi;
-using PackageAssistant.Models;
 
 namespace App
 {

@@ -1,6 +1,4 @@
-using MVVM.CMD;
 using PackageAssistant.DI;
-using PackageAssistant.Helpers;
 using PackageAssistant.ViewModels;
 using PackageAssistant.ViewModels.Controls.Information;
 using Plugin.Localization;

@@ -9,7 +9,6 @@ namespace App
     using System.Threading.Tasks;
     using System.Windows;
 
-    using MVVMBase.Extensions;
 
     using Newtonsoft.Json;
     using Newtonsoft.Json.Bson;

@@ -3,6 +3,7 @@
  * container on every read. DISetup registers ApplicationViewModel as a single instance, so once
  * ServiceLocator.Container is set, every read returns the same object.
  */
+using Autofac;
 using PackageAssistant.ViewModels;
 
 namespace PackageAssistant.DI

@@ -88,5 +88,23 @@ namespace PackageAssistant.DI.Interfaces
 
         void DeletePlayerStats();
 
+        OperationStatus2 SaveApkFilesDownloadInfo(List<IdentifiedFileFingerprint> apkFilesDownloadInfo);
+
+        List<IdentifiedFileFingerprint> LoadApkFilesDownloadInfo();
+
+        OperationStatus2 SaveApkFileDownloadInfo(IdentifiedFileFingerprint downloadingInfo);
+
+        OperationStatus2 SaveMarketingOffers(List<MarketingOfferViewModel2> marketingOffers);
+
+        List<MarketingOfferViewModel2> LoadMarketingOffers();
+
+        OperationStatus2 SaveMarketingOfferPrefs(OfferPrefsApiModel marketingOfferPrefs);
+
+        OfferPrefsApiModel LoadMarketingOfferPrefs();
+
+        OperationStatus2 SavePlayerMediaInfo(List<MediaFileRecord> playerMedia);
+
+        List<MediaFileRecord> LoadPlayerMediaInfo();
+
     }
 }

@@ -3,7 +3,6 @@ using MVVMBase.Commands;
 using PackageAssistant.Api.Models;
 using PackageAssistant.DI;
 using PackageAssistant.DI.Interfaces;
-using PackageAssistant.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,8 +1,6 @@
 using MVVMBase;
 using PackageAssistant.Data.Enums;
-using PackageAssistant.ViewModels.PagesViewModels;
 
-using static PackageAssistant.Infrastructure.GlobalVariables;
 
 namespace PackageAssistant.ViewModels.Controls
 {

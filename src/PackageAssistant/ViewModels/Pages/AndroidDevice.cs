@@ -13,14 +13,12 @@ using PackageAssistant.Api.Models;
 using PackageAssistant.Data.Enums;
 using PackageAssistant.DI;
 using PackageAssistant.DI.Interfaces;
-using PackageAssistant.Resources;
 using PackageAssistant.ViewModels.Controls;
 using PackageAssistant.ViewModels.Controls.Information;
 using MVVMBase;
 using MVVMBase.Commands;
 using SharpAdbClient;
 using SharpAdbClient.DeviceCommands;
-using SharpAdbClient.DeviceCommands.Models;
 using SharpAdbClient.Exceptions;
 using Plugin.Localization;
 

@@ -5,14 +5,12 @@ using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using PackageAssistant.Data.Enums;
 using PackageAssistant.DI;
-using PackageAssistant.ViewModels.Controls.Device;
 using PackageAssistant.ViewModels.Controls.Information;
 using System.Windows.Input;
 using MVVMBase;
 using Plugin.Localization;
 using MVVMBase.Commands;
 using PackageAssistant.DI.Interfaces;
-using PackageAssistant.Helpers;
 using App;
 
 namespace PackageAssistant.ViewModels.Pages

@@ -1,7 +1,6 @@
 using App;
 using MVVMBase;
 using MVVMBase.Commands;
-using PackageAssistant.Data.Base;
 using PackageAssistant.DI;
 using PackageAssistant.ViewModels.Controls;
 using PackageAssistant.ViewModels.Controls.Information;

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using PackageAssistant.Data.Enums;
 using PackageAssistant.DI;
-using PackageAssistant.DI.DataProviders;
 using PackageAssistant.DI.Interfaces;
 using PackageAssistant.ViewModels.Controls;
 using PackageAssistant.ViewModels.Controls.Information;

@@ -1,17 +1,10 @@
 using Microsoft.Win32;
 using App;
 using PackageAssistant.Api.Models;
-using PackageAssistant.Constants;
 using PackageAssistant.Data.Enums;
 using PackageAssistant.DI;
 using PackageAssistant.DI.Interfaces;
-using PackageAssistant.Events;
-using PackageAssistant.Extensions;
-using PackageAssistant.Services;
 using PackageAssistant.ViewModels.Base;
-using PackageAssistant.Views.Controls;
-using PackageAssistant.Views.Controls.Dialogs;
-using PackageAssistant.Views.Windows;
 using QRCoder;
 using MVVMBase.Commands;
 using Newtonsoft.Json;

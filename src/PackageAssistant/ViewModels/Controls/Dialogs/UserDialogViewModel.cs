@@ -2,7 +2,6 @@ using MVVMBase.Commands;
 using PackageAssistant.DI;
 using PackageAssistant.DI.Interfaces;
 using PackageAssistant.ViewModels.Base;
-using PackageAssistant.Views.Windows;
 using Plugin.Localization;
 
 namespace PackageAssistant.ViewModels.Controls.Dialogs
