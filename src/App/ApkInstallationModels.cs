@@ -117,6 +117,8 @@ namespace App
                 return (serialized == null ? null : DictionaryExtensions.ToFormattedString(serialized)) ?? string.Empty;
             }
         }
+
+        public string GetDetailsAsString() => $"{_exceptionPoint}: {_exception}{Environment.NewLine}{FormattedData}";
     }
 
     public class StringTraceListener : TraceListener

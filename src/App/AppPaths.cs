@@ -20,6 +20,7 @@ namespace App
         public static readonly string BasketFolder = Path.Combine(RootFolder, "Basket");
         public static readonly string UpdateFolder = Path.Combine(RootFolder, "Update");
         public static readonly string IconsFolder = Path.Combine(RootFolder, "Icons");
+        public static readonly string PackagesFolder = Path.Combine(RootFolder, "Packages");
         public static readonly string WebViewUserDataFolder = Path.Combine(RootFolder, "WebView");
 
         public const string AuthFileName = "token.dat";
@@ -28,6 +29,10 @@ namespace App
         public const string ApksLocalStoreFile = "apks.json";
         public const string ApkFiltersStoreFile = "apkFilters.json";
         public const string LocalApkFiltersStoreFile = "localApkFilters.json";
+        public const string ApkFilesDownloadInfoStoreFile = "apkFilesDownloadInfo.dat";
+        public const string MarketingOffersStoreFile = "marketingOffers.dat";
+        public const string MarketingOfferPrefsStoreFile = "marketingOfferPrefs.dat";
+        public const string PlayerMediaStoreFile = "playerMedia.dat";
         public const string LogFileName = "PackageAssistant_.log";
         public const string LogFilePattern = "PackageAssistant_*.log";
 

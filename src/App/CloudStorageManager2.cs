@@ -241,7 +241,7 @@ namespace App
 
                 if (logExceptions)
                 {
-                    Exception wrappedException = new ExceptionDetails(
+                    ExceptionDetails wrappedException = new ExceptionDetails(
                     ex,
                     new Dictionary<string, object>
                     {
@@ -357,12 +357,12 @@ namespace App
 
         public async Task CheckOnlineAsync()
         {
-            IsOnline2 = await NetworkChecker.CheckConnectionAsync(3000, 2, "http://google.com/generate_204");
+            IsOnline2 = await NetworkChecker.CheckConnectionAsync(3000, 2, AppSettings.Settings.OnlineCheckUrl);
         }
 
         public void CheckOnline()
         {
-            IsOnline2 = NetworkChecker.CheckConnection(3000, 2, "http://google.com/generate_204");
+            IsOnline2 = NetworkChecker.CheckConnection(3000, 2, AppSettings.Settings.OnlineCheckUrl);
         }
 
         public async Task HandleSuccessfulLoginAsync(TokenResponse tockenResponce)
@@ -978,7 +978,7 @@ namespace App
                 }
                 catch (Exception e)
                 {
-                    Exception wrappedException = new ExceptionDetails(
+                    ExceptionDetails wrappedException = new ExceptionDetails(
                         e,
                         new Dictionary<string, object>
                         {

@@ -81,9 +81,9 @@ namespace App
 		public static String UserAttributes { get { return UsersApi + "/attributes"; } }
 
 		//Основной домен PA
-		public static String MarketHost { get { return "https://market.vendor.example"; } }
+		public static String MarketHost { get { return AppSettings.Settings.MarketHost; } }
 
-		public static String PackageAssistantHost { get { return "https://portal.example"; } }
+		public static String PackageAssistantHost { get { return AppSettings.Settings.PackageAssistantHost; } }
 
 		public static String CompanyRoot { get { return CompanyApi; } }
 

@@ -30,6 +30,7 @@ namespace App
         private object _objLockEvents = new object();
         private object _objLockClientUpdate = new object();
         private object _objLockPlayerStat = new object();
+        private object _objLockDownloadInfo = new object();
 
         #endregion ThreadLockObjects
 
@@ -247,7 +248,7 @@ namespace App
                 var loggingData = new ExceptionDetails(ex, null, nameof(ClearFolder));
                 _mLoggingManager.WriteLocal(loggingData, true, LoggingEventType.LocalLogFilesManager);
             }
-            return Directory.Exists(folder);
+            return !Directory.Exists(folder);
         }
         public bool SaveTokenResponse(TokenResponse tokenResponse)
         {
@@ -367,7 +368,7 @@ namespace App
         }
         public void AddToAnalyticsItemsCache(AnalyticsItemApiModel currentAnalyticsItem)
         {
-            this.EnsureFolderExists(AppPaths.SettingsFolder);
+            this.EnsureFolderExists(AppPaths.DataFolder);
 
             var fi = new FileInfo(Path.Combine(AppPaths.DataFolder, AppConfig.AnalyticsItemsStoreFile));
             var json = string.Empty;
@@ -432,7 +433,7 @@ namespace App
         }
         public void SaveAnalyticItemsCache(List<AnalyticsItemApiModel> analyticsItemsStore)
         {
-            this.EnsureFolderExists(AppPaths.SettingsFolder);
+            this.EnsureFolderExists(AppPaths.DataFolder);
             var fi = new FileInfo(Path.Combine(AppPaths.DataFolder, AppConfig.AnalyticsItemsStoreFile));
             var json = string.Empty;
             bool isSave = false;
@@ -529,7 +530,7 @@ namespace App
         }
         public void AddToTransferAnalyticsItemsCache(TransferAnalyticsItemApiModel currentAnalyticsItem)
         {
-            this.EnsureFolderExists(AppPaths.SettingsFolder);
+            this.EnsureFolderExists(AppPaths.DataFolder);
 
             var fi = new FileInfo(Path.Combine(AppPaths.DataFolder, AppConfig.TransferAnalyticsItemsStoreFile));
             var json = string.Empty;
@@ -592,7 +593,7 @@ namespace App
         }
         public void SaveTransferAnalyticItemsCache(List<TransferAnalyticsItemApiModel> analyticsItemsStore)
         {
-            this.EnsureFolderExists(AppPaths.SettingsFolder);
+            this.EnsureFolderExists(AppPaths.DataFolder);
             var fi = new FileInfo(Path.Combine(AppPaths.DataFolder, AppConfig.TransferAnalyticsItemsStoreFile));
             var json = string.Empty;
             bool isSave = false;
@@ -692,7 +693,7 @@ namespace App
         }
         public void AddToEventsCache(EventItemApiModel currentEvent)
         {
-            this.EnsureFolderExists(AppPaths.SettingsFolder);
+            this.EnsureFolderExists(AppPaths.DataFolder);
 
             var fi = new FileInfo(Path.Combine(AppPaths.DataFolder, AppConfig.EventsStoreFile));
             var json = string.Empty;
@@ -755,7 +756,7 @@ namespace App
         }
         public void SaveEventsCache(List<EventItemApiModel> eventsStore)
         {
-            this.EnsureFolderExists(AppPaths.SettingsFolder);
+            this.EnsureFolderExists(AppPaths.DataFolder);
             var fi = new FileInfo(Path.Combine(AppPaths.DataFolder, AppConfig.EventsStoreFile));
             var json = string.Empty;
             bool isSave = false;
@@ -980,7 +981,7 @@ namespace App
                 {
                     lock (this._objLockClientUpdate)
                     {
-                        using (FileStream stream = File.Open(AppPaths.UpdateInfoPath, FileMode.Append, FileAccess.Write, FileShare.Read))
+                        using (FileStream stream = File.Open(AppPaths.UpdateInfoPath, FileMode.Create, FileAccess.Write, FileShare.Read))
                         {
                             using (StreamWriter writer = new StreamWriter(stream, Encoding.UTF8))
                             {
@@ -1330,5 +1331,66 @@ namespace App
             }
         }
         #endregion
+
+        private T SerializeDataFromJson<T>(string json, bool onlyLists) where T : class
+        {
+            try
+            {
+                using (BsonReader reader = new BsonReader(new MemoryStream(Convert.FromBase64String(json))) { ReadRootValueAsArray = onlyLists })
+                {
+                    return new JsonSerializer().Deserialize<T>(reader);
+                }
+            }
+            catch (Exception e)
+            {
+                _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SerializeDataFromJson)), true, LoggingEventType.LocalLogFilesManager);
+                return null;
+            }
+        }
+
+        public OperationStatus2 SaveApkFilesDownloadInfo(List<IdentifiedFileFingerprint> apkFilesDownloadInfo)
+        {
+            lock (_objLockDownloadInfo)
+            {
+                return SaveObjectToFile(AppPaths.DataFolder, AppPaths.ApkFilesDownloadInfoStoreFile, apkFilesDownloadInfo);
+            }
+        }
+
+        public List<IdentifiedFileFingerprint> LoadApkFilesDownloadInfo()
+        {
+            lock (_objLockDownloadInfo)
+            {
+                return LoadObjectFromFile<List<IdentifiedFileFingerprint>>(AppPaths.DataFolder, AppPaths.ApkFilesDownloadInfoStoreFile, true);
+            }
+        }
+
+        public OperationStatus2 SaveApkFileDownloadInfo(IdentifiedFileFingerprint downloadingInfo)
+        {
+            lock (_objLockDownloadInfo)
+            {
+                var downloadInfo = LoadApkFilesDownloadInfo();
+                downloadInfo.RemoveAll(info => info.Id == downloadingInfo.Id);
+                downloadInfo.Add(downloadingInfo);
+                return SaveApkFilesDownloadInfo(downloadInfo);
+            }
+        }
+
+        public OperationStatus2 SaveMarketingOffers(List<MarketingOfferViewModel2> marketingOffers)
+            => SaveObjectToFile(AppPaths.DataFolder, AppPaths.MarketingOffersStoreFile, marketingOffers);
+
+        public List<MarketingOfferViewModel2> LoadMarketingOffers()
+            => LoadObjectFromFile<List<MarketingOfferViewModel2>>(AppPaths.DataFolder, AppPaths.MarketingOffersStoreFile, true);
+
+        public OperationStatus2 SaveMarketingOfferPrefs(OfferPrefsApiModel marketingOfferPrefs)
+            => SaveObjectToFile(AppPaths.DataFolder, AppPaths.MarketingOfferPrefsStoreFile, marketingOfferPrefs);
+
+        public OfferPrefsApiModel LoadMarketingOfferPrefs()
+            => LoadObjectFromFile<OfferPrefsApiModel>(AppPaths.DataFolder, AppPaths.MarketingOfferPrefsStoreFile, false);
+
+        public OperationStatus2 SavePlayerMediaInfo(List<MediaFileRecord> playerMedia)
+            => SaveObjectToFile(AppPaths.DataFolder, AppPaths.PlayerMediaStoreFile, playerMedia);
+
+        public List<MediaFileRecord> LoadPlayerMediaInfo()
+            => LoadObjectFromFile<List<MediaFileRecord>>(AppPaths.DataFolder, AppPaths.PlayerMediaStoreFile, true);
     }
 }

@@ -27,12 +27,7 @@ namespace App
         {
             get
             {
-                if (!System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
-                {
-                    return Assembly.GetExecutingAssembly().GetName().Version;
-                }
-
-                return System.Deployment.Application.ApplicationDeployment.CurrentDeployment.CurrentVersion;
+                return Assembly.GetExecutingAssembly().GetName().Version;
             }
         }
 
@@ -174,6 +169,32 @@ namespace App
             }
 
             WriteLogLocalForDevice(deviceSerial, log, deviceName);
+        }
+
+        public void WriteLocal(ExceptionDetails errorInfo, bool inTask, LoggingEventType eventType)
+        {
+            var log = $"[{eventType}] {errorInfo.GetDetailsAsString()}";
+            if (inTask)
+            {
+                WriteLogLocalInTask(log);
+                return;
+            }
+
+            WriteLogLocal(log);
+        }
+
+        private void RemoveOutdatedLogsLocal()
+        {
+            try
+            {
+                foreach (string logFile in GetAllLogsFilesPath().Where(f => File.GetLastWriteTime(f) < DateTime.Now.AddDays(-maximumLocalHoldingDays)))
+                {
+                    File.Delete(logFile);
+                }
+            }
+            catch
+            {
+            }
         }
 
         public string[] GetAllLogsFilesPath()

@@ -57,14 +57,13 @@ namespace App
         {
             get
             {
-                if (!System.Deployment.Application.ApplicationDeployment.IsNetworkDeployed)
-                {
-                    return Assembly.GetExecutingAssembly().GetName().Version;
-                }
-
-                return System.Deployment.Application.ApplicationDeployment.CurrentDeployment.CurrentVersion;
+                return Assembly.GetExecutingAssembly().GetName().Version;
             }
         }
+
+        public Version CurrentVersion => CurrentVersion2;
+
+        public FileMoveResult PathResultInfo => TakePendingSettings;
 
         private WiFiType ParseWiFiType(string wifiType)
         {
@@ -267,13 +266,16 @@ namespace App
 
         public async Task ConfigureUserAsync(UserApiModel userApiModel)
         {
+            LocalSettings.CurrentUser = new UserAccount(userApiModel.id, userApiModel.name, userApiModel.email, userApiModel.login,
+                userApiModel.companyName, userApiModel.userType, userApiModel.userStatus);
+
             if (userApiModel.attributes != null)
             {
                 foreach (var userAttribute in userApiModel.attributes)
                 {
-                    if (userAttribute.userAttributeInfo != null)
+                    if (userAttribute.attributeInfo != null)
                     {
-                        if (userAttribute.userAttributeInfo.label.Equals(AppConfig.SettingKeys.UserAttributeKeys.locale))
+                        if (userAttribute.attributeInfo.label.Equals(AppConfig.SettingKeys.UserAttributeKeys.locale))
                         {
                             LocalSettings.CurrentLanguage = userAttribute.value;
                             continue;
@@ -390,7 +392,7 @@ namespace App
             if (isNeedAddAttribute)
             {
                 LocalSettings.SalesPointAttributes[AppConfig.SettingKeys.SalesPointAttributeKeys.typeOfNetworkWifi] = salesPointAttribute;
-                LocalSettings.WiFiSettings.nTYPE = Converters.ConvertToWiFiType(salesPointAttribute.value);
+                LocalSettings.WiFiSettings.nTYPE = ParseWiFiType(salesPointAttribute.value);
             }
             return true;
         }
@@ -449,6 +451,76 @@ namespace App
                 LocalSettings.CurrentUser.MinuteOfSilenceTime = minuteOfSilence;
                 MinuteOfSilenceTimeChanged?.Invoke(this, EventArgs.Empty);
             }
+        }
+
+        public FileMoveResult ConfigureCustomPackagePath(string customPackagPath, bool saveInLocalSettings = false)
+        {
+            var result = new FileMoveResult(LocalSettings.CustomPackagesPath, customPackagPath ?? string.Empty);
+            if (!string.IsNullOrEmpty(result.NewPath) && !driveManager.TestAccessTo(result.NewPath))
+            {
+                pendingSettings = result.WithError("No access to the folder");
+                return pendingSettings;
+            }
+
+            LocalSettings.CustomPackagesPath = result.NewPath;
+            if (saveInLocalSettings)
+            {
+                SaveSettingsLocal();
+            }
+
+            pendingSettings = result;
+            return result;
+        }
+
+        public bool SetNewWifiSettings(WiFiCredentials wiFiSettings)
+        {
+            if (wiFiSettings == null || (WiFiSettings.nTYPE == wiFiSettings.nTYPE && WiFiSettings.nSSID == wiFiSettings.nSSID && WiFiSettings.nPASS == wiFiSettings.nPASS))
+            {
+                return false;
+            }
+
+            void SetSalesPointAttribute(string label, string value)
+            {
+                LocalSettings.SalesPointAttributes.TryGetValue(label, out SalesPointAttribute salesPointAttribute);
+                salesPointAttribute?.SetValue(value);
+            }
+
+            SetSalesPointAttribute(AppConfig.SettingKeys.SalesPointAttributeKeys.typeOfNetworkWifi, wiFiSettings.nTYPE.ToString());
+            SetSalesPointAttribute(AppConfig.SettingKeys.SalesPointAttributeKeys.nameOfNetworkWifi, wiFiSettings.nSSID);
+            SetSalesPointAttribute(AppConfig.SettingKeys.SalesPointAttributeKeys.passwordNetworkWifi, wiFiSettings.nPASS);
+            LocalSettings.WiFiSettings = (WiFiCredentials)wiFiSettings.Clone();
+            AllowDevicesToConnectToWiFiChanged?.Invoke(this, EventArgs.Empty);
+            return true;
+        }
+
+        public UserAttribute[] GetAllUserAttributesForSave() => LocalSettings.UserAttributes.Values.Where(a => a.IsChanged).ToArray();
+
+        public SalesPointAttribute[] GetAllSalesPointAttributesForSave() => LocalSettings.SalesPointAttributes.Values.Where(a => a.IsChanged).ToArray();
+
+        // Sends the attributes changed on this computer to the server, then keeps the settings locally.
+        public async Task UpdateGlobalSettingsAsync()
+        {
+            var cloudStorageManager = PackageAssistant.DI.ServiceLocator.CloudStorageManager;
+            try
+            {
+                if (IsNeedSaveUserSettingsToServer)
+                {
+                    await cloudStorageManager.SaveUsersAttributesAsync(GetAllUserAttributesForSave());
+                    foreach (var userAttribute in LocalSettings.UserAttributes.Values) { userAttribute.IsChanged = false; }
+                }
+
+                if (IsNeedSaveSalesPointSettingsToServer)
+                {
+                    await cloudStorageManager.SaveSalesPointAttributesAsync(GetAllSalesPointAttributesForSave());
+                    foreach (var salesPointAttribute in LocalSettings.SalesPointAttributes.Values) { salesPointAttribute.IsChanged = false; }
+                }
+            }
+            catch (Exception e)
+            {
+                loggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(UpdateGlobalSettingsAsync)), true);
+            }
+
+            SaveSettingsLocal();
         }
 
         public Tuple<bool, bool> SaveSettingsLocal()

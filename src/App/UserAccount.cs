@@ -52,6 +52,12 @@ namespace App
 
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         public TimeSpan MinuteOfSilenceTime { get; set; } = TimeSpan.Zero;
+
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public PackageAssistant.Api.Models.NamedItem[] Operators { get; set; } = Array.Empty<PackageAssistant.Api.Models.NamedItem>();
+
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public bool IsLocalFiltersApply { get; set; } = true;
         #endregion properties
 
         #region constructors

@@ -24,5 +24,41 @@ namespace PackageAssistant.Properties {
                 this["Localization"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://market.vendor.example")]
+        public string MarketHost {
+            get {
+                return ((string)(this["MarketHost"]));
+            }
+            set {
+                this["MarketHost"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://portal.example")]
+        public string PackageAssistantHost {
+            get {
+                return ((string)(this["PackageAssistantHost"]));
+            }
+            set {
+                this["PackageAssistantHost"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://google.com/generate_204")]
+        public string OnlineCheckUrl {
+            get {
+                return ((string)(this["OnlineCheckUrl"]));
+            }
+            set {
+                this["OnlineCheckUrl"] = value;
+            }
+        }
     }
 }

@@ -81,6 +81,21 @@ namespace PackageAssistant.Api.Models
         public string uniqueKey { get; set; }
         public OfferApiModel offer { get; set; }
         public long employeeRewardPercent { get; set; }
+
+        // The assistant's part of the offer's reward, in the currency the offer prefs name.
+        public MarketingOfferViewModel2 ToMarketingOffer() => new MarketingOfferViewModel2
+        {
+            Id = offer.id,
+            Uid = id,
+            RetailerCallKey = uniqueKey,
+            Title = offer.title,
+            AppLabel = offer.appLabel,
+            PartnerSiteUrl = offer.partnerSiteUrl,
+            SpecialOffer = offer.specialOffer,
+            Reward = offer.reward * employeeRewardPercent / 100,
+            Currency = DI.ServiceLocator.MarketingManager.GetCurrencyById(offer.currencyId) ?? string.Empty,
+            IconPath = System.IO.Path.Combine(AppPaths.IconsFolder, "Offers", offer.id + System.IO.Path.GetExtension(offer.iconName))
+        };
     }
 
     public class MarketAppInfo

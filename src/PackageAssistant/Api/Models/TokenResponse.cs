@@ -92,7 +92,7 @@ namespace PackageAssistant.Api.Models
                 var exception = new ExceptionDetails(e,
                     new Dictionary<string, object> { { "AccessToken length: ", AccessToken?.Length } },
                     "getJwtPayloadData");
-                loggingManager?.WriteLocal(exception, andAlert: true, timeoutSec: 15);
+                loggingManager?.WriteLocal(exception, inTask: true, maxSecondsWork: 15);
                 return null;
             }
         }

@@ -25,6 +25,7 @@ namespace PackageAssistant.Api.Models
         [JsonProperty("status")]
         public UserStatus userStatus { get; set; }
         public UserAttribute[] attributes { get; set; }
+        public NamedItem[] operators { get; set; }
     }
 
     public class UserAttribute : BaseAttributeForSave { }

@@ -148,7 +148,7 @@ namespace PackageAssistant.Api.Models
                     new Dictionary<string, object> { { "result", result } },
                     "RefreshTokenAsync");
 
-                _loggingManager.WriteLocal(exception, andAlert: true, timeoutSec: 15);
+                _loggingManager.WriteLocal(exception, inTask: true, maxSecondsWork: 15);
             }
 
             return result.Successful;

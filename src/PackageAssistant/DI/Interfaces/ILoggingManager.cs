@@ -12,6 +12,7 @@ namespace PackageAssistant.DI.Interfaces
         void WriteLogLocalInTask(string log, int maxSecondsWork = 15);
         void WriteLocal(StringTraceListener traceListener, bool inTask = true, int maxSecondsWork = 15);
         void WriteLocal(ExceptionDetails errorInfo, bool inTask = true, int maxSecondsWork = 15);
+        void WriteLocal(ExceptionDetails errorInfo, bool inTask, LoggingEventType eventType);
         void WriteLocalForDevice(string deviceSerial, ExceptionDetails errorInfo, string deviceName = null, bool inTask = true, int maxSecondsWork = 15);
         string[] GetAllLogsFilesPath();
         string GetCurrentLogFilePath();

@@ -27,5 +27,6 @@ namespace PackageAssistant.DI.Interfaces
         FileMoveResult ConfigureCustomPackagePath(string customPackagPath, bool saveInLocalSettings = false);
         SalesPointAttribute[] GetAllSalesPointAttributesForSave();
         bool SetNewWifiSettings(WiFiCredentials wiFiSettings);
+        System.Threading.Tasks.Task UpdateGlobalSettingsAsync();
     }
 }

@@ -481,7 +481,7 @@ namespace PackageAssistant.ViewModels.Pages
 			}
 			catch (Exception ex)
 			{
-				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, new ExceptionDetails(ex, null, nameof(PullFileToTempFolder)), Name, showUI: true, delay: 15);
+				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, new ExceptionDetails(ex, null, nameof(PullFileToTempFolder)), Name, inTask: true, maxSecondsWork: 15);
 				return null;
 			}
 
@@ -523,7 +523,7 @@ namespace PackageAssistant.ViewModels.Pages
 							{ nameof(apk.FilePath), apk.FilePath }
 						};
 						var crashCatch = new ExceptionDetails(ex, errorInformation, nameof(InstallApkAsync));
-						PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, showUI: true, delay: 15);
+						PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, inTask: true, maxSecondsWork: 15);
 						progressResult = InstallationStatusResult.UnknownError;
 					}
 				}
@@ -575,7 +575,7 @@ namespace PackageAssistant.ViewModels.Pages
 					{ nameof(packageFilePath), packageFilePath }
 				};
 				var crashCatch = new ExceptionDetails(ex, errorInformation, nameof(InstallPackage));
-				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, showUI: true, delay: 15);
+				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, inTask: true, maxSecondsWork: 15);
 
 				if (ex is SocketException || ex is ShellCommandUnresponsiveException || ex is NoDataException)
 				{
@@ -621,7 +621,7 @@ namespace PackageAssistant.ViewModels.Pages
 					{ nameof(packageFilePath), packageFilePath }
 				};
 				var crashCatch = new ExceptionDetails(ex, errorInformation, nameof(InstallRemotePackage));
-				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, showUI: true, delay: 15);
+				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, inTask: true, maxSecondsWork: 15);
 
 				if (throwException)
 				{
@@ -666,7 +666,7 @@ namespace PackageAssistant.ViewModels.Pages
 					{ nameof(remotePackages), remotePackages }
 				};
 				var crashCatch = new ExceptionDetails(ex, errorInformation, nameof(InstallRemoteSplitPackage));
-				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, showUI: true, delay: 15);
+				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, inTask: true, maxSecondsWork: 15);
 
 				if (throwException)
 				{
@@ -721,7 +721,7 @@ namespace PackageAssistant.ViewModels.Pages
 
 				var crashCatch = new ExceptionDetails(ex, errorInformation, nameof(RestoreBackupAsyncFor));
 
-				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, showUI: true, delay: 15);
+				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, inTask: true, maxSecondsWork: 15);
 
 				foreach (var apk in apkFiles)
 				{
@@ -798,7 +798,7 @@ namespace PackageAssistant.ViewModels.Pages
 
 				var crashCatch = new ExceptionDetails(ex, errorInformation, nameof(RestoreBackupAsyncFor));
 
-				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, showUI: true, delay: 15);
+				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, inTask: true, maxSecondsWork: 15);
 
 				foreach (var apk in apksForBackup)
 				{
@@ -869,7 +869,7 @@ namespace PackageAssistant.ViewModels.Pages
 
 				var crashCatch = new ExceptionDetails(ex, errorInformation, nameof(GenerateMIUIBackupAsyncFor));
 
-				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, showUI: true, delay: 15);
+				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, inTask: true, maxSecondsWork: 15);
 
 				foreach (var apk in apksForBackup)
 				{
@@ -928,7 +928,7 @@ namespace PackageAssistant.ViewModels.Pages
 					{ nameof(packageName), packageName }
 				};
 				var crashCatch = new ExceptionDetails(ex, errorInformation, nameof(UninstallPackage));
-				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, showUI: true, delay: 15);
+				PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, inTask: true, maxSecondsWork: 15);
 
 				if (ex is SocketException)
 				{
@@ -1189,7 +1189,7 @@ namespace PackageAssistant.ViewModels.Pages
 							{ packagesForUninstall[i].GetType().Name, packagesForUninstall[i] }
 						};
 						var crashCatch = new ExceptionDetails(ex, errorInformation, nameof(UninstallPackagesAsync));
-						PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, showUI: true, delay: 15);
+						PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, inTask: true, maxSecondsWork: 15);
 
 						if (ex is SocketException)
 						{

@@ -1,0 +1,18 @@
+namespace PackageAssistant.Data.Enums
+{
+    public enum Month
+    {
+        January,
+        February,
+        March,
+        April,
+        May,
+        June,
+        July,
+        August,
+        September,
+        October,
+        November,
+        December
+    }
+}
