@@ -25,6 +25,11 @@ namespace App
             _settingManager = settingManager;
         }
 
+        public void SetRequested(InstallApksViewModel installApksViewModel, Apk apk)
+        {
+            _loggingManager.WriteLogLocal($"Installation requested: {apk.PackageName} ({installApksViewModel.ProcessInfoString})");
+        }
+
         bool SendAnalyticsItem(AnalyticsItemApiModel item, bool useCache = true)
         {
             try

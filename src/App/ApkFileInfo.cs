@@ -46,7 +46,7 @@ namespace App
 
         public string FileName { get; }
 
-        public long ServerSize { get; }
+        public long ServerSize { get; set; }
 
         public string ServerChecksum { get; }
 
@@ -64,7 +64,7 @@ namespace App
 
         public string[] InstallReferrerReceivers { get; }
 
-        public string LocalPath => AppPaths.PackagesFolder;
+        public string LocalPath { get; set; } = AppPaths.PackagesFolder;
 
         public string MyDownloadPath => Path.Combine(LocalPath, FileName);
 
@@ -90,7 +90,7 @@ namespace App
             }
         }
 
-        // An APK is a zip archive; a file that doesn't read as one is corrupted.
+        // An APK is a zip archive of the size it was downloaded with; any other file is corrupted.
         public void CheckForCorruption()
         {
             if (!Exist)
@@ -103,7 +103,7 @@ namespace App
             {
                 using (var zipFile = new ZipFile(MyDownloadPath))
                 {
-                    IsCorrupted = !zipFile.TestArchive(false);
+                    IsCorrupted = (ServerSize > 0 && FileSize != ServerSize) || !zipFile.TestArchive(false);
                 }
             }
             catch (Exception e)

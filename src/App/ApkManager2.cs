@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace App
 {
@@ -137,6 +138,36 @@ namespace App
                 return null;
             }
             return DictionaryExtensions2.GetValueOrDefault(ApksByPackageName, packageName)?.GetTinyInfo();
+        }
+
+        public void ClearAllSelected()
+        {
+            foreach (var apk in _apksInMarket.Values)
+                apk.IsChecked = false;
+        }
+
+        // The sizes recorded when the files were downloaded, so a file cut short reads as corrupted.
+        public void ConfigureApkFilesDownloadingInfoFromLocal()
+        {
+            var downloadInfo = _googleDriveManager.LoadApkFilesDownloadInfo().ToDictionary(info => info.Id, info => info.Size);
+            foreach (var apkFile in _apksInMarket.Values.SelectMany(a => a.FileList).Where(a => downloadInfo.ContainsKey(a.ServerId)))
+                apkFile.ServerSize = downloadInfo[apkFile.ServerId];
+        }
+
+        // The market from the server; when it can't be had, the market kept from the last time stays.
+        public async Task GetPackagesFromWinApkLoadToLocalDrive(bool silenceMode)
+        {
+            try
+            {
+                SetNewMarket(await ServiceLocator.CloudStorageManager.GetMarketInfoAsync());
+            }
+            catch (Exception ex)
+            {
+                if (!silenceMode)
+                    ServiceLocator.LoggingManager.WriteLocal(new ExceptionDetails(ex, null, nameof(GetPackagesFromWinApkLoadToLocalDrive)), true);
+            }
+
+            ConfigureApkFilesDownloadingInfoFromLocal();
         }
 
         public List<string> GetAllNeededFilePathes()

@@ -21,6 +21,8 @@ namespace App
         public static readonly string UpdateFolder = Path.Combine(RootFolder, "Update");
         public static readonly string IconsFolder = Path.Combine(RootFolder, "Icons");
         public static readonly string PackagesFolder = Path.Combine(RootFolder, "Packages");
+        public static readonly string PlayerFolder = Path.Combine(RootFolder, "Player");
+        public static readonly string OfferIconsFolder = Path.Combine(IconsFolder, "Offers");
         public static readonly string WebViewUserDataFolder = Path.Combine(RootFolder, "WebView");
 
         public const string AuthFileName = "token.dat";

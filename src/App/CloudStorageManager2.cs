@@ -391,6 +391,50 @@ namespace App
             get { return userCredentials?.UserEmail ?? string.Empty; }
         }
 
+        public bool IsOnline => IsOnline2;
+
+        public bool UserIsAuthenticated => IsUserAuthenticated;
+
+        public bool UserIsAuthorized => IsAuthorized;
+
+        public string EmailFromUserCredentials => CurrentUserEmail;
+
+        public void EnsureIconsExistsFor(List<Apk> apks, CancellationToken cancellationToken)
+        {
+            foreach (var apk in apks.Where(a => !a.IconExist))
+            {
+                if (cancellationToken.IsCancellationRequested)
+                    return;
+
+                apk.IconIsLoading = true;
+                DownloadFileAsync(apk.ServerId, apk.FullIconFilePath, cancellationToken).Wait();
+                apk.IconIsLoading = false;
+            }
+        }
+
+        // The market and the bundles kept by the last synchronization, so the market shows before
+        // (or without) the server's answer.
+        public void FindLastUploadedPackageFile(bool withFilters)
+        {
+            PackageAssistant.DI.ServiceLocator.ApkManager.SetNewMarket(_localDriveManager.LoadApksInfo());
+            if (withFilters)
+                PackageAssistant.DI.ServiceLocator.FiltersManager.SetNewGlobalFilters(_localDriveManager.LoadGlobalApkFilters());
+        }
+
+        // Downloads the APK files that are missing or broken, reporting the share of apps done.
+        public async Task<List<Apk>> EnsureFilesExistsForApkAsync(List<Apk> apks, CancellationToken cancellationToken, Func<int, Task> listener, Action<List<Apk>> callback)
+        {
+            var apksForDownloading = apks.Where(a => a.IsNeedToDownload).ToList();
+            for (var i = 0; i < apksForDownloading.Count && !cancellationToken.IsCancellationRequested; i++)
+            {
+                await listener(i * 100 / apksForDownloading.Count);
+                await DownloadApkAsync(apksForDownloading[i], cancellationToken);
+            }
+
+            callback?.Invoke(apksForDownloading);
+            return apksForDownloading;
+        }
+
 
         /// <summary>
         /// Attempts to authenticate the user with a username and password.
@@ -1225,13 +1269,13 @@ namespace App
             {
                 userCredentials.ThrowIfExpired();
 
-                var targetPath = Path.Combine(media.FolderId, $"{media.Id}-{media.Name}");
+                var targetPath = Path.Combine(AppPaths.PlayerFolder, $"{media.Id}-{media.Name}");
 
                 var fileDownloadResult = await DownloadFileFromServerAsync(Settings.CloudPlayerMediaUrl(media, noMultiBackends), targetPath, CancellationToken.None);
 
-                if (fileDownloadResult.Size > 0)
+                if (fileDownloadResult.Size > 0 || File.Exists(targetPath))
                 {
-                    return media.FolderId;
+                    return targetPath;
                 }
             }
             catch (Exception ex)

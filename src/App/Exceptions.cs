@@ -254,4 +254,11 @@ namespace App
 
         }
     }
+    class OfflineStoreOverflowException : Exception
+    {
+        public OfflineStoreOverflowException(string message) : base(message)
+        {
+
+        }
+    }
 }

@@ -91,6 +91,18 @@ public class FiltersManager2 : IFiltersManager
         }
     }
 
+    // The apps of the market that one of the bundles holds, and, when asked, those of no bundle too.
+    public List<Apk> GetApksByGlobalFilters(List<Apk> apks, bool withApksOutsideFilters)
+    {
+        return apks.Where(apk => withApksOutsideFilters || globalFilters.Any(filter => filter.Apks.Contains(apk))).ToList();
+    }
+
+    // The local packages that one of the user's own packages names.
+    public List<Apk> GetApksByLocalFilters(List<Apk> apks)
+    {
+        return apks.Where(apk => localFilters.Any(filter => filter.Apks.Any(filterApk => filterApk.PackageName == apk.PackageName))).ToList();
+    }
+
     public void SetEditClickHendlersForLocalFilters(EventHandler<EventArgs> handleEditFilterClick)
     {
         foreach (var item in localFilters)

@@ -11,13 +11,13 @@ namespace App
 		public static void EnsureOk(this HttpWebResponse response)
 		{
             if (response.StatusCode != HttpStatusCode.OK)
-                throw new HttpStatusException(response.StatusCode, response.StatusDescription);
+                throw new HttpResponseException(response.StatusCode, response.StatusDescription);
         }
 
         public static void EnsureCreated(this HttpWebResponse response)
 		{
             if (response.StatusCode != HttpStatusCode.Created)
-                throw new HttpStatusException(response.StatusCode, response.StatusDescription);
+                throw new HttpResponseException(response.StatusCode, response.StatusDescription);
         }
 
         public static async Task<WebRequestResult<TResponse>> ReadResultAsync<TResponse>(

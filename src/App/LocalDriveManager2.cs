@@ -1392,5 +1392,59 @@ namespace App
 
         public List<MediaFileRecord> LoadPlayerMediaInfo()
             => LoadObjectFromFile<List<MediaFileRecord>>(AppPaths.DataFolder, AppPaths.PlayerMediaStoreFile, true);
+
+        public async Task<string> ClearCompanyLogoFolderAsync(Func<int, Task> listener, CancellationToken cancellationToken)
+        {
+            var logoFolder = Path.GetDirectoryName(Settings.CompanyImageFilePath);
+            if (Directory.Exists(logoFolder))
+                ClearAllFilesInFolderExcept(logoFolder, new List<string>(), p => listener(p).Wait(), cancellationToken);
+            await listener(100);
+            return ServiceLocator.SettingManager.GlobalSettings.AllowCompanyLogo ? Settings.CompanyImageFilePath : string.Empty;
+        }
+
+        // Removes the files of the packages folder that no app of the market needs.
+        public async Task ClearPackagesFolderAsync(Func<int, Task> listener)
+        {
+            if (EnsureFolderExists(AppPaths.PackagesFolder))
+                await Task.Run(() => ClearAllFilesInFolderExcept(AppPaths.PackagesFolder, ServiceLocator.ApkManager.GetAllNeededFilePathes(), p => listener(p).Wait(), CancellationToken.None));
+        }
+
+        public Task TryToFindUnpackedApksAsync(Func<int, Task> listener, CancellationToken cancellationToken)
+            => Task.Run(() => ServiceLocator.ApkManager.StartLookingForCorruptedApkFiles(p => listener(p).Wait(), cancellationToken));
+
+        // The APK files of the user's own packages folder; each file is named after its package.
+        public async Task<List<Apk>> GetApksFromLocalFolderAsync(string folder, bool searchSubfolders, bool skipCorrupted, CancellationToken cancellationToken, Action<int> listener)
+        {
+            await Task.Delay(1).ConfigureAwait(false);
+            var result = new List<Apk>();
+            if (!Directory.Exists(folder))
+                return result;
+
+            var files = Directory.GetFiles(folder, "*" + AppConfig.ApkExtension, searchSubfolders ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
+            for (var i = 0; i < files.Length && !cancellationToken.IsCancellationRequested; i++)
+            {
+                listener(i * 100 / files.Length);
+                var packageName = Path.GetFileNameWithoutExtension(files[i]);
+                var apkFile = new ApkFileInfo(string.Empty, files[i], string.Empty, Path.GetFileName(files[i]), 0, string.Empty, string.Empty, 0,
+                    new string[0], 0, packageName, packageName, new string[0], this, _mLoggingManager) { LocalPath = Path.GetDirectoryName(files[i]) };
+                apkFile.CheckForCorruption();
+                if (skipCorrupted && apkFile.IsCorrupted)
+                    continue;
+
+                result.Add(new Apk(packageName, files[i], packageName + ".png", string.Empty, packageName, new List<ApkFileInfo> { apkFile }, 0, this, _mLoggingManager));
+            }
+
+            return result;
+        }
+
+        // Removes the offer icons that no current offer shows.
+        public Task ClearOfferIconsFolderAsync(IEnumerable<string> keptIconPaths, Func<int, Task> listener, CancellationToken cancellationToken)
+        {
+            var offersIconsFolder = AppPaths.OfferIconsFolder;
+            if (!Directory.Exists(offersIconsFolder))
+                return Task.CompletedTask;
+
+            return Task.Run(() => ClearAllFilesInFolderExcept(offersIconsFolder, keptIconPaths.ToList(), p => listener(p).Wait(), cancellationToken));
+        }
     }
 }

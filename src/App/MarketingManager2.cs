@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using PackageAssistant.DI;
 using PackageAssistant.Api.Models;
 using PackageAssistant.DI.Interfaces;
 
@@ -33,6 +35,38 @@ namespace App{
                 currencies = offerPrefsApiModels.currencies.ToDictionary(currency => currency.Id, currency => currency.Name.ToLower());
             else
                 currencies.Clear();
+        }
+
+        private List<MarketingOfferViewModel2> receivedOffers = new List<MarketingOfferViewModel2>();
+
+        // The currencies and the accepted offers from the server, or those kept from the last time.
+        public async Task LetDictionariesAsync(){
+            var cloudStorageManager = ServiceLocator.CloudStorageManager;
+            var localDriveManager = ServiceLocator.LocalDriveManager;
+            try{
+                SetMarketingOfferPrefs(await cloudStorageManager.GetMarketingOfferPrefsAsync());
+                receivedOffers = await cloudStorageManager.GetMarketingOffersAsync();
+            }catch(Exception ex){
+                ServiceLocator.LoggingManager.WriteLocal(new ExceptionDetails(ex, null, nameof(LetDictionariesAsync)), true);
+                SetMarketingOfferPrefs(localDriveManager.LoadMarketingOfferPrefs());
+                receivedOffers = localDriveManager.LoadMarketingOffers();
+            }
+        }
+
+        public List<MarketingOfferViewModel2> GetExistingOffers(){
+            return offers.ToList();
+        }
+
+        public List<MarketingOfferViewModel2> GetFullAccessOffers(){
+            return receivedOffers.ToList();
+        }
+
+        public List<MarketingOfferViewModel2> GetPublicOffers(){
+            return receivedOffers.Where(received => offers.All(offer => offer.Uid != received.Uid)).ToList();
+        }
+
+        public void SetOffersAndRewardsFromList(List<MarketingOfferViewModel2> marketingOffers){
+            SetMarketingOffers(marketingOffers);
         }
 
         public string GetCurrencyById(long id){

@@ -39,6 +39,8 @@ namespace App{
 
         //    ↓↓↓↓↓ Свойства интерфейса ↓↓↓↓↓    //
 
+        public MediaFileRecord PlayingMedia => CurrentMedia;
+
         public MediaFileRecord CurrentMedia{
             get{ return currentMedia; }
             private set{
@@ -69,7 +71,7 @@ namespace App{
         //     ↓↓↓↓↓ Аналитика и запросы ↓↓↓↓↓     //
 
         public async Task RefreshMedia(){
-            var allowedMediaList = await cloudStorageManager.RequestPlayerMediaInfoAsync();
+            var allowedMediaList = await cloudStorageManager.GetAndDownloadPlayerMediaAsync();
             var prevMediaList = localDriveManager.LoadPlayerMediaInfo();
 
             if (allowedMediaList == null)
@@ -77,7 +79,7 @@ namespace App{
             
             var duplicateList = allowedMediaList.ToList();
 
-            prevMediaList.RemoveAll(media => !allowedMediaList.Contains(media));
+            prevMediaList.RemoveAll(media => allowedMediaList.Contains(media));
 
             prevMediaList.ForEach(media => File.Delete(media.Path));
 

@@ -164,7 +164,7 @@ namespace PackageAssistant.ViewModels
             
             if (!offlineMode)
             {
-                successfulAuthorization = await _cloudStorageManager.PrepareToUserAuthorizationAsync(silenceMode);
+                successfulAuthorization = await _cloudStorageManager.AuthorizeCommandAsync(false);
             }
             
             if (!successfulAuthorization)
@@ -175,8 +175,7 @@ namespace PackageAssistant.ViewModels
             
             GoToPage(ApplicationPage.Preparation);
             
-            if (await _uIManager.IsAppNeedToBeUpdatedAsync())
-                _uIManager.downloadApp();
+            DI.ServiceLocator.UpdateManager.StartCheckUpdateTimer();
             
             _cloudStorageManager.FindLastUploadedPackageFile(true);
             
@@ -191,8 +190,9 @@ namespace PackageAssistant.ViewModels
             }
 
             await _settingManager.UpdateGlobalSettingsAsync();
-            await _filtersManager.UpdateLocalApkFiltersAsync(_settingManager.GlobalSettings.AllowLocalPackages);
-            await _filtersManager.UpdateGlobalApkFiltersAsync();
+            if (_settingManager.GlobalSettings.AllowLocalPackages)
+                _filtersManager.LoadLocalFilters();
+            _filtersManager.SetNewGlobalFilters(await _cloudStorageManager.LoadFiltersAsync());
             await _marketingManager.LetDictionariesAsync();
 
             GoToPage(ApplicationPage.NoDevices);
@@ -202,7 +202,7 @@ namespace PackageAssistant.ViewModels
             
             await SetPossibleEarningPerMonthAsync();
 
-            await _localDriveManager.RemoveOldFilesFromLocalDrive();
+            _localDriveManager.ClearAllTempFolders();
 
             await ShowLoginWarningsAsync();
 
@@ -247,6 +247,7 @@ namespace PackageAssistant.ViewModels
 
             try
             {
+                SendCachedAnalyticsAndStats();
                 await RunPlayerMediaDiagnosticAsync();
                 await RunCompanyLogoDiagnostics();
                 await RunMarketingOffersDiagnosticAsync();
@@ -281,7 +282,7 @@ namespace PackageAssistant.ViewModels
             }, _diagnosticCancellationTokenSource.Token);
 
             if (!string.IsNullOrEmpty(companyIconPath))
-                _cloudStorageManager.UploadImage(companyIconPath, _diagnosticCancellationTokenSource.Token);
+                await _cloudStorageManager.LoadCompanyLogo(_diagnosticCancellationTokenSource.Token);
         }
 
         private async Task RunApkDiagnosticsAsync()
@@ -329,7 +330,7 @@ namespace PackageAssistant.ViewModels
             _loggingManager.WriteLogLocal("Waiting the end of ensure existing icons for apks");
             await task;
 
-            PackageAssistantBaseViewModel.RunOnUiThread(() => _apkManager.SetInstalledApkslist(actuallyApks));
+            PackageAssistantBaseViewModel.RunOnUiThread(() => _apkManager.SetNewMarket(actuallyApks));
 
             DiagnosticMessage = Localization.ApkDownload;
             var filesForDownloading = await _cloudStorageManager.EnsureFilesExistsForApkAsync(actuallyApks,
@@ -380,7 +381,7 @@ namespace PackageAssistant.ViewModels
             
             if (offersWithoutIcons.Count > 0)
             {
-                await _cloudStorageManager.EnsureIconsExistsFor(offersWithoutIcons, 
+                await _cloudStorageManager.LoadMarketingOfferIconsAsync(offersWithoutIcons, 
                     _diagnosticCancellationTokenSource.Token);
             }
         }
@@ -420,7 +421,7 @@ namespace PackageAssistant.ViewModels
                             accessibleEarning.Value * numberOfConnectedPhonesPerMonth);
                     });
             }
-            catch (CloudStorageException cloudStorageException)
+            catch (OfflineException cloudStorageException)
             {
                 _loggingManager.WriteLocal(new ExceptionDetails(cloudStorageException, null, 
                     nameof(SetPossibleEarningPerMonthAsync)), true);
@@ -720,6 +721,22 @@ namespace PackageAssistant.ViewModels
             if (string.IsNullOrEmpty(_settingManager.LocalSettings.CurrentUser.SalesPointId))
             {
                 await DialogPresenter.ShowSalesPointFailure();
+            }
+        }
+
+        private void CheckFilesWithUploadedPackage(List<Apk> downloadedApks)
+        {
+            downloadedApks.ForEach(apk => apk.CheckForCorruption(_diagnosticCancellationTokenSource.Token));
+            _apkManager.SaveApkFilesDownloadInfoLocal();
+        }
+
+        // Broken APK files are removed, so the next synchronization downloads them again.
+        private void DeleteUnverifiedApkFiles(List<Apk> apks)
+        {
+            foreach (var apkFile in apks.SelectMany(apk => apk.FileList).Where(apkFile => apkFile.IsCorrupted))
+            {
+                File.Delete(apkFile.MyDownloadPath);
+                apkFile.CheckForCorruption();
             }
         }
 

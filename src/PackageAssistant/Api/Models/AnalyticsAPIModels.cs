@@ -94,7 +94,7 @@ namespace PackageAssistant.Api.Models
             SpecialOffer = offer.specialOffer,
             Reward = offer.reward * employeeRewardPercent / 100,
             Currency = DI.ServiceLocator.MarketingManager.GetCurrencyById(offer.currencyId) ?? string.Empty,
-            IconPath = System.IO.Path.Combine(AppPaths.IconsFolder, "Offers", offer.id + System.IO.Path.GetExtension(offer.iconName))
+            IconPath = System.IO.Path.Combine(AppPaths.OfferIconsFolder, offer.id + System.IO.Path.GetExtension(offer.iconName))
         };
     }
 

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using PackageAssistant.DI.Interfaces;
 using PackageAssistant.ViewModels.Controls;
 using System;
+using System.Linq;
 
 namespace PackageAssistant.Api.Models
 {
@@ -21,6 +22,20 @@ namespace PackageAssistant.Api.Models
         [JsonProperty(PropertyName = "mobileAppAttributes")]
         public MobileAppAttribute[] attributes { get; set; }
         public ApkApiModel[] apks { get; set; }
+
+        // The app with the APK files the retailer checked; an app without any is left out (null).
+        public Apk ToPAApk(string retailMarketItemId, string[] checkedApkIds, ILocalDriveManager localDriveManager, ILoggingManager loggingManager = null)
+        {
+            var checkedApks = (apks ?? new ApkApiModel[0]).Where(apk => checkedApkIds == null || checkedApkIds.Contains(apk.id)).ToArray();
+            if (checkedApks.Length == 0)
+                return null;
+
+            var attributesInfo = new MobileAppAttributesInfo(attributes);
+            var apkFiles = checkedApks.Select((apk, index) => apk.ToPAApkFile(packageName, index, retailMarketItemId, appLabel, localDriveManager, loggingManager)).ToList();
+
+            return new Apk(appLabel, id, packageName + ".png", apkFiles.OrderByDescending(apkFile => apkFile.VersionCode).First().Version, packageName, apkFiles, operatorId,
+                localDriveManager, loggingManager, attributesInfo.APKRequiredForInstall, attributesInfo.APKRunAfterInstall, attributesInfo.APKOperator, attributesInfo.APKPriority);
+        }
 
         private class MobileAppAttributesInfo
         {

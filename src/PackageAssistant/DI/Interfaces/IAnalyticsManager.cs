@@ -16,5 +16,6 @@ namespace PackageAssistant.DI.Interfaces
         bool TrackPAServerError(string errorType, string errorStackTrace = null, string screenshotPath = null);
         Task<bool> TrackPAServerErrorAsync(string errorType, string screenshotPath = null, string errorStackTrace = null);
         Task TrySendCachedAnalyticsAsync();
+        void SetRequested(InstallApksViewModel installApksViewModel, Apk apk);
     }
 }

@@ -30,5 +30,6 @@ namespace PackageAssistant.DI.Interfaces
         bool TryToFill(InstalledPackage installedPackage);
         AppShortcut FindTinyApkInfoByPackageName(string packageName);
         List<string> GetAllNeededFilePathes();
+        System.Threading.Tasks.Task GetPackagesFromWinApkLoadToLocalDrive(bool silenceMode);
     }
 }

@@ -25,6 +25,8 @@ namespace PackageAssistant.DI.Interfaces
 
         // common filter part
         void UncheckAllFilters();
+        List<Apk> GetApksByGlobalFilters(List<Apk> apks, bool withApksOutsideFilters);
+        List<Apk> GetApksByLocalFilters(List<Apk> apks);
         BaseApkFilter GetCurrentFilter();
         void SetClickHendlersForAll(EventHandler<EventArgs> handleApkFilterClick);
         void ClearClickHendlersForAll(EventHandler<EventArgs> handleApkFilterClick);

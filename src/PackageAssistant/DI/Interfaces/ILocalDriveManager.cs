@@ -106,5 +106,15 @@ namespace PackageAssistant.DI.Interfaces
 
         List<MediaFileRecord> LoadPlayerMediaInfo();
 
+        Task<string> ClearCompanyLogoFolderAsync(Func<int, Task> listener, CancellationToken cancellationToken);
+
+        Task ClearPackagesFolderAsync(Func<int, Task> listener);
+
+        Task TryToFindUnpackedApksAsync(Func<int, Task> listener, CancellationToken cancellationToken);
+
+        Task<List<Apk>> GetApksFromLocalFolderAsync(string folder, bool searchSubfolders, bool skipCorrupted, CancellationToken cancellationToken, Action<int> listener);
+
+        Task ClearOfferIconsFolderAsync(IEnumerable<string> keptIconPaths, Func<int, Task> listener, CancellationToken cancellationToken);
+
     }
 }

@@ -13,5 +13,10 @@ namespace PackageAssistant.DI.Interfaces
         void SetMarketingOfferPrefs(OfferPrefsApiModel offerPrefsApiModel);
         string GetCurrencyById(long id);
         Dictionary<string, double> GetAccessibleRewards();
+        System.Threading.Tasks.Task LetDictionariesAsync();
+        List<MarketingOfferViewModel2> GetExistingOffers();
+        List<MarketingOfferViewModel2> GetPublicOffers();
+        List<MarketingOfferViewModel2> GetFullAccessOffers();
+        void SetOffersAndRewardsFromList(List<MarketingOfferViewModel2> marketingOffers);
     }
 }

@@ -156,6 +156,10 @@ namespace PackageAssistant.ViewModels.Controls
 
         public bool IconExist => _localDriveManager.CheckFileExists(FullIconFilePath);
 
+        public string FullIconFilePath => System.IO.Path.Combine(AppPaths.IconsFolder, IconFileName);
+
+        public List<ApkFileInfo> ApkFilesInfo => FileList;
+
         public long MaxFileSize => FileList.Select(apkFile => apkFile.FileSize).DefaultIfEmpty().Max();
 
         public bool WasRunned { get; set; }

@@ -103,6 +103,8 @@ namespace PackageAssistant.ViewModels.Controls
 
         public ObservableCollection<AppShortcut> InstalledApplications { get; set; }
 
+        public InstallationTimeCounterViewModel InstallationTimeCounterViewModel { get; } = new InstallationTimeCounterViewModel();
+
         [DependsOnProperty(nameof(AlreadyInstalledPersantage))]
         public string InstalledLableText
         {
@@ -135,6 +137,7 @@ namespace PackageAssistant.ViewModels.Controls
 
         public void StartInstall(Apk apk)
         {
+            InstallationTimeCounterViewModel.Start();
             if (!string.IsNullOrEmpty(CurrentApkForInstall.Label))
                 RunOnUiThread(() => InstalledApplications.Add(CurrentApkForInstall));
             CurrentApkForInstall = apk.GetTinyInfo();

@@ -497,7 +497,7 @@ namespace PackageAssistant.ViewModels.Pages
 				var progressResult = InstallationStatusResult.Successful;
 				try
 				{
-					_packageManager.InstallPackage(apk.FilePath, reinstall);
+					_packageManager.InstallPackage(ServiceLocator.ApkManager.GetSupportedApkFile(this, apk)?.FullFilePath, reinstall);
 				}
 				catch (OperationCanceledException)
 				{
@@ -520,7 +520,7 @@ namespace PackageAssistant.ViewModels.Pages
 						var errorInformation = new Dictionary<string, object>
 						{
 							{ GetType().Name, GetInfoForErrors() },
-							{ nameof(apk.FilePath), apk.FilePath }
+							{ "FilePath", ServiceLocator.ApkManager.GetSupportedApkFile(this, apk)?.FullFilePath }
 						};
 						var crashCatch = new ExceptionDetails(ex, errorInformation, nameof(InstallApkAsync));
 						PackageAssistant.DI.ServiceLocator.LoggingManager.WriteLocalForDevice(Serial, crashCatch, Name, inTask: true, maxSecondsWork: 15);
@@ -532,10 +532,10 @@ namespace PackageAssistant.ViewModels.Pages
 					_analyticsManager.SendAnalyticsItem(
 						device: this,
 						apk: apk,
-						apkHash: ServiceLocator.ApkManager.GetSupportedApkFile(this, apk),
-						installationDuration: DeviceMarketControlViewModel.InstallApksViewModel.InstallationTimeCounterViewModel.TimerTime.ToString("c"),
-						installationStatusResult: progressResult.ToString(),
-						installationType: NeedToRestoreBackup ? "Restore Backup" : "Install");
+						apkFile: ServiceLocator.ApkManager.GetSupportedApkFile(this, apk),
+						duration: DeviceMarketControlViewModel.InstallApksViewModel.InstallationTimeCounterViewModel.TimerTime.ToString("c"),
+						installStatus: progressResult.ToString(),
+						mEvent: NeedToRestoreBackup ? "Restore Backup" : "Install");
 				}
 
 				return new InstallationOutcome(progressResult);
@@ -1580,10 +1580,10 @@ namespace PackageAssistant.ViewModels.Pages
 				_analyticsManager.SendAnalyticsItem(
 						device: this,
 						apk: installedPackageResult.Apk,
-						apkHash: hashApkPath,
-						installationDuration: duration,
-						installationType: NeedToRestoreBackup ? "Restore Backup" : "Install",
-						installationStatusResult: installedPackageResult.InstallationResult.ToString());
+						apkFile: hashApkPath,
+						duration: duration,
+						mEvent: NeedToRestoreBackup ? "Restore Backup" : "Install",
+						installStatus: installedPackageResult.InstallationResult.ToString());
 			}
 		}
 
