@@ -26,12 +26,12 @@ public partial class PackageAssistantApp : Application
 
         Current.DispatcherUnhandledException += Current_DispatcherUnhandledException;
 
-        string localization = string.IsNullOrEmpty(AppSettings.Settings.Localization) ? "en-US" : AppSettings.Settings.Localization;
-        LoadLocalization(localization);
-
         DISetup disetup = new();
 
         ServiceLocator.Container = disetup.CreateContainer();
+
+        string localization = string.IsNullOrEmpty(AppSettings.Settings.Localization) ? "en-US" : AppSettings.Settings.Localization;
+        LoadLocalization(localization);
     }
 
     protected override async void OnStartup(StartupEventArgs e)
@@ -43,6 +43,7 @@ public partial class PackageAssistantApp : Application
             if(RestartState.ace())
             {
                 RestartState.acf();
+                AppDomain.CurrentDomain.ProcessExit -= CurrentDomain_ProcessExit;
                 Shutdown();
                 return;
             }
@@ -52,7 +53,7 @@ public partial class PackageAssistantApp : Application
                 await ServiceLocator.UIManager.ShowInformationBox(new()
                 {
                     Title = Plugin.Localization.CrossLocalization.Current.Dynamic.Error,
-                    Message = "CantStartAdbServer"
+                    Message = Plugin.Localization.CrossLocalization.Current.Dynamic.CantStartAdbServer
                 });
                 return;
             }
@@ -66,7 +67,7 @@ public partial class PackageAssistantApp : Application
             }
 
             bool userIsAuthenticated = ServiceLocator.CloudStorageManager.UserIsAuthenticated;
-            ServiceLocator.MainApplicationViewModel.GoToPage(userIsAuthenticated ? ApplicationPage.DevicesInformation : ApplicationPage.Devices);
+            ServiceLocator.MainApplicationViewModel.GoToPage(userIsAuthenticated ? ApplicationPage.NoDevices : ApplicationPage.Login);
 
             Current.MainWindow = new MainWindow();
             Current.MainWindow.Show();
@@ -82,7 +83,7 @@ public partial class PackageAssistantApp : Application
         catch(Exception ex)
         {
             ServiceLocator.UIManager.ShowMessageBox(ex.Message);
-            ServiceLocator.LoggingManager.WriteLocal(ex, true, 12);
+            ServiceLocator.LoggingManager.WriteLocal(new ExceptionDetails(ex, null, nameof(OnStartup)), true, 12);
         }
     }
 
@@ -140,7 +141,7 @@ public partial class PackageAssistantApp : Application
     private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
     {
         ExceptionDetails exception = new(e.ExceptionObject is Exception finalException ? finalException : new("Exception object was not provided"),
-            new()
+            new System.Collections.Generic.Dictionary<string, object>()
             {
                 { "IsTerminating", e.IsTerminating }
             }, "CurrentDomain_UnhandledException");

@@ -350,5 +350,13 @@ namespace App
 
             return awaitedTask.Task;
         }
+
+        public Task ShowMessageBox(string message)
+        {
+            Application.Current
+                .Dispatcher.Invoke(() => System.Windows.MessageBox.Show(message));
+
+            return Task.CompletedTask;
+        }
     }
 }

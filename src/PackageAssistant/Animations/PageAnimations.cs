@@ -48,5 +48,22 @@ namespace PackageAssistant.Animations
             page.Visibility = Visibility.Visible;
             await Task.Delay((int)(seconds * 1000));
         }
+
+        /// <summary>
+        /// Анимация, которая задвигает страницу вправо и затеняет ее.
+        /// </summary>
+        /// <param name="page">Страница, которую нужно анимировать.</param>
+        /// <param name="seconds">сколько времени длится анимация</param>
+        public async static Task SlideAndFadeOutToRightAsync(this Page page, float seconds)
+        {
+            Storyboard storyboard = new Storyboard();
+
+            StoryboardHelpers.AddSlideToRight(storyboard, seconds, page.WindowWidth, 0.9f, true);
+            StoryboardHelpers.AddFadeOut(storyboard, seconds);
+
+            storyboard.Begin(page);
+            page.Visibility = Visibility.Visible;
+            await Task.Delay((int)(seconds * 1000));
+        }
     }
 }

@@ -173,7 +173,7 @@ namespace PackageAssistant.ViewModels
                 return false;
             }
             
-            GoToPage(ApplicationPage.Preparation);
+            GoToPage(ApplicationPage.NoDevices);
             
             if (await _uIManager.IsAppNeedToBeUpdatedAsync())
                 _uIManager.downloadApp();

@@ -65,7 +65,7 @@ namespace PackageAssistant.ViewModels
             PackageAssistantApp.ChangeLocalization += ChangeLocalization;
         }
 
-        public PackageAssistantBaseViewModel(Window window)
+        public PackageAssistantBaseViewModel(Window window) : this()
         {
             Window = window;
         }

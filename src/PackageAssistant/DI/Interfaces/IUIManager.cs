@@ -40,5 +40,6 @@ namespace PackageAssistant.DI.Interfaces
         /// Takes no argument and is the only member carrying the Async suffix.
         /// </summary>
         Task ShowMinuteOfSilenceInfoBoxAsync();
+        Task ShowMessageBox(string message);
     }
 }

@@ -17,7 +17,7 @@ namespace PackageAssistant.ViewModels.Windows
         #endregion
 
         #region Properties - Public
-        public Control? Content { get; set; }
+        public Control? Content { get => GetValue<Control>(); set => SetValue(value); }
         #endregion
     }
 }

@@ -4,6 +4,7 @@ using MVVMBase.Commands;
 using PackageAssistant.DI;
 using PackageAssistant.DI.Interfaces;
 using PackageAssistant.UI.Base;
+using PackageAssistant.UI.Controls.Dialogs;
 using PackageAssistant.UI.Windows;
 using PackageAssistant.ViewModels.Base;
 using PackageAssistant.ViewModels.Controls;

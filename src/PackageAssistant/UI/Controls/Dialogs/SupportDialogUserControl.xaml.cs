@@ -64,7 +64,16 @@ namespace PackageAssistant.UI.Controls.Dialogs
         // Handling messages
         private async void webView_WebMessageReceived(object sender, CoreWebView2WebMessageReceivedEventArgs e)
         {
-            string msg = e.WebMessageAsJson;
+            // A posted string, e.g. "SEND_LOGS:<ticket id>"; other messages are not for us.
+            string msg;
+            try
+            {
+                msg = e.TryGetWebMessageAsString();
+            }
+            catch(ArgumentException)
+            {
+                return;
+            }
             var parts = msg.Split(':');
 
             if(parts.Length < 2)
