@@ -94,7 +94,7 @@ public class FiltersManager2 : IFiltersManager
     // The apps of the market that one of the bundles holds, and, when asked, those of no bundle too.
     public List<Apk> GetApksByGlobalFilters(List<Apk> apks, bool withApksOutsideFilters)
     {
-        return apks.Where(apk => withApksOutsideFilters || globalFilters.Any(filter => filter.Apks.Contains(apk))).ToList();
+        return apks.Where(apk => withApksOutsideFilters || globalFilters.Any(filter => filter.Apks.Any(filterApk => filterApk.ServerId == apk.ServerId))).ToList();
     }
 
     // The local packages that one of the user's own packages names.

@@ -25,7 +25,7 @@ namespace App{
         public void SetMarketingOffers(List<MarketingOfferViewModel2> marketingOffers){
             if(marketingOffers.Count != 0){
                 offers = marketingOffers;
-                OffersChangedEvent.Invoke(this, EventArgs.Empty);
+                OffersChangedEvent?.Invoke(this, EventArgs.Empty);
             }else 
                 offers.Clear();
         }

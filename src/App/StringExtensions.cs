@@ -24,6 +24,10 @@ namespace App
             return input;
         }
 
+        // The company's choice of replacing installed apps, by the enum's name.
+        internal static PackageAssistant.Data.Enums.ReplaceApk ConvertReplaceApkToReplaceType(this string value)
+            => Enum.TryParse(value, true, out PackageAssistant.Data.Enums.ReplaceApk replaceApk) ? replaceApk : PackageAssistant.Data.Enums.ReplaceApk.AsUserChose;
+
         // Расширение для конвертации строки в число
         internal static long ToLongOrZero(this string data)
         {

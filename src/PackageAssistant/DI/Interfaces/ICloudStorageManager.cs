@@ -29,6 +29,8 @@ namespace PackageAssistant.DI.Interfaces
         Task<List<GlobalApkFilter>> LoadFiltersAsync();
 
         void EnsureIconsExistsFor(List<Apk> apks, CancellationToken cancellationToken);
+        void FindLastUploadedPackageFile(bool withFilters);
+        Task<List<Apk>> EnsureFilesExistsForApkAsync(List<Apk> apks, CancellationToken cancellationToken, Func<int, Task> listener, Action<List<Apk>> callback);
         Task<UserAttribute[]> SaveUsersAttributesAsync(UserAttribute[] userAttributes);
         Task<SalesPointAttribute[]> SaveSalesPointAttributesAsync(SalesPointAttribute[] salesPointAttributes);
         Task SendAnalyticsItemAsync(AnalyticsItemApiModel analyticsItem);

@@ -16,6 +16,8 @@ namespace PackageAssistant.Data.Enums
         Applications,
         ViberWhatsApp,
         Completion,
-        None
+        None,
+        APK,
+        APK_AND_DATA
     }
 }

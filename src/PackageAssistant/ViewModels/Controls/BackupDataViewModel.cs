@@ -181,6 +181,11 @@ namespace PackageAssistant.ViewModels.Controls
             ControlVisible = true;
         }
 
+        public void HandleEndBackupEvent()
+        {
+            ProcessCompleated = true;
+        }
+
         private void SelectUnselectApplications(object execureParam)
         {
             if (InstalledApks == null) return;

@@ -198,6 +198,11 @@ namespace PackageAssistant.ViewModels.Controls
             ControlVisible = true;
         }
 
+        public void HandleEndRecoveryEvent()
+        {
+            ProcessCompleated = true;
+        }
+
         private async Task RebootDevice(object execureParam)
         {
             await _currentDevice.RebootAsync(CancellationToken.None);

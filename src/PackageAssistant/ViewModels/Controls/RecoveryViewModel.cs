@@ -223,21 +223,18 @@ namespace PackageAssistant.ViewModels.Controls
 				_recoveryScanCancellationTokenSource.Dispose();
 				_recoveryScanCancellationTokenSource = new CancellationTokenSource();
 
-				var progress = new Progress<string>(percent => BackupScanProgressPercent = long.Parse(percent));
-				var scanResult = await Task.Run(() => _recoveryManager.ScanBackupFile(BackupFilePath, progress, _recoveryScanCancellationTokenSource.Token));
+				var scanResult = await _recoveryManager.ScanBackupAsync(BackupFilePath, _recoveryScanCancellationTokenSource.Token, 0, this);
 
-				if (scanResult.IsSuccess)
+				if (scanResult.IsMessageEmpty)
 				{
 					DataButtons.Clear();
 					_backup = null;
 
-					var backupAppsInfo = scanResult.BackupView.BackupAppsInfo;
-					var mediaFiles = scanResult.BackupView.MediaFiles;
-					var callLogs = scanResult.BackupView.CallLogs;
-					var contacts = scanResult.BackupView.Contacts;
-					var messages = scanResult.BackupView.Messages;
+					var backupAppsInfo = scanResult.Data.BackupAppsInfo;
+					var mediaFiles = scanResult.Data.MediaFiles;
+					var dataTypes = scanResult.Data.DataTypes;
 
-					if (messages.Count > 0)
+					if (dataTypes.Contains(DeviceDataType.ViberWhatsApp))
 					{
 						AddDataButton(DeviceDataType.ViberWhatsApp);
 					}
@@ -257,17 +254,17 @@ namespace PackageAssistant.ViewModels.Controls
 						AddDataButton(DeviceDataType.Photo);
 					}
 
-					if (backupAppsInfo.Count > 0)
+					if (backupAppsInfo.AppCount > 0)
 					{
 						AddDataButton(DeviceDataType.Applications);
 					}
 
-					if (callLogs.Count > 0)
+					if (dataTypes.Contains(DeviceDataType.CallHistory))
 					{
 						AddDataButton(DeviceDataType.CallHistory);
 					}
 
-					if (contacts.Count > 0)
+					if (dataTypes.Contains(DeviceDataType.Contacts))
 					{
 						AddDataButton(DeviceDataType.Contacts);
 						AddDataButton(DeviceDataType.SMS);
@@ -278,7 +275,7 @@ namespace PackageAssistant.ViewModels.Controls
 						OnPropertyChanged(nameof(IsSelectUnselectAllDataButtonsVisible));
 					}
 
-					_backup = scanResult.BackupView;
+					_backup = scanResult.Data;
 				}
 			}
 			finally
@@ -571,6 +568,18 @@ namespace PackageAssistant.ViewModels.Controls
 			_recoveryScanCancellationTokenSource.Dispose();
 			_currentDevice.StatusWasChanged -= HandleDeviceStatusChangedEvent;
 			base.Dispose();
+		}
+
+		private void SelectAllDataButtons(object executeParam)
+		{
+			foreach (var dataButton in DataButtons)
+				dataButton.IsChecked = true;
+		}
+
+		private void UnselectAllDataButtons(object executeParam)
+		{
+			foreach (var dataButton in DataButtons)
+				dataButton.IsChecked = false;
 		}
 
 		private void AddDataButton(DeviceDataType dataType)

@@ -227,6 +227,11 @@ namespace PackageAssistant.ViewModels.Controls
             this.ControlVisible = true;
         }
 
+        public void HandleEndTransferEvent()
+        {
+            ProcessCompleated = true;
+        }
+
         public void StartProcess(long allCount)
         {
             if (!_phoneHandling)

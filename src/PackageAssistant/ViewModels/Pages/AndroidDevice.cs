@@ -1255,6 +1255,8 @@ namespace PackageAssistant.ViewModels.Pages
 		{
 			var thisPage = CurrentPage;
 			GoToPage(DevicePageType.Transfer);
+			if (executeParam is AndroidDevice otherDevice)
+				TransferProcessViewModel.SelectDeviceByAndroidId(otherDevice.AndroidId);
 
 			if (!_settingManager.GlobalSettings.AllowDataTransfer)
 			{
@@ -1524,6 +1526,81 @@ namespace PackageAssistant.ViewModels.Pages
 		public void StartTransferProcess(object sender, TransferRequestEventArgs transferDataArgs)
 		{
 			new Task(() => _analyticsManager.SendEventItem(AnalyticsEventTypeApiModel.TRANSFERDATA)).Start();
+			_ = TransferDataAsync(transferDataArgs, TransferProcessViewModel.TransferDataPopupViewModel);
+		}
+
+		// Moves the chosen data from the other phone to this one, item by item, as a backup does.
+		private async Task TransferDataAsync(TransferRequestEventArgs transferDataArgs, TransferDataPopupViewModel popupViewModel)
+		{
+			await Task.Delay(1).ConfigureAwait(false);
+			IDeviceManager deviceManager = ServiceLocator.DeviceManager;
+			AndroidDevice fromDevice = transferDataArgs.FromDevice;
+			var devices = new[] { new Tuple<AndroidDevice, IProcessReporter>(fromDevice, null), new Tuple<AndroidDevice, IProcessReporter>(this, null) };
+
+			popupViewModel.HandleStartTransferEvent();
+			CancellationToken cancellationToken = popupViewModel.GetCancellationToken();
+
+			try
+			{
+				var prepareResult = await deviceManager.PrepareTransferDataParallelAsync(popupViewModel, cancellationToken, devices);
+				if (!prepareResult.All(result => result))
+				{
+					await ShowErrorsAsyncDependsOn(Tuple.Create(fromDevice, prepareResult[0]), Tuple.Create(this, prepareResult[1]), cancellationToken);
+					return;
+				}
+
+				foreach (DeviceDataType dataType in transferDataArgs.Operations)
+				{
+					cancellationToken.ThrowIfCancellationRequested();
+					DataItemProgress progress = popupViewModel.GetTransferItemBy(dataType);
+
+					switch (dataType)
+					{
+						case DeviceDataType.Contacts:
+							var contacts = await deviceManager.GetContactsAsync(fromDevice, cancellationToken);
+							await deviceManager.SetContactsAsync(this, contacts.Data, cancellationToken, progress);
+							break;
+						case DeviceDataType.CallHistory:
+							var callHistory = await deviceManager.GetCallHistoryAsync(fromDevice, cancellationToken);
+							await deviceManager.SetCallHistoryAsync(this, callHistory.Data, cancellationToken, progress);
+							break;
+						case DeviceDataType.SMS:
+							var sms = await deviceManager.GetSMSAsync(fromDevice, cancellationToken);
+							await deviceManager.SetSMSAsync(this, sms.Data, cancellationToken, progress);
+							break;
+						case DeviceDataType.Photo:
+							deviceManager.TransferPhoto(fromDevice, this, transferDataArgs.FromToStorages, cancellationToken, progress);
+							break;
+						case DeviceDataType.Video:
+							deviceManager.TransferVideo(fromDevice, this, transferDataArgs.FromToStorages, cancellationToken, progress);
+							break;
+						case DeviceDataType.Audio:
+							deviceManager.TransferMusic(fromDevice, this, transferDataArgs.FromToStorages, cancellationToken, progress);
+							break;
+						case DeviceDataType.Applications:
+							var installedApps = await deviceManager.GetDeviceInstalledApplicationsAsync(fromDevice, cancellationToken);
+							if (installedApps == null)
+							{
+								progress?.CompleteProcess(false);
+								break;
+							}
+
+							popupViewModel.SetInstalledApksForUser(installedApps.ToArray());
+							popupViewModel.WaitForUserAnswer();
+							deviceManager.TransferApplications(fromDevice, this, installedApps.Where(installedApp => installedApp.IsChecked).ToList(), cancellationToken, progress);
+							break;
+					}
+				}
+			}
+			catch (OperationCanceledException)
+			{
+				ServiceLocator.LoggingManager.WriteLogLocalForDevice(Serial, "Cancel transfer data", Name);
+			}
+			finally
+			{
+				await deviceManager.CompleteTransferDataParallelAsync(devices);
+				popupViewModel.HandleEndTransferEvent();
+			}
 		}
 
 		public async Task RebootAsync(CancellationToken cancellationToken)

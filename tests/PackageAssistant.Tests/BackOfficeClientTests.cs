@@ -1,0 +1,199 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using App;
+using PackageAssistant.Api.Models;
+using PackageAssistant.DI;
+using PackageAssistant.DI.Interfaces;
+using Xunit;
+
+namespace PackageAssistant.Tests
+{
+    [Collection("back office")]
+    public class BackOfficeClientTests
+    {
+        private const string Email = "anna@retail.example";
+        private const string Password = "Shop-2024!";
+        private readonly BackOfficeFixture _server;
+
+        public BackOfficeClientTests(BackOfficeFixture server) => _server = server;
+
+        private static ICloudStorageManager Client => ServiceLocator.CloudStorageManager;
+
+        private static async Task SignInAsync()
+        {
+            Assert.True((await Client.LoginAsync(new LoginCredentialsApiModel { UsernameOrEmail = Email, Password = Password })).IsSuccessful);
+            Assert.True(await Client.AuthorizeCommandAsync(false));
+        }
+
+        [Fact]
+        public async Task SignInChecksThePasswordAndTheUsersState()
+        {
+            Assert.False((await Client.LoginAsync(new LoginCredentialsApiModel { UsernameOrEmail = Email, Password = "wrong" })).IsSuccessful);
+            Assert.False((await Client.LoginAsync(new LoginCredentialsApiModel { UsernameOrEmail = "boris@retail.example", Password = "Old-2023!" })).IsSuccessful);
+
+            var result = await Client.LoginAsync(new LoginCredentialsApiModel { UsernameOrEmail = Email, Password = Password });
+
+            Assert.True(result.IsSuccessful);
+            Assert.True(result.IsNeedToCahngePassword);
+            Assert.Equal(Email, Client.EmailFromUserCredentials);
+            Assert.True(await Client.GetIsNeedToChangePasswordAsync());
+        }
+
+        [Fact]
+        public async Task AuthorizationFillsCompanyUserAndSalesPointSettings()
+        {
+            await SignInAsync();
+            var settings = ServiceLocator.SettingManager;
+
+            Assert.True(Client.UserIsAuthorized);
+            Assert.Equal("101", settings.GlobalSettings.CompanyId);
+            Assert.Equal("1001", settings.LocalSettings.CurrentUser.ServerId);
+            Assert.Equal("9001", settings.LocalSettings.CurrentUser.SalesPointId);
+            Assert.Equal(Data.Enums.WiFiType.Wpa, settings.LocalSettings.WiFiSettings.nTYPE);
+        }
+
+        [Fact]
+        public async Task AnExpiredAccessTokenIsRefreshed()
+        {
+            var login = await HttpHelper.PostAsync<TokenResponse>(Endpoints.OAuthLogin, CancellationToken.None,
+                new LoginCredentialsApiModel { UsernameOrEmail = Email, Password = Password });
+            login.ServerResponse.Issued = DateTime.Now.AddMinutes(-21);
+            var credentials = await UserCredentialDataModel.GetInstanceAsync(login.ServerResponse);
+
+            var accessToken = await credentials.GetAccessTokenAsync();
+
+            Assert.False(string.IsNullOrEmpty(accessToken));
+            Assert.NotEqual(login.ServerResponse.AccessToken, accessToken);
+        }
+
+        [Fact]
+        public async Task PasswordRecoveryMailGoesToKnownUsersOnly()
+        {
+            Assert.True(await Client.RecoverPasswordAsync(Email));
+            Assert.False(await Client.RecoverPasswordAsync("nobody@retail.example"));
+            Assert.Contains(_server.State.Mails, mail => (string)mail["to"] == Email);
+        }
+
+        [Fact]
+        public async Task PasswordChangeTakesEffectOnTheNextSignIn()
+        {
+            await SignInAsync();
+            Assert.True((await Client.ChangePasswordAsync("Changed-2025!")).Item1);
+            Assert.False((await Client.LoginAsync(new LoginCredentialsApiModel { UsernameOrEmail = Email, Password = Password })).IsSuccessful);
+            Assert.True((await Client.LoginAsync(new LoginCredentialsApiModel { UsernameOrEmail = Email, Password = "Changed-2025!" })).IsSuccessful);
+            Assert.True((await Client.ChangePasswordAsync(Password)).Item1);
+        }
+
+        [Fact]
+        public async Task MarketArrivesWithItsApkFilesAndBundles()
+        {
+            await SignInAsync();
+            var token = ServiceLocator.LocalDriveManager.ReadTokenResponseAsync().Result.AccessToken;
+
+            var market = await HttpHelper.GetAsync<ApiEnumerableResponse<System.Collections.Generic.List<MobileAppInfo>>>(Endpoints.RetailMarketByCompany("101"), null, token);
+            var bundles = await HttpHelper.GetAsync<ApiEnumerableResponse<System.Collections.Generic.List<BundleApiModel>>>(Settings.CloudGetBundlesURL("101"), null, token);
+            var app = market.ServerResponse.Data.First();
+            var apkFile = app.mobileApp.apks.First().ToPAApkFile(app.mobileApp.packageName, 0, app.retailMarketItemId, app.mobileApp.appLabel, ServiceLocator.LocalDriveManager);
+
+            Assert.True(market.ServerResponse.Successful);
+            Assert.NotEmpty(bundles.ServerResponse.Data);
+            Assert.StartsWith(app.mobileApp.packageName + "_0_", apkFile.FileName);
+            Assert.NotEmpty(apkFile.Architectutres);
+        }
+
+        [Fact]
+        public async Task UpdateInstallerDownloadsWithTheAnnouncedChecksum()
+        {
+            var update = await Client.GetClientUpdateInfoAsync();
+
+            var installerPath = Client.DownloadClientInstaller(update);
+
+            Assert.True(File.Exists(installerPath));
+            Assert.Equal(update.Crc, FileChecksum.ComputeFileCrc32(installerPath));
+        }
+
+        [Fact]
+        public async Task CompanyLogoIsDownloaded()
+        {
+            await SignInAsync();
+            await Client.CheckOnlineAsync();
+
+            await Client.LoadCompanyLogo(CancellationToken.None);
+
+            Assert.True(new FileInfo(Settings.CompanyImageFilePath).Length > 0);
+        }
+
+        [Fact]
+        public async Task EventsAreCachedWhileOfflineAndSentLater()
+        {
+            await SignInAsync();
+            var analytics = ServiceLocator.AnalyticsManager;
+            ServiceLocator.LocalDriveManager.SaveEventsCache(new System.Collections.Generic.List<EventItemApiModel>());
+            var onlineCheck = AppSettings.Settings.OnlineCheckUrl;
+            AppSettings.Settings.OnlineCheckUrl = _server.Url + "/offline";
+
+            Assert.False(analytics.SendEventItem(AnalyticsEventTypeApiModel.BACKUPDATA, "offline"));
+            AppSettings.Settings.OnlineCheckUrl = onlineCheck;
+            Assert.Single(ServiceLocator.LocalDriveManager.LoadEventsCache());
+            await analytics.TrySendCachedAnalyticsAsync();
+
+            Assert.Empty(ServiceLocator.LocalDriveManager.LoadEventsCache());
+            Assert.Contains(_server.State.Events, e => (string)e["body"]["eventDescription"] == "offline");
+        }
+
+        [Fact]
+        public async Task ErrorsAndSupportLogsReachTheServer()
+        {
+            await SignInAsync();
+
+            Assert.True(ServiceLocator.AnalyticsManager.TrackPAServerError("TestError", "stack"));
+            Assert.True(await Client.SendLogsToTicketAsync("77"));
+
+            Assert.Contains(_server.State.Errors, e => (string)e["body"]["errorType"] == "TestError");
+            Assert.Contains(_server.State.Uploads, u => u.OwnerId == "77");
+        }
+
+        [Fact]
+        public async Task PlayerMediaDownloadsAndStatsAreSent()
+        {
+            await SignInAsync();
+
+            var media = await Client.GetAndDownloadPlayerMediaAsync();
+            var sent = await Client.SendPlayerStatsBatchAsync(new System.Collections.Generic.List<PlayerStatsApiModel> { new PlayerStatsApiModel(101, 9001, 1001, media[0].Id, "1.0.0", "now", 5, false) });
+
+            Assert.NotEmpty(media);
+            Assert.All(media, m => Assert.True(File.Exists(m.Path)));
+            Assert.True(sent);
+            Assert.Contains(_server.State.PlayerStats, s => (long)s["body"][0]["mediaId"] == media[0].Id);
+        }
+
+        [Fact]
+        public async Task OffersComeWithTheirCurrenciesAndRewards()
+        {
+            await SignInAsync();
+            var marketing = ServiceLocator.MarketingManager;
+
+            await marketing.LetDictionariesAsync();
+            marketing.SetOffersAndRewardsFromList(marketing.GetFullAccessOffers());
+
+            Assert.NotEmpty(marketing.GetMarketingOffers());
+            Assert.All(marketing.GetMarketingOffers(), offer => Assert.False(string.IsNullOrEmpty(offer.Currency)));
+            Assert.NotEmpty(marketing.GetAccessibleRewards());
+        }
+
+        [Fact]
+        public async Task ConnectedPhonesAreCountedForTheSalesPoint()
+        {
+            await SignInAsync();
+            var before = await Client.GetNumberOfConnectedPhonesPerCurrentMonthAsync();
+
+            foreach (var serial in new[] { "phone-a", "phone-b", "phone-a" })
+                await Client.SendAnalyticsItemAsync(new AnalyticsItemApiModel { companyId = 101, salesPointId = 9001, phoneSerial = serial, androidId = serial });
+
+            Assert.Equal(before + 2, await Client.GetNumberOfConnectedPhonesPerCurrentMonthAsync());
+        }
+    }
+}

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using App;
+using PackageAssistant.Api.Models;
+using PackageAssistant.Data.Enums;
+using PackageAssistant.DI;
+using Xunit;
+
+namespace PackageAssistant.Tests
+{
+    [Collection("back office")]
+    public class StorageTests
+    {
+        private static AttributeInfoApiModel Label(string label) => new AttributeInfoApiModel { label = label };
+
+        [Fact]
+        public void LocalAndGlobalSettingsSaveAndLoadBack()
+        {
+            var drive = ServiceLocator.LocalDriveManager;
+            var local = new LocalSettingsData { CurrentLanguage = "Русский", CustomPackagesPath = "/packages", IsNeedConnectDeviceToInternet = true };
+            local.WiFiSettings.nSSID = "shop";
+            local.SalesPointAttributes["nameOfNetworkWifi"] = new SalesPointAttribute { value = "shop" };
+            var global = new GlobalSettings2 { CompanyId = "101", AllowLoans = true, ReplaceAPK = ReplaceApk.Replase };
+            global.GoogleCloudCredential.ClientSecrets.ClientId = "client";
+
+            Assert.True(drive.SaveLocalSettings(local));
+            Assert.True(drive.SaveGlobalSettings(global));
+            var loadedLocal = drive.LoadLocalSettings();
+            var loadedGlobal = drive.LoadGlobalSettings();
+
+            Assert.Equal("Русский", loadedLocal.CurrentLanguage);
+            Assert.Equal("/packages", loadedLocal.LocalPackagesFolder);
+            Assert.Equal("shop", loadedLocal.WiFiSettings.nSSID);
+            Assert.Equal("shop", loadedLocal.SalesPointAttributes["nameOfNetworkWifi"].value);
+            Assert.Equal(ReplaceApk.Replase, loadedGlobal.ReplaceAPK);
+            Assert.Equal("client", loadedGlobal.GoogleCloudCredential.ClientSecrets.ClientId);
+            Assert.False(loadedGlobal.GoogleCloudCredential.IsExists());
+        }
+
+        [Fact]
+        public async Task SignInTokenSavesAndReadsBack()
+        {
+            var drive = ServiceLocator.LocalDriveManager;
+            Assert.True(drive.SaveTokenResponse(new TokenResponse { AccessToken = "a", RefreshToken = "r", UserEmail = "u@e" }));
+
+            var token = await drive.ReadTokenResponseAsync();
+
+            Assert.Equal("r", token.RefreshToken);
+            Assert.Equal("u@e", token.UserEmail);
+        }
+
+        [Fact]
+        public void CachesKeepWhatIsAddedAndUpdateInfoKeepsTheNewest()
+        {
+            var drive = ServiceLocator.LocalDriveManager;
+            drive.SaveEventsCache(new List<EventItemApiModel>());
+            drive.AddToEventsCache(new EventItemApiModel { dateTime = "1", eventType = AnalyticsEventTypeApiModel.BACKUPDATA });
+            drive.AddToEventsCache(new EventItemApiModel { dateTime = "2", eventType = AnalyticsEventTypeApiModel.RESTOREDATA });
+            drive.SaveClientUpdateInfo(new ClientUpdateApiModel { Version = "1.0.1" });
+            drive.SaveClientUpdateInfo(new ClientUpdateApiModel { Version = "1.0.2" });
+
+            Assert.Equal(new[] { AnalyticsEventTypeApiModel.BACKUPDATA, AnalyticsEventTypeApiModel.RESTOREDATA }, drive.LoadEventsCache().Select(e => e.eventType));
+            Assert.Equal("1.0.2", drive.LoadClientUpdateInfo().Version);
+        }
+
+        [Fact]
+        public void DownloadInfoKeepsOneRecordPerFile()
+        {
+            var drive = ServiceLocator.LocalDriveManager;
+            drive.SaveApkFilesDownloadInfo(new List<IdentifiedFileFingerprint>());
+            drive.SaveApkFileDownloadInfo(new IdentifiedFileFingerprint { Id = "a", Size = 1 });
+            drive.SaveApkFileDownloadInfo(new IdentifiedFileFingerprint { Id = "b", Size = 3 });
+            drive.SaveApkFileDownloadInfo(new IdentifiedFileFingerprint { Id = "a", Size = 2 });
+
+            var info = drive.LoadApkFilesDownloadInfo();
+
+            Assert.Equal(2, info.Count);
+            Assert.Equal(2, info.Single(i => i.Id == "a").Size);
+        }
+
+        [Fact]
+        public void ClearFolderReportsThatTheFolderIsGone()
+        {
+            var folder = Path.Combine(TestEnvironment.DataHome, "clear-me");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "f"), "x");
+
+            Assert.True(ServiceLocator.LocalDriveManager.ClearFolder(folder));
+            Assert.False(Directory.Exists(folder));
+        }
+
+        [Fact]
+        public void LogsAreWrittenAndOutdatedOnesRemoved()
+        {
+            Directory.CreateDirectory(AppPaths.LogsFolder);
+            var oldLog = Path.Combine(AppPaths.LogsFolder, "PackageAssistant_01.01.2020.log");
+            File.WriteAllText(oldLog, "old");
+            File.SetLastWriteTime(oldLog, DateTime.Now.AddDays(-30));
+
+            var loggingManager = new LoggingManager2();
+            loggingManager.WriteLogLocal("written by the test");
+
+            Assert.False(File.Exists(oldLog));
+            Assert.Contains(loggingManager.GetAllLogsFilesPath(), f => File.ReadAllText(f).Contains("written by the test"));
+        }
+
+        [Fact]
+        public async Task SettingsComeFromTheCompanyAndSalesPointAttributes()
+        {
+            var settings = new SettingsManager(ServiceLocator.LoggingManager, ServiceLocator.LocalDriveManager);
+            settings.ConfigureGlobalSettings(new CompanyApiModel
+            {
+                id = "7",
+                attributes = new[]
+                {
+                    new CompanyAttribute { value = "true", attributeInfo = Label(AppConfig.SettingKeys.CompanyAttributeKeys.loans) },
+                    new CompanyAttribute { value = "NotReplase", attributeInfo = Label(AppConfig.SettingKeys.CompanyAttributeKeys.replaceAPK) },
+                    new CompanyAttribute { value = "12", attributeInfo = Label(AppConfig.SettingKeys.CompanyAttributeKeys.minimalMemoryLabel) },
+                }
+            });
+            await settings.ConfigureFromSalesPointInfoAsync(new SalesPointApiModel
+            {
+                id = "9",
+                attributes = new[]
+                {
+                    new SalesPointAttribute { value = "Wpa", attributeInfo = Label(AppConfig.SettingKeys.SalesPointAttributeKeys.typeOfNetworkWifi) },
+                    new SalesPointAttribute { value = "shop", attributeInfo = Label(AppConfig.SettingKeys.SalesPointAttributeKeys.nameOfNetworkWifi) },
+                }
+            });
+
+            Assert.Equal("7", settings.GlobalSettings.CompanyId);
+            Assert.True(settings.GlobalSettings.AllowLoans);
+            Assert.Equal(ReplaceApk.NotReplase, settings.GlobalSettings.ReplaceAPK);
+            Assert.Equal(12, settings.GlobalSettings.MinimalMemory);
+            Assert.Equal(WiFiType.Wpa, settings.LocalSettings.WiFiSettings.nTYPE);
+            Assert.Empty(settings.GetAllSalesPointAttributesForSave());
+
+            Assert.True(settings.SetNewWifiSettings(new WiFiCredentials { nTYPE = WiFiType.Wpa, nSSID = "other", nPASS = "secret" }));
+            Assert.False(settings.SetNewWifiSettings(new WiFiCredentials { nTYPE = WiFiType.Wpa, nSSID = "other", nPASS = "secret" }));
+            Assert.Equal(new[] { "Wpa", "other" }, settings.GetAllSalesPointAttributesForSave().Select(a => a.value));
+        }
+
+        [Fact]
+        public void LocalizationFileHoldsEveryTextInBothLanguages()
+        {
+            var lines = File.ReadAllLines(AppPaths.LocalizationCsvPath);
+
+            Assert.Equal("default:en-US;en-US;ru-RU", lines[0]);
+            Assert.All(lines.Skip(1), line => Assert.True(line.Split(';').Length == 3 && line.Split(';').All(cell => cell.Length > 0), line));
+        }
+    }
+}
