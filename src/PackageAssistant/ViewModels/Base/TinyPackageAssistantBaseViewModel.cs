@@ -6,6 +6,7 @@
  */
 using System;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using Newtonsoft.Json;
@@ -40,7 +41,7 @@ namespace PackageAssistant.ViewModels.Base
 		}
 
 		[JsonIgnore]
-		public Object Localization => _wrapLocalization;
+		public dynamic Localization => _wrapLocalization;
 
 		public event PropertyChangedEventHandler PropertyChanged;
 
@@ -50,7 +51,7 @@ namespace PackageAssistant.ViewModels.Base
 			Application.Current.Dispatcher.Invoke(action);
 		}
 
-		protected void OnPropertyChanged(string propertyName)
+		protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
 		{
 			RunOnUiThread(() => Volatile.Read(ref PropertyChanged)?.Invoke(this, new PropertyChangedEventArgs(propertyName)));
 		}

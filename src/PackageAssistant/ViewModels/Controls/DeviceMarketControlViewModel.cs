@@ -64,6 +64,22 @@ namespace PackageAssistant.ViewModels.Controls
             SearchInstalledApks(executeParam);
         }
 
+        private void SelectAllInstalledApks(object executeParam)
+        {
+            foreach (var installedPackage in InstalledApks)
+            {
+                installedPackage.IsChecked = true;
+            }
+        }
+
+        private void UnselectAllInstalledApks(object executeParam)
+        {
+            foreach (var installedPackage in InstalledApks)
+            {
+                installedPackage.IsChecked = false;
+            }
+        }
+
         public DeviceMarketControlViewModel(AndroidDevice a) : base(true)
         {
             _installedGridIsOpened = false;

@@ -50,6 +50,21 @@ namespace PackageAssistant.ViewModels.Controls
             OnPropertyChanged("Apks", "CurrentFilterInfoString");
         }
 
+        private void SelectAllMarket(object executeParam)
+        {
+            foreach (Apk apk in Apks)
+            {
+                apk.IsChecked = true;
+            }
+        }
+        private void UnselectAllMarket(object executeParam)
+        {
+            foreach (Apk apk in Apks)
+            {
+                apk.IsChecked = false;
+            }
+        }
+
         private void SearchMarket(object executeParam)
         {
             OnPropertyChanged("Apks", "CurrentFilterInfoString");

@@ -89,7 +89,7 @@ namespace PackageAssistant.ViewModels.Pages
                 else
                 {
                     // check the change password request
-                    if ((await _cloudStorageManager.ChangePasswordAsync(PasswordUtilities.UTF8Conversion(changePasswordBundle.FirstSecurePassword)))
+                    if ((await _cloudStorageManager.ChangePasswordAsync(PasswordUtilities.ToUnsecureString(changePasswordBundle.FirstSecurePassword)))
                         .Item1)
                     {
                         // go to the start page and log in again after a successful password change

@@ -69,7 +69,7 @@ namespace PackageAssistant.ViewModels.Pages
             {
                 var login = await _cloudStorageManager.LoginAsync(new LoginCredentialsApiModel()
                 {
-                    Password = PasswordUtilities.ToInsecureString((executeParam as IPasswordInput).SecurePassword),
+                    Password = PasswordUtilities.ToUnsecureString((executeParam as IPasswordInput).SecurePassword),
                     UsernameOrEmail = Email
                 });
                 if (!_cloudStorageManager.UserIsAuthenticated)

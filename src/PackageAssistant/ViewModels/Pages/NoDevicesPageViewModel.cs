@@ -17,10 +17,10 @@ namespace PackageAssistant.ViewModels.Pages
         public PackageAdditionControlViewModel PackageAdditionControlViewModel { get; }
         public DeviceMarketingOffersViewModel DeviceMarketingOffersViewModel { get; }
 
-        private void EnableUSBDebugHelp(object executeParam) => Process.Start(VideoLinks.GetIntroVideoUrl());
+        private void EnableUSBDebugHelp(object executeParam) => Process.Start(new ProcessStartInfo(VideoLinks.GetIntroVideoUrl()) { UseShellExecute = true });
             
         
-        private void EnableMTPHelp(object executeParam) => Process.Start(VideoLinks.GetSetupVideoUrl());
+        private void EnableMTPHelp(object executeParam) => Process.Start(new ProcessStartInfo(VideoLinks.GetSetupVideoUrl()) { UseShellExecute = true });
             
 
         private async Task AllowUSBDebugingHelp(object executeParam) 

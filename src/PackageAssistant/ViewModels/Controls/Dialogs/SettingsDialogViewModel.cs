@@ -98,6 +98,21 @@ namespace PackageAssistant.ViewModels.Controls.Dialogs
             CloseCommand.Execute(executeParam);
         }
 
+        public void SaveSettings(object executeParam)
+        {
+            _settingManager.ConfigureNewLanguage(Language);
+            _settingManager.SetIsNeedConnectDeviceToInternet(IsNeedConnectDeviceToInternet);
+            _settingManager.ConfigureCustomPackagePath(CustomPackagesPath);
+            _settingManager.SetNewWifiSettings(new WiFiCredentials
+            {
+                nTYPE = SelectedWifiType,
+                nSSID = WifiSSID,
+                nPASS = PasswordUtilities.ToUnsecureString((CurrentControl as IPasswordInput)?.SecurePassword)
+            });
+            _settingManager.SaveSettingsLocal();
+            CloseDialogWindow();
+        }
+
         private void CloseDialogWindow()
         {
             Window?.Close();

@@ -43,7 +43,7 @@ namespace PackageAssistant.ViewModels.Controls.Information
 
         public void HyperLinkTapHendler(object executeParam)
         {
-            Process.Start(HyperLinkUrl);
+            Process.Start(new ProcessStartInfo(HyperLinkUrl) { UseShellExecute = true });
         }
     }
 }
