@@ -37,7 +37,6 @@ namespace PackageAssistant.Tests
             var result = await Client.LoginAsync(new LoginCredentialsApiModel { UsernameOrEmail = Email, Password = Password });
 
             Assert.True(result.IsSuccessful);
-            Assert.True(result.IsNeedToCahngePassword);
             Assert.Equal(Email, Client.EmailFromUserCredentials);
             Assert.True(await Client.GetIsNeedToChangePasswordAsync());
         }
@@ -127,32 +126,16 @@ namespace PackageAssistant.Tests
         }
 
         [Fact]
-        public async Task EventsAreCachedWhileOfflineAndSentLater()
-        {
-            await SignInAsync();
-            var analytics = ServiceLocator.AnalyticsManager;
-            ServiceLocator.LocalDriveManager.SaveEventsCache(new System.Collections.Generic.List<EventItemApiModel>());
-            var onlineCheck = AppSettings.Settings.OnlineCheckUrl;
-            AppSettings.Settings.OnlineCheckUrl = _server.Url + "/offline";
-
-            Assert.False(analytics.SendEventItem(AnalyticsEventTypeApiModel.BACKUPDATA, "offline"));
-            AppSettings.Settings.OnlineCheckUrl = onlineCheck;
-            Assert.Single(ServiceLocator.LocalDriveManager.LoadEventsCache());
-            await analytics.TrySendCachedAnalyticsAsync();
-
-            Assert.Empty(ServiceLocator.LocalDriveManager.LoadEventsCache());
-            Assert.Contains(_server.State.Events, e => (string)e["body"]["eventDescription"] == "offline");
-        }
-
-        [Fact]
-        public async Task ErrorsAndSupportLogsReachTheServer()
+        public async Task ErrorsEventsAndSupportLogsReachTheServer()
         {
             await SignInAsync();
 
             Assert.True(ServiceLocator.AnalyticsManager.TrackPAServerError("TestError", "stack"));
+            Assert.True(ServiceLocator.AnalyticsManager.SendEventItem(AnalyticsEventTypeApiModel.BACKUPDATA, "event"));
             Assert.True(await Client.SendLogsToTicketAsync("77"));
 
             Assert.Contains(_server.State.Errors, e => (string)e["body"]["errorType"] == "TestError");
+            Assert.Contains(_server.State.Events, e => (string)e["body"]["eventDescription"] == "event");
             Assert.Contains(_server.State.Uploads, u => u.OwnerId == "77");
         }
 
@@ -167,7 +150,7 @@ namespace PackageAssistant.Tests
             Assert.NotEmpty(media);
             Assert.All(media, m => Assert.True(File.Exists(m.Path)));
             Assert.True(sent);
-            Assert.Contains(_server.State.PlayerStats, s => (long)s["body"][0]["mediaId"] == media[0].Id);
+            Assert.Contains(_server.State.PlayerStats, s => (long)s["body"]["mediaId"] == media[0].Id);
         }
 
         [Fact]

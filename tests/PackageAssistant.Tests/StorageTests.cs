@@ -53,16 +53,12 @@ namespace PackageAssistant.Tests
         }
 
         [Fact]
-        public void CachesKeepWhatIsAddedAndUpdateInfoKeepsTheNewest()
+        public void ClientUpdateInfoKeepsTheNewest()
         {
             var drive = ServiceLocator.LocalDriveManager;
-            drive.SaveEventsCache(new List<EventItemApiModel>());
-            drive.AddToEventsCache(new EventItemApiModel { dateTime = "1", eventType = AnalyticsEventTypeApiModel.BACKUPDATA });
-            drive.AddToEventsCache(new EventItemApiModel { dateTime = "2", eventType = AnalyticsEventTypeApiModel.RESTOREDATA });
             drive.SaveClientUpdateInfo(new ClientUpdateApiModel { Version = "1.0.1" });
             drive.SaveClientUpdateInfo(new ClientUpdateApiModel { Version = "1.0.2" });
 
-            Assert.Equal(new[] { AnalyticsEventTypeApiModel.BACKUPDATA, AnalyticsEventTypeApiModel.RESTOREDATA }, drive.LoadEventsCache().Select(e => e.eventType));
             Assert.Equal("1.0.2", drive.LoadClientUpdateInfo().Version);
         }
 

@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using App;
+using Autofac;
+using PackageAssistant.DI.Interfaces;
 using PackageAssistant.DI;
 using Server;
 using Xunit;
@@ -20,8 +22,24 @@ namespace PackageAssistant.Tests
         [ModuleInitializer]
         internal static void Initialize()
         {
+            Directory.CreateDirectory(DataHome);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-            ServiceLocator.Container = new DISetup().CreateContainer();
+            ServiceLocator.Container = new NonWindowsSetup().CreateContainer();
+        }
+
+        // The program's registrations of the services that load no WPF type.
+        private sealed class NonWindowsSetup : DISetup
+        {
+            protected override void RegisterDependencies(ContainerBuilder builder)
+            {
+                builder.RegisterType<LoggingManager2>().As<ILoggingManager>().SingleInstance();
+                builder.RegisterType<LocalDriveManager2>().As<ILocalDriveManager>().SingleInstance();
+                builder.RegisterType<SettingsManager>().As<ISettingManager>().SingleInstance();
+                builder.RegisterType<CloudStorageManager2>().As<ICloudStorageManager>().SingleInstance();
+                builder.RegisterType<AnalyticsReporter>().As<IAnalyticsManager>().SingleInstance();
+                builder.RegisterType<MarketingManager2>().As<IMarketingManager>().SingleInstance();
+                builder.RegisterType<RecoveryManager2>().As<IRecoveryManager>().SingleInstance();
+            }
         }
     }
 
