@@ -50,6 +50,7 @@ namespace PackageAssistant.DI.Interfaces
         Task<OperationResult2<ParsedDeviceFile[]>> GetVideoFilesAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
         Task<OperationResult2<ParsedDeviceFile[]>> GetAudioFilesAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
         Task<List<InstalledApkPAHelperModel>> GetDeviceInstalledApplicationsAsync(AndroidDevice device, CancellationToken cancellationToken);
+        Task<List<Apk>> GetAvailableApksFromConnectedDevicesAsync();
         bool TransferApplications(AndroidDevice fromDevice, AndroidDevice toDevice, List<InstalledApkPAHelperModel> fromDeviceApplications, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
         bool TransferPhoto(AndroidDevice fromDevice, AndroidDevice toDevice, Tuple<Data.Enums.StorageType, Data.Enums.StorageType>[] fromToStorages, CancellationToken cancellationToken, DataItemProgress infoReceiver = null);
         bool TransferVideo(AndroidDevice fromDevice, AndroidDevice toDevice, Tuple<Data.Enums.StorageType, Data.Enums.StorageType>[] fromToStorages, CancellationToken cancellationToken, DataItemProgress infoReceiver = null);

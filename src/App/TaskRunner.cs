@@ -1,0 +1,8 @@
+using PackageAssistant.DI.Interfaces;
+
+namespace App
+{
+    public class TaskRunner : ITaskManager
+    {
+    }
+}
