@@ -90,7 +90,7 @@ namespace PackageAssistant.Tests
         public async Task MarketArrivesWithItsApkFilesAndBundles()
         {
             await SignInAsync();
-            var token = ServiceLocator.LocalDriveManager.ReadTokenResponseAsync().Result.AccessToken;
+            var token = (await ServiceLocator.LocalDriveManager.ReadTokenResponseAsync()).AccessToken;
 
             var market = await HttpHelper.GetAsync<ApiEnumerableResponse<System.Collections.Generic.List<MobileAppInfo>>>(Endpoints.RetailMarketByCompany("101"), null, token);
             var bundles = await HttpHelper.GetAsync<ApiEnumerableResponse<System.Collections.Generic.List<BundleApiModel>>>(Settings.CloudGetBundlesURL("101"), null, token);
