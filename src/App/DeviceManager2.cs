@@ -46,18 +46,18 @@ namespace App
         private readonly ILoggingManager _loggingManager;
         private readonly ISettingManager _settingManager;
         private readonly ILocalDriveManager _localDriveManager;
-        private readonly ICloudStorageManager _cloudStorageManager;
+        private readonly IApkManager _apkManager;
         private readonly IAnalyticsManager _analyticsManager;
         private readonly Dictionary<string, AndroidDevice> _androidDevices = new Dictionary<string, AndroidDevice>();
         private readonly Dictionary<string, int> _helperUsers = new Dictionary<string, int>();
         private DeviceMonitor _deviceMonitor;
 
-        public DeviceManager2(ILoggingManager loggingManager, ISettingManager settingManager, ILocalDriveManager localDriveManager, ICloudStorageManager cloudStorageManager, IAnalyticsManager analyticsManager)
+        public DeviceManager2(ILoggingManager loggingManager, ISettingManager settingManager, ILocalDriveManager localDriveManager, IApkManager apkManager, IAnalyticsManager analyticsManager)
         {
             _loggingManager = loggingManager;
             _settingManager = settingManager;
             _localDriveManager = localDriveManager;
-            _cloudStorageManager = cloudStorageManager;
+            _apkManager = apkManager;
             _analyticsManager = analyticsManager;
         }
 
@@ -379,18 +379,10 @@ namespace App
 
         #region Apps
 
-        public async Task<List<Apk>> GetAvailableApksFromConnectedDevicesAsync()
+        // The market's apps, the same objects the filters and the market page hold.
+        public Task<List<Apk>> GetAvailableApksFromConnectedDevicesAsync()
         {
-            try
-            {
-                return await _cloudStorageManager.GetMarketInfoAsync();
-            }
-            catch (Exception ex)
-            {
-                // offline: the catalogue as it was saved the last time
-                _loggingManager.WriteLocal(new ExceptionDetails(ex, null, nameof(GetAvailableApksFromConnectedDevicesAsync)));
-                return _localDriveManager.LoadApksInfo();
-            }
+            return Task.FromResult(_apkManager.GetAllApks().ToList());
         }
 
         public async Task RunInstalledApksAsync(AndroidDevice device, List<Apk> apks)

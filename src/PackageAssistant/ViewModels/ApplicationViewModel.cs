@@ -155,6 +155,9 @@ namespace PackageAssistant.ViewModels
         {
             CurrentPageViewModel = viewModel;
             var _ = CurrentPage;
+            // The page host takes the new view model when the same page is announced again.
+            if (CurrentPage == page)
+                OnPropertyChanged(nameof(CurrentPage));
             CurrentPage = page;
         }
 

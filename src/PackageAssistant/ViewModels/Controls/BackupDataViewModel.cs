@@ -135,6 +135,7 @@ namespace PackageAssistant.ViewModels.Controls
         public void SetInstalledApksForUser(InstalledApkPAHelperModel[] installedApks)
         {
             _installedApks = installedApks;
+            OnPropertyChanged(nameof(InstalledApks), nameof(InstalledApksVisible), nameof(ProcessIsVisible), nameof(InstalledApksDescriptionString));
             // Consumes the signal left by the constructor or by the previous WaitForUserAnswer, so
             // it normally returns at once.
             _autoResetEvent.WaitOne();
@@ -153,6 +154,7 @@ namespace PackageAssistant.ViewModels.Controls
             // Clearing the list makes InstalledApksVisible false before the waiting worker is
             // released.
             _installedApks = null;
+            OnPropertyChanged(nameof(InstalledApks), nameof(InstalledApksVisible), nameof(ProcessIsVisible));
             _autoResetEvent.Set();
         }
 
