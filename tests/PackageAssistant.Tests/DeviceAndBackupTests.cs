@@ -29,6 +29,31 @@ namespace PackageAssistant.Tests
         }
 
         [Fact]
+        public void ApkFileNeedsDownloadingWhileMissingOrBroken()
+        {
+            var apkFile = new ApkFileInfo("1", "6001", "7001", "test_" + Guid.NewGuid().ToString("N") + ".apk", 0, string.Empty, "1.0", 1,
+                new[] { "arm64-v8a" }, 21, "com.example.test", "Test", new string[0], ServiceLocator.LocalDriveManager);
+            var corruptedChanges = 0;
+            apkFile.ApkFileCorruptedChanged += (s, e) => corruptedChanges++;
+            Assert.True(apkFile.IsDownloaded);
+
+            Directory.CreateDirectory(apkFile.LocalPath);
+            using (var zip = new ZipOutputStream(File.Create(apkFile.MyDownloadPath)))
+            {
+                zip.PutNextEntry(new ZipEntry("AndroidManifest.xml"));
+                zip.Write(new byte[] { 1 }, 0, 1);
+            }
+            apkFile.CheckForCorruption();
+            Assert.False(apkFile.IsDownloaded);
+
+            apkFile.ServerSize = apkFile.FileSize + 1;
+            apkFile.CheckForCorruption();
+            Assert.True(apkFile.IsCorrupted);
+            Assert.True(apkFile.IsDownloaded);
+            Assert.Equal(1, corruptedChanges);
+        }
+
+        [Fact]
         public void RegistrationCommandEscapesWhatTheUserTyped()
         {
             var data = new AccountRegistrationData("Anna Maria", "O'Neil", "Female", "anna.m", "Secret-123", "+380501234567", "7", 3, "1990");
