@@ -1558,15 +1558,24 @@ namespace PackageAssistant.ViewModels.Pages
 					{
 						case DeviceDataType.Contacts:
 							var contacts = await deviceManager.GetContactsAsync(fromDevice, cancellationToken);
-							await deviceManager.SetContactsAsync(this, contacts.Data, cancellationToken, progress);
+							if (contacts.IsMessageEmpty)
+								await deviceManager.SetContactsAsync(this, contacts.Data, cancellationToken, progress);
+							else
+								progress?.CompleteProcess(false);
 							break;
 						case DeviceDataType.CallHistory:
 							var callHistory = await deviceManager.GetCallHistoryAsync(fromDevice, cancellationToken);
-							await deviceManager.SetCallHistoryAsync(this, callHistory.Data, cancellationToken, progress);
+							if (callHistory.IsMessageEmpty)
+								await deviceManager.SetCallHistoryAsync(this, callHistory.Data, cancellationToken, progress);
+							else
+								progress?.CompleteProcess(false);
 							break;
 						case DeviceDataType.SMS:
 							var sms = await deviceManager.GetSMSAsync(fromDevice, cancellationToken);
-							await deviceManager.SetSMSAsync(this, sms.Data, cancellationToken, progress);
+							if (sms.IsMessageEmpty)
+								await deviceManager.SetSMSAsync(this, sms.Data, cancellationToken, progress);
+							else
+								progress?.CompleteProcess(false);
 							break;
 						case DeviceDataType.Photo:
 							deviceManager.TransferPhoto(fromDevice, this, transferDataArgs.FromToStorages, cancellationToken, progress);
