@@ -91,10 +91,31 @@ public class FiltersManager2 : IFiltersManager
         }
     }
 
-    // The apps of the market that one of the bundles holds, and, when asked, those of no bundle too.
+    public System.Threading.Tasks.Task UpdateLocalApkFiltersAsync(bool allowLocalPackages)
+    {
+        if (allowLocalPackages)
+            LoadLocalFilters();
+        return System.Threading.Tasks.Task.CompletedTask;
+    }
+
+    // The company's bundles from the server; when they can't be had, those kept from the last time stay.
+    public async System.Threading.Tasks.Task UpdateGlobalApkFiltersAsync()
+    {
+        try
+        {
+            SetNewGlobalFilters(await ServiceLocator.CloudStorageManager.LoadFiltersAsync());
+        }
+        catch (Exception ex)
+        {
+            ServiceLocator.LoggingManager.WriteLocal(new ExceptionDetails(ex, null, nameof(UpdateGlobalApkFiltersAsync)), true);
+        }
+    }
+
+    // The apps of the market that one of the bundles holds (all of them while no bundle is known),
+    // and, when asked, those of no bundle too.
     public List<Apk> GetApksByGlobalFilters(List<Apk> apks, bool withApksOutsideFilters)
     {
-        return apks.Where(apk => withApksOutsideFilters || globalFilters.Any(filter => filter.Apks.Any(filterApk => filterApk.ServerId == apk.ServerId))).ToList();
+        return apks.Where(apk => withApksOutsideFilters || globalFilters.Count == 0 || globalFilters.Any(filter => filter.Apks.Any(filterApk => filterApk.ServerId == apk.ServerId))).ToList();
     }
 
     // The local packages that one of the user's own packages names.

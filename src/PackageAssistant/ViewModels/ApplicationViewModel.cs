@@ -193,9 +193,8 @@ namespace PackageAssistant.ViewModels
             }
 
             await _settingManager.UpdateGlobalSettingsAsync();
-            if (_settingManager.GlobalSettings.AllowLocalPackages)
-                _filtersManager.LoadLocalFilters();
-            _filtersManager.SetNewGlobalFilters(await _cloudStorageManager.LoadFiltersAsync());
+            await _filtersManager.UpdateLocalApkFiltersAsync(_settingManager.GlobalSettings.AllowLocalPackages);
+            await _filtersManager.UpdateGlobalApkFiltersAsync();
             await _marketingManager.LetDictionariesAsync();
 
             GoToPage(ApplicationPage.NoDevices);

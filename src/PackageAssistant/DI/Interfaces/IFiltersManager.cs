@@ -25,6 +25,8 @@ namespace PackageAssistant.DI.Interfaces
 
         // common filter part
         void UncheckAllFilters();
+        System.Threading.Tasks.Task UpdateLocalApkFiltersAsync(bool allowLocalPackages);
+        System.Threading.Tasks.Task UpdateGlobalApkFiltersAsync();
         List<Apk> GetApksByGlobalFilters(List<Apk> apks, bool withApksOutsideFilters);
         List<Apk> GetApksByLocalFilters(List<Apk> apks);
         BaseApkFilter GetCurrentFilter();

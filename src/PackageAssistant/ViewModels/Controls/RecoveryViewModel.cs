@@ -223,7 +223,7 @@ namespace PackageAssistant.ViewModels.Controls
 				_recoveryScanCancellationTokenSource.Dispose();
 				_recoveryScanCancellationTokenSource = new CancellationTokenSource();
 
-				var scanResult = await _recoveryManager.ScanBackupAsync(BackupFilePath, _recoveryScanCancellationTokenSource.Token, 0, this);
+				var scanResult = await Task.Run(() => _recoveryManager.ScanBackupAsync(BackupFilePath, _recoveryScanCancellationTokenSource.Token, 0, this));
 
 				if (scanResult.IsMessageEmpty)
 				{
@@ -267,6 +267,10 @@ namespace PackageAssistant.ViewModels.Controls
 					if (dataTypes.Contains(DeviceDataType.Contacts))
 					{
 						AddDataButton(DeviceDataType.Contacts);
+					}
+
+					if (dataTypes.Contains(DeviceDataType.SMS))
+					{
 						AddDataButton(DeviceDataType.SMS);
 					}
 

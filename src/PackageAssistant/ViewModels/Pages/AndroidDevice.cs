@@ -1571,7 +1571,7 @@ namespace PackageAssistant.ViewModels.Pages
 								progress?.CompleteProcess(false);
 							break;
 						case DeviceDataType.SMS:
-							var sms = await deviceManager.GetSMSAsync(fromDevice, cancellationToken);
+							var sms = await deviceManager.GetSMSAsync(fromDevice, cancellationToken, progress);
 							if (sms.IsMessageEmpty)
 								await deviceManager.SetSMSAsync(this, sms.Data, cancellationToken, progress);
 							else
