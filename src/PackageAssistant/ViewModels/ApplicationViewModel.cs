@@ -155,8 +155,8 @@ namespace PackageAssistant.ViewModels
         {
             CurrentPageViewModel = viewModel;
             var _ = CurrentPage;
-            // The page host takes the new view model when the same page is announced again.
-            if (CurrentPage == page)
+            // The page host takes a new view model when the same page is announced again.
+            if (CurrentPage == page && viewModel != null)
                 OnPropertyChanged(nameof(CurrentPage));
             CurrentPage = page;
         }

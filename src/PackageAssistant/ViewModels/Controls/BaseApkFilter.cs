@@ -66,7 +66,7 @@ namespace PackageAssistant.ViewModels.Controls
         public List<Apk> Apks 
         {
             get { return _apks; }
-            set { _apks = value; OnPropertyChanged("FilterDescription"); }
+            set { _apks = value; OnPropertyChanged("FilterDescription", "ApksCount"); }
         }
         public bool IsFixed { get; set; }
         public bool IsRequiredForChoice { get; set; }

@@ -37,6 +37,12 @@ namespace PackageAssistant.ViewModels.Controls
             }
             OnPropertyChanged("ApkFilters");
         }
+        private void HandleLocalFiltersChangedEvent(object sender, LocalFiltersChangedEventArgs args)
+        {
+            args.OldFilters?.ForEach(oldFilter => oldFilter.IWasClicked -= HandleApkFilterClick);
+            args.NewFilters?.ForEach(newFilter => newFilter.IWasClicked += HandleApkFilterClick);
+            OnPropertyChanged("LocalApkFilters");
+        }
         private void HandleApksChangedEvent(object sender, EventArgs args)
         {
             OnPropertyChanged("Apks", "CurrentFilterInfoString");
@@ -98,6 +104,7 @@ namespace PackageAssistant.ViewModels.Controls
             _apkManager = ServiceLocator.ApkManager;
             _filtersManager = ServiceLocator.FiltersManager;
             _filtersManager.GlobalFiltersChangedEvent += HandleGlobalFiltersChangedEvent;
+            _filtersManager.LocalFiltersChangedEvent += HandleLocalFiltersChangedEvent;
             _apkManager.ApksChangedEvent += HandleApksChangedEvent;
             _filtersManager.SetClickHendlersForAll(HandleApkFilterClick);
 
@@ -197,6 +204,7 @@ namespace PackageAssistant.ViewModels.Controls
             base.Dispose();
             _filtersManager.ClearClickHendlersForAll(HandleApkFilterClick);
             _filtersManager.GlobalFiltersChangedEvent -= HandleGlobalFiltersChangedEvent;
+            _filtersManager.LocalFiltersChangedEvent -= HandleLocalFiltersChangedEvent;
             _apkManager.ApksChangedEvent -= HandleApksChangedEvent;
         }
     }
