@@ -596,6 +596,25 @@ namespace App
             }
         }
 
+        public async Task<bool> PrepareToUserAuthorizationAsync(bool silenceMode)
+        {
+            try
+            {
+                return await AuthorizeCommandAsync(false);
+            }
+            catch (UserNotActiveException)
+            {
+                await LogoutAsync();
+                if (!silenceMode)
+                    await DialogPresenter.ShowInactiveUser();
+            }
+            catch (Exception ex) when (ex is ServerUnavailableException || ex is OfflineException)
+            {
+                _loggingManager.WriteLocal(new ExceptionDetails(ex, null, "PrepareToUserAuthorizationAsync"), true);
+            }
+            return false;
+        }
+
         public async Task<bool> LogoutAsync()
         {
             await Task.Delay(0).ConfigureAwait(false);

@@ -55,6 +55,22 @@ namespace PackageAssistant.Tests
         }
 
         [Fact]
+        public async Task TheInternetForPhonesOptionIsSentToTheServerAndReadBackAtSignIn()
+        {
+            await SignInAsync();
+            var settings = ServiceLocator.SettingManager;
+            var option = _server.State.FindUser(Email)["attributes"].Single(a => (string)a["attribute"]["label"] == AppConfig.SettingKeys.UserAttributeKeys.allowDevicesConnectToInternet);
+
+            settings.SetIsNeedConnectDeviceToInternet(true);
+            await settings.UpdateGlobalSettingsAsync();
+            Assert.Equal("true", (string)option["value"]);
+
+            option["value"] = "false";
+            await SignInAsync();
+            Assert.False(settings.LocalSettings.IsNeedConnectDeviceToInternet);
+        }
+
+        [Fact]
         public async Task AnExpiredAccessTokenIsRefreshed()
         {
             var login = await HttpHelper.PostAsync<TokenResponse>(Endpoints.OAuthLogin, CancellationToken.None,
@@ -66,6 +82,27 @@ namespace PackageAssistant.Tests
 
             Assert.False(string.IsNullOrEmpty(accessToken));
             Assert.NotEqual(login.ServerResponse.AccessToken, accessToken);
+        }
+
+        [Fact]
+        public async Task AUserBlockedOnTheServerIsSignedOutInsteadOfEndingTheProgram()
+        {
+            var login = await HttpHelper.PostAsync<TokenResponse>(Endpoints.OAuthLogin, CancellationToken.None,
+                new LoginCredentialsApiModel { UsernameOrEmail = Email, Password = Password });
+            login.ServerResponse.Issued = DateTime.Now.AddMinutes(-31);
+            await Client.HandleSuccessfulLoginAsync(login.ServerResponse);
+            var user = _server.State.FindUser(Email);
+            user["status"] = "BLOCKED";
+            try
+            {
+                Assert.False(await Client.PrepareToUserAuthorizationAsync(true));
+            }
+            finally
+            {
+                user["status"] = "ACTIVE";
+            }
+
+            Assert.False(Client.UserIsAuthenticated);
         }
 
         [Fact]

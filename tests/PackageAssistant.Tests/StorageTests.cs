@@ -78,14 +78,15 @@ namespace PackageAssistant.Tests
         }
 
         [Fact]
-        public void ClearFolderReportsThatTheFolderIsGone()
+        public async Task LogoutRemovesTheSavedSignIn()
         {
-            var folder = Path.Combine(TestEnvironment.DataHome, "clear-me");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "f"), "x");
+            var client = ServiceLocator.CloudStorageManager;
+            Assert.True((await client.LoginAsync(new LoginCredentialsApiModel { UsernameOrEmail = "anna@retail.example", Password = "Shop-2024!" })).IsSuccessful);
+            Assert.NotNull(await ServiceLocator.LocalDriveManager.ReadTokenResponseAsync());
 
-            Assert.True(ServiceLocator.LocalDriveManager.ClearFolder(folder));
-            Assert.False(Directory.Exists(folder));
+            Assert.True(await client.LogoutAsync());
+            Assert.Null(await ServiceLocator.LocalDriveManager.ReadTokenResponseAsync());
+            Assert.False(client.UserIsAuthenticated);
         }
 
         [Fact]

@@ -167,7 +167,7 @@ namespace PackageAssistant.ViewModels
             
             if (!offlineMode)
             {
-                successfulAuthorization = await _cloudStorageManager.AuthorizeCommandAsync(false);
+                successfulAuthorization = await _cloudStorageManager.PrepareToUserAuthorizationAsync(silenceMode);
             }
             
             if (!successfulAuthorization)

@@ -24,6 +24,7 @@ namespace PackageAssistant.DI.Interfaces
         Task<LoginResult> LoginAsync(LoginCredentialsApiModel loginCredentials);
         bool UserIsAuthorized { get; }
         Task<bool> AuthorizeCommandAsync(bool loadOnlyGlobalSettings);
+        Task<bool> PrepareToUserAuthorizationAsync(bool silenceMode);
         Task HandleSuccessfulLoginAsync(TokenResponse tockenResponce);
         Task<List<Apk>> GetMarketInfoAsync();
         Task<List<GlobalApkFilter>> LoadFiltersAsync();
