@@ -277,9 +277,12 @@ namespace App
                     {
                         if (userAttribute.attributeInfo.label.Equals(AppConfig.SettingKeys.UserAttributeKeys.locale))
                         {
+                            LocalSettings.UserAttributes[AppConfig.SettingKeys.UserAttributeKeys.locale] = userAttribute;
                             LocalSettings.CurrentLanguage = userAttribute.value;
                             continue;
                         }
+                        if (userAttribute.attributeInfo.label.Equals(AppConfig.SettingKeys.UserAttributeKeys.allowDevicesConnectToInternet))
+                            ApplyAllowDevicesConnectToInternet(userAttribute);
                     }
 
                 }
