@@ -51,6 +51,7 @@ namespace App{
                 SetMarketingOfferPrefs(localDriveManager.LoadMarketingOfferPrefs());
                 receivedOffers = localDriveManager.LoadMarketingOffers();
             }
+            SetOffersAndRewardsFromList(GetFullAccessOffers());
         }
 
         public List<MarketingOfferViewModel2> GetExistingOffers(){

@@ -191,17 +191,15 @@ namespace PackageAssistant.Tests
         }
 
         [Fact]
-        public async Task OffersComeWithTheirCurrenciesAndRewards()
+        public async Task AcceptedOffersAndTheirRewardsArePresentRightAfterSignIn()
         {
             await SignInAsync();
             var marketing = ServiceLocator.MarketingManager;
 
             await marketing.LetDictionariesAsync();
-            marketing.SetOffersAndRewardsFromList(marketing.GetFullAccessOffers());
 
-            Assert.NotEmpty(marketing.GetMarketingOffers());
-            Assert.All(marketing.GetMarketingOffers(), offer => Assert.False(string.IsNullOrEmpty(offer.Currency)));
-            Assert.NotEmpty(marketing.GetAccessibleRewards());
+            Assert.Equal(new long[] { 4101 }, marketing.GetMarketingOffers().Select(offer => offer.Uid));
+            Assert.Equal(new System.Collections.Generic.Dictionary<string, double> { ["eur"] = 0.5 }, marketing.GetAccessibleRewards());
         }
 
         [Fact]
