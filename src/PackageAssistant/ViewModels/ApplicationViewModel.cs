@@ -663,6 +663,7 @@ namespace PackageAssistant.ViewModels
             _deviceManager.DeviceConnected -= AddDevice;
             _deviceManager.DeviceDisconnected -= RemoveDevice;
             AndroidViewModels = new ObservableCollection<AndroidDevice>();
+            OnPropertyChanged(nameof(AndroidViewModels));
             await _deviceManager.StopDeviceMonitoringAsync();
             _devicesIsMonitoring = false;
         }

@@ -135,6 +135,7 @@ namespace PackageAssistant.ViewModels.Controls
         public void SetInstalledApksForUser(InstalledApkPAHelperModel[] installedApks)
         {
             _installedApks = installedApks;
+            foreach (var apk in installedApks) apk.IsCheckedWasChanged += new EventHandler(HandleInstalledItemClick);
             OnPropertyChanged(nameof(InstalledApks), nameof(InstalledApksVisible), nameof(ProcessIsVisible), nameof(InstalledApksDescriptionString));
             // Consumes the signal left by the constructor or by the previous WaitForUserAnswer, so
             // it normally returns at once.

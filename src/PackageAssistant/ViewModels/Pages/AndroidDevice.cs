@@ -605,7 +605,7 @@ namespace PackageAssistant.ViewModels.Pages
 				if (!string.IsNullOrEmpty(packageName))
 				{
 					InstalledPackagesDictionary[packageName] = new InstalledPackage(packageName);
-					InstalledApksWasChanged.Invoke(this, EventArgs.Empty);
+					InstalledApksWasChanged?.Invoke(this, EventArgs.Empty);
 				}
 				else
 				{
@@ -650,7 +650,7 @@ namespace PackageAssistant.ViewModels.Pages
 				if (!string.IsNullOrEmpty(packageName))
 				{
 					InstalledPackagesDictionary[packageName] = new InstalledPackage(packageName);
-					InstalledApksWasChanged.Invoke(this, EventArgs.Empty);
+					InstalledApksWasChanged?.Invoke(this, EventArgs.Empty);
 				}
 				else
 				{
@@ -1623,6 +1623,7 @@ namespace PackageAssistant.ViewModels.Pages
 			{
 				if (!(await ErrorDialogBuilder.ShowDataTransferErrorAsync(Name, false)).ContinueButtonWasClicked)
 				{
+					SimCards = Array.Empty<SimCardInfo>();
 					return;
 				}
 			}
