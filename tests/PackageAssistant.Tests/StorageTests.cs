@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using App;
 using PackageAssistant.Api.Models;
@@ -144,9 +145,17 @@ namespace PackageAssistant.Tests
         public void LocalizationFileHoldsEveryTextInBothLanguages()
         {
             var lines = File.ReadAllLines(AppPaths.LocalizationCsvPath);
+            var texts = lines.Skip(1).ToDictionary(line => line.Split(';')[0]);
+            // Keys read through any of the program's names for the localization object, also across a line break.
+            var code = string.Concat(Directory.EnumerateFiles(Path.Combine(AppContext.BaseDirectory, "../../../../../src"), "*", SearchOption.AllDirectories)
+                .Where(f => (f.EndsWith(".cs") || f.EndsWith(".xaml")) && !f.Contains($"{Path.DirectorySeparatorChar}obj{Path.DirectorySeparatorChar}"))
+                .Select(File.ReadAllText));
+            const string localized = @"(?<!Plugin\.)\b(?:Localization|Dynamic|lp|Localized|Strings)\s*\.\s*";
 
             Assert.Equal("default:en-US;en-US;ru-RU", lines[0]);
             Assert.All(lines.Skip(1), line => Assert.True(line.Split(';').Length == 3 && line.Split(';').All(cell => cell.Length > 0), line));
+            Assert.Empty(Regex.Matches(code, localized + @"([A-Z]\w*)").Select(m => m.Groups[1].Value).Where(key => !texts.ContainsKey(key)).Distinct());
+            Assert.All(Regex.Matches(code, @"Format\(\s*" + localized + @"(\w+)"), m => Assert.True(texts[m.Groups[1].Value].Split(';').Skip(1).All(text => text.Contains("{0}")), m.Value));
         }
     }
 }
