@@ -34,21 +34,10 @@ namespace Server
             app.Use(async (c, next) =>
             {
                 var path = c.Request.Path.Value ?? string.Empty;
-                if (path.StartsWith("/api/") && !Anonymous.Any(a => path.StartsWith(a, StringComparison.OrdinalIgnoreCase)))
+                if (path.StartsWith("/api/") && !Anonymous.Any(a => path.StartsWith(a, StringComparison.OrdinalIgnoreCase)) && Authorize(c, state) is { } denied)
                 {
-                    var header = c.Request.Headers.Authorization.ToString();
-                    var user = header.StartsWith("Bearer ") ? state.ReadToken(header.Substring(7).Trim(), "access") : null;
-                    if (user == null)
-                    {
-                        await Error(401, "Unauthorized", "Missing, bad or expired access token").ExecuteAsync(c);
-                        return;
-                    }
-                    if ((string)user["status"] != "ACTIVE")
-                    {
-                        await Error(403, "Forbidden", "User is not active").ExecuteAsync(c);
-                        return;
-                    }
-                    c.Items["user"] = user;
+                    await denied.ExecuteAsync(c);
+                    return;
                 }
                 await next();
             });
@@ -280,6 +269,14 @@ namespace Server
                         return Error(404, "Not Found", "No such error report");
                 return await Store(c, s, "screenshot", reportId);
             });
+            // A message written in the support chat opens a ticket of the user.
+            app.MapPost("/api/support/v1/acc/tickets", async (HttpContext c) =>
+            {
+                if (await Body(c.Request) is not JObject body || string.IsNullOrWhiteSpace((body["message"] as JValue)?.Value as string))
+                    return Error(400, "Bad Request", "A JSON object with a message is expected");
+                lock (s.Sync)
+                    return Ok((string)s.Keep(s.Tickets, body, Me(c))["id"], "Created", 201);
+            });
             app.MapPost("/api/support/v1/acc/tickets/{ticketId}/messages/resource", (HttpContext c, string ticketId) => Store(c, s, "ticket", ticketId));
             // Distinct phones (by serial, else Android id, else IMEI) in this month's install reports of the sales point.
             app.MapGet("/api/statistic/reports/salesPoint/numberOfConnectedPhones", (string companyId, string salesPointId) =>
@@ -357,11 +354,14 @@ namespace Server
         private static void MapPages(WebApplication app, BackOfficeState s)
         {
             app.MapGet("/generate_204", () => Results.NoContent());
-            app.MapGet("/chat", () =>
-            {
-                lock (s.Sync)
-                    return Page("Support chat", $"<p>Files sent to support: {s.Uploads.Count(u => u.Kind == "ticket")}</p>");
-            });
+            // The message opens a ticket; the page then posts SEND_LOGS:<ticket id> to the program, which uploads its log to it.
+            app.MapGet("/chat", (HttpContext c) => UserPage(c, s, "Support chat",
+                "<form id=\"chat\"><textarea id=\"message\" rows=\"4\" cols=\"60\"></textarea><br><button>Send</button> <span id=\"note\"></span></form>",
+                ChatScript, "No tickets yet.", me => s.Tickets.Where(t => (string)t["userId"] == (string)me["id"]).Select(t =>
+                {
+                    var files = s.Uploads.Where(u => u.Kind == "ticket" && u.OwnerId == (string)t["id"]).Select(u => $"{Html(u.FileName)} ({u.Bytes.Length} bytes)").ToList();
+                    return $"Ticket {t["id"]}, {t["receivedAt"]:u}: {Html(t["body"]["message"])}<br>Files received: {(files.Count == 0 ? "none yet" : string.Join(", ", files))}";
+                })));
             app.MapGet("/dashboard/statistics/general", () =>
             {
                 lock (s.Sync)
@@ -397,6 +397,19 @@ namespace Server
                     return Page(Html(offer["title"]), $"<p>{Html(offer["specialOffer"])}</p><p><a href=\"{Html(offer["redirectUrl"])}\">{Html(offer["appLabel"])}</a></p>");
                 }
             });
+        }
+
+        /// <summary>Puts the user of the request's Bearer access token in c.Items["user"]; answers the refusal when there is none or he is not active.</summary>
+        private static IResult Authorize(HttpContext c, BackOfficeState s)
+        {
+            var header = c.Request.Headers.Authorization.ToString();
+            var user = header.StartsWith("Bearer ") ? s.ReadToken(header.Substring(7).Trim(), "access") : null;
+            if (user == null)
+                return Error(401, "Unauthorized", "Missing, bad or expired access token");
+            if ((string)user["status"] != "ACTIVE")
+                return Error(403, "Forbidden", "User is not active");
+            c.Items["user"] = user;
+            return null;
         }
 
         private static JObject Me(HttpContext c) => (JObject)c.Items["user"];
@@ -546,10 +559,41 @@ namespace Server
         private static string Html(JToken value) => WebUtility.HtmlEncode((string)value ?? string.Empty);
 
         /// <summary>A plain page; its script shows who is signed in from the tokens the program puts in localStorage.</summary>
-        private static IResult Page(string title, string body, int code = 200) => Results.Content(
+        private static IResult Page(string title, string body, int code = 200, string script = "") => Results.Content(
             $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{title}</title></head><body><h1>{title}</h1><p id=\"user\"></p>{body}" +
-            "<script>var e=document.getElementById('user');try{var p=localStorage.accessToken.split('.')[1].replace(/-/g,'+').replace(/_/g,'/');" +
-            "e.textContent='Signed in as '+JSON.parse(atob(p)).email;}catch(x){e.textContent='Not signed in';}</script></body></html>",
+            "<script>function who(){var e=document.getElementById('user');try{var p=localStorage.accessToken.split('.')[1].replace(/-/g,'+').replace(/_/g,'/');" +
+            "e.textContent='Signed in as '+JSON.parse(atob(p)).email;}catch(x){e.textContent='Not signed in';}}who();" + script + "</script></body></html>",
             "text/html", Encoding.UTF8, code);
+
+        /// <summary>
+        /// A page listing what is the signed-in user's. The program only puts its tokens in the page's
+        /// localStorage (GetChatScriptAsync), maybe after the page's script ran: so the script asks for
+        /// the page again every few seconds with the access token as Bearer, and is answered the list alone.
+        /// </summary>
+        private static IResult UserPage(HttpContext c, BackOfficeState s, string title, string body, string script, string none, Func<JObject, IEnumerable<string>> items)
+        {
+            if (c.Request.Headers.Authorization.Count == 0)
+                return Page(title, body + "<div id=\"list\"></div>", script: ListScript + script);
+            if (Authorize(c, s) is { } denied)
+                return denied;
+            lock (s.Sync)
+            {
+                var list = items(Me(c)).ToList();
+                return Results.Content(list.Count == 0 ? $"<p>{none}</p>" : "<ul>" + string.Concat(list.Select(i => $"<li>{i}</li>")) + "</ul>", "text/html", Encoding.UTF8);
+            }
+        }
+
+        private const string ListScript =
+            "async function load(){who();var t=localStorage.accessToken,l=document.getElementById('list');if(!t)return;" +
+            "var r=await fetch(location.href,{headers:{Authorization:'Bearer '+t}});if(r.ok)l.innerHTML=await r.text();else l.textContent='The list can not be read: '+(await r.json()).message;}" +
+            "load();setInterval(load,3000);";
+
+        // An empty message is refused here; a sent one's ticket id goes to the program, inside its WebView2 only.
+        private const string ChatScript =
+            "document.getElementById('chat').onsubmit=async function(ev){ev.preventDefault();var m=document.getElementById('message'),n=document.getElementById('note');" +
+            "if(!m.value.trim()){n.textContent='Write a message first.';return;}" +
+            "var r=await fetch('/api/support/v1/acc/tickets',{method:'POST',headers:{Authorization:'Bearer '+localStorage.accessToken,'Content-Type':'application/json'},body:JSON.stringify({message:m.value})});" +
+            "var j=await r.json();if(!r.ok){n.textContent=j.message;return;}m.value='';n.textContent='Sent as ticket '+j.data+'.';" +
+            "if(window.chrome&&chrome.webview)chrome.webview.postMessage('SEND_LOGS:'+j.data);load();};";
     }
 }

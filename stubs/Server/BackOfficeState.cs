@@ -28,6 +28,8 @@ namespace Server
         public List<JObject> Events { get; } = new List<JObject>();
         public List<JObject> Errors { get; } = new List<JObject>();
         public List<JObject> PlayerStats { get; } = new List<JObject>();
+        /// <summary>Support tickets opened from the chat page; the body is {message}.</summary>
+        public List<JObject> Tickets { get; } = new List<JObject>();
         public List<Upload> Uploads { get; } = new List<Upload>();
         /// <summary>Recovery mails "sent": {to, sentAt, subject, text}.</summary>
         public List<JObject> Mails { get; } = new List<JObject>();
