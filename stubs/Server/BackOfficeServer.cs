@@ -375,7 +375,9 @@ namespace Server
                     return Page("Geo activity", "<ul>" + string.Concat(s.Visits.Where(v => (string)v["kind"] == "geoActivity")
                         .Select(v => $"<li>{v["at"]:u}: sales point {Html(v["salesPointId"])}, air alarm {Html(v["airAlarm"])}, {Html(v["comment"])}</li>")) + "</ul>");
             });
-            app.MapGet("/dashboard/loan/orders", () => Page("Loan orders", "<p>No loan orders.</p>"));
+            app.MapGet("/dashboard/loan/orders", (HttpContext c) => UserPage(c, s, "Loan orders", "", "", "No loan orders.", me =>
+                s.Items("loanOrders").Where(o => (string)o["salesPointId"] == (string)SalesPointOf(s, me)?["id"]).Select(o =>
+                    $"{Html(o["createdAt"])}: order {Html(o["id"])}, {Html(o["client"])}, {Html(o["product"])}, {Html(o["amount"])} {Html(o["currency"])} over {Html(o["months"])} months, {Html(o["status"])}")));
             app.MapGet("/geoActivity.html", (HttpRequest r) =>
             {
                 lock (s.Sync)

@@ -154,6 +154,19 @@ namespace PackageAssistant.Tests
         }
 
         [Fact]
+        public async Task LoanOrdersPageListsThoseOfTheUsersSalesPoint()
+        {
+            await SignInAsync();
+            using var http = new System.Net.Http.HttpClient();
+            http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", (await ServiceLocator.LocalDriveManager.ReadTokenResponseAsync()).AccessToken);
+
+            var list = await http.GetStringAsync(Endpoints.DashboardLoanOrders);
+
+            Assert.Contains("order 4201", list);
+            Assert.DoesNotContain("order 4203", list);
+        }
+
+        [Fact]
         public async Task OffersComeWithTheirCurrenciesAndRewards()
         {
             await SignInAsync();
