@@ -57,9 +57,9 @@ namespace Google.Apis.Sheets.v4
                     InitParameters();
                 }
 
-                public enum ValueInputOptionEnum { INPUTVALUEOPTIONUNSPECIFIED, RAW, USERENTERED }
+                public enum ValueInputOptionEnum { [StringValue("INPUT_VALUE_OPTION_UNSPECIFIED")] INPUTVALUEOPTIONUNSPECIFIED, RAW, [StringValue("USER_ENTERED")] USERENTERED }
 
-                public enum InsertDataOptionEnum { OVERWRITE, INSERTROWS }
+                public enum InsertDataOptionEnum { OVERWRITE, [StringValue("INSERT_ROWS")] INSERTROWS }
 
                 [RequestParameter("spreadsheetId", RequestParameterType.Path)]
                 public virtual string SpreadsheetId { get; private set; }
