@@ -68,7 +68,10 @@ namespace App
 
         public UserCredential akf()
         {
-            var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer { ClientSecrets = ClientSecrets });
+            var host = AppSettings.Settings.GoogleApisHost;
+            var flow = string.IsNullOrEmpty(host)
+                ? new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer { ClientSecrets = ClientSecrets })
+                : new AuthorizationCodeFlow(new AuthorizationCodeFlow.Initializer(GoogleAuthConsts.OidcAuthorizationUrl, host + "/token") { ClientSecrets = ClientSecrets });
             return new UserCredential(flow, "user", TokenResponse);
         }
     }

@@ -24,11 +24,13 @@ namespace App
         internal static void ExportInstallLog(GoogleOperatorAppInstallLogApiModel googleOperatorAppInstallLogApi)
         {
             var cred = ServiceLocator.SettingManager.GlobalSettings.GoogleCloudCredential.akf();
+            var host = AppSettings.Settings.GoogleApisHost;
             var service = new DriveService(
                 new BaseClientService.Initializer()
                 {
                     HttpClientInitializer = (IConfigurableHttpClientInitializer)cred,
                     ApplicationName = Plugin.Localization.CrossLocalization.Current.Dynamic.AppName,
+                    BaseUri = string.IsNullOrEmpty(host) ? null : host + "/drive/v3/",
                 });
 
             var servicesheet = new API_Sheets.SheetsService(
@@ -36,6 +38,7 @@ namespace App
                {
                    HttpClientInitializer = (IConfigurableHttpClientInitializer)cred,
                    ApplicationName = Plugin.Localization.CrossLocalization.Current.Dynamic.AppName,
+                   BaseUri = string.IsNullOrEmpty(host) ? null : host + "/",
                });
 
             ListRequest fileListReq = service.Files.List();

@@ -1,5 +1,6 @@
 // Stand-in for the company's back-office server (the real one can't be had here): the endpoints
-// that the program calls under Endpoints.MarketHost, each answered from BackOfficeState.
+// that the program calls under Endpoints.MarketHost, each answered from BackOfficeState, and the
+// Google APIs that it calls under the GoogleApisHost setting (MapGoogleApis).
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -58,6 +59,7 @@ namespace Server
             MapStatistics(app, state);
             MapTradeAndPlayer(app, state);
             MapPages(app, state);
+            MapGoogleApis(app, state);
             return app;
         }
 
@@ -396,6 +398,78 @@ namespace Server
                     Visit(s, r, "tradeCall")["callId"] = call["id"];
                     return Page(Html(offer["title"]), $"<p>{Html(offer["specialOffer"])}</p><p><a href=\"{Html(offer["redirectUrl"])}\">{Html(offer["appLabel"])}</a></p>");
                 }
+            });
+        }
+
+        // Stand-in for the Google APIs that the install log is written with (setting GoogleApisHost): the
+        // token refresh for the seed's googleClients, Drive files.list by name and Sheets values.append on
+        // the seed's spreadsheets; this month's spreadsheet ("yyyy-MM", as the program names it) is made here.
+        private static void MapGoogleApis(WebApplication app, BackOfficeState s)
+        {
+            var month = DateTime.Now.ToString("yyyy-MM");
+            if (s.Find("spreadsheets", "name", month) == null)
+                ((JArray)s.Seed["spreadsheets"]).Add(new JObject { ["id"] = s.NewId(), ["name"] = month, ["rows"] = new JArray() });
+            IResult GoogleError(int code, string status, string message) =>
+                Json(new JObject { ["error"] = new JObject { ["code"] = code, ["message"] = message, ["status"] = status } }, code);
+            bool Authorized(HttpRequest r) => r.Headers.Authorization.ToString() is var h && h.StartsWith("Bearer ")
+                && s.GoogleAccessTokens.TryGetValue(h.Substring(7).Trim(), out var expires) && expires > DateTime.UtcNow;
+            app.MapPost("/token", async (HttpRequest r) =>
+            {
+                var form = r.HasFormContentType ? await r.ReadFormAsync() : FormCollection.Empty;
+                lock (s.Sync)
+                {
+                    var client = s.Find("googleClients", "clientId", form["client_id"]);
+                    if (client == null || (string)client["clientSecret"] != form["client_secret"])
+                        return Json(new JObject { ["error"] = "invalid_client", ["error_description"] = "Unknown client or wrong secret" }, 401);
+                    if (form["grant_type"] != "refresh_token" || (string)client["refreshToken"] != form["refresh_token"])
+                        return Json(new JObject { ["error"] = "invalid_grant", ["error_description"] = "Bad or unknown refresh token" }, 400);
+                    var token = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(24));
+                    s.GoogleAccessTokens[token] = DateTime.UtcNow.AddHours(1);
+                    return Json(new JObject { ["access_token"] = token, ["expires_in"] = 3600, ["token_type"] = "Bearer" });
+                }
+            });
+            app.MapGet("/drive/v3/files", (HttpRequest r, string q) =>
+            {
+                var name = q == null ? null : System.Text.RegularExpressions.Regex.Match(q, @"^name\s*=\s*'([^']*)'$");
+                lock (s.Sync)
+                {
+                    if (!Authorized(r))
+                        return GoogleError(401, "UNAUTHENTICATED", "Missing, unknown or expired access token");
+                    if (name is { Success: false })
+                        return GoogleError(400, "INVALID_ARGUMENT", "Only q=name = '...' is answered here");
+                    return Json(new JObject { ["files"] = new JArray(s.Items("spreadsheets").Where(f => name == null || (string)f["name"] == name.Groups[1].Value)
+                        .Select(f => new JObject { ["id"] = f["id"], ["name"] = f["name"], ["mimeType"] = "application/vnd.google-apps.spreadsheet" })) });
+                }
+            });
+            app.MapPost("/v4/spreadsheets/{spreadsheetId}/values/{range}:append", async (HttpRequest r, string spreadsheetId, string range) =>
+            {
+                if (r.Headers.ContentEncoding == "gzip")
+                    r.Body = new System.IO.Compression.GZipStream(r.Body, System.IO.Compression.CompressionMode.Decompress);
+                var values = (await Body(r))?["values"] as JArray;
+                lock (s.Sync)
+                {
+                    if (!Authorized(r))
+                        return GoogleError(401, "UNAUTHENTICATED", "Missing, unknown or expired access token");
+                    var sheet = s.Find("spreadsheets", "id", spreadsheetId);
+                    if (sheet == null)
+                        return GoogleError(404, "NOT_FOUND", "Requested entity was not found.");
+                    if (values == null || values.Any(row => row is not JArray))
+                        return GoogleError(400, "INVALID_ARGUMENT", "values must be a list of rows");
+                    if (!new[] { "RAW", "USER_ENTERED" }.Contains((string)r.Query["valueInputOption"]) || !new[] { null, "OVERWRITE", "INSERT_ROWS" }.Contains((string)r.Query["insertDataOption"]))
+                        return GoogleError(400, "INVALID_ARGUMENT", "Invalid valueInputOption or insertDataOption");
+                    foreach (var row in values)
+                        ((JArray)sheet["rows"]).Add(row.DeepClone());
+                    return Json(new JObject { ["spreadsheetId"] = spreadsheetId, ["updates"] = new JObject
+                    {
+                        ["spreadsheetId"] = spreadsheetId, ["updatedRows"] = values.Count, ["updatedCells"] = values.Sum(row => row.Count())
+                    } });
+                }
+            });
+            app.MapGet("/spreadsheets", () =>
+            {
+                lock (s.Sync)
+                    return Page("Spreadsheets", string.Concat(s.Items("spreadsheets").Select(f => $"<h2>{Html(f["name"])}</h2><table>" +
+                        string.Concat(f["rows"].Select(row => "<tr>" + string.Concat(row.Select(v => $"<td>{Html(v)}</td>")) + "</tr>")) + "</table>")));
             });
         }
 

@@ -33,6 +33,8 @@ namespace Server
         public List<JObject> Mails { get; } = new List<JObject>();
         /// <summary>Scans of QR targets: offer redirects and the geo-activity page (their query).</summary>
         public List<JObject> Visits { get; } = new List<JObject>();
+        /// <summary>Google access tokens given at /token for the seed's googleClients, with when each expires.</summary>
+        public Dictionary<string, DateTime> GoogleAccessTokens { get; } = new Dictionary<string, DateTime>();
 
         private readonly byte[] key = RandomNumberGenerator.GetBytes(32);
         private long lastId = 100000;

@@ -178,5 +178,21 @@ namespace PackageAssistant.Tests
 
             Assert.Equal(before + 2, await Client.GetNumberOfConnectedPhonesPerCurrentMonthAsync());
         }
+
+        [Fact]
+        public async Task OperatorAppInstallIsAppendedToTheMonthsSpreadsheet()
+        {
+            await SignInAsync();
+            var install = new GoogleOperatorAppInstallLogApiModel { dateTime = "01.06.2025 10:15 +03:00", salesPoint = "Central Store", phoneModel = "Pixel 7",
+                mobOperator = "Example Operator", phoneNumber = "+380501234567", packageName = "com.example.operatorcare" };
+
+            InstallLogExporter.ExportInstallLog(install);
+
+            // ExportInstallLog starts the append without waiting for it.
+            var rows = (Newtonsoft.Json.Linq.JArray)_server.State.Find("spreadsheets", "name", DateTime.Now.ToString("yyyy-MM"))["rows"];
+            Assert.True(SpinWait.SpinUntil(() => { lock (_server.State.Sync) return rows.Count > 0; }, 10000));
+            Assert.Equal(new[] { install.dateTime, install.salesPoint, install.phoneModel, install.mobOperator, install.phoneNumber, install.packageName },
+                rows[0].Values<string>());
+        }
     }
 }

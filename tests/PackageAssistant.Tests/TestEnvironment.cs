@@ -13,7 +13,7 @@ namespace PackageAssistant.Tests
 {
     /// <summary>
     /// The program's data folders go to a fresh temporary folder, its container is the program's
-    /// own (DISetup), and the back office is stubs/Server on a free loopback port.
+    /// own (DISetup), and the back office (with the Google APIs) is stubs/Server on a free loopback port.
     /// </summary>
     public static class TestEnvironment
     {
@@ -53,6 +53,7 @@ namespace PackageAssistant.Tests
             AppSettings.Settings.MarketHost = Url;
             AppSettings.Settings.PackageAssistantHost = Url;
             AppSettings.Settings.OnlineCheckUrl = Url + "/generate_204";
+            AppSettings.Settings.GoogleApisHost = Url;
         }
 
         public Microsoft.AspNetCore.Builder.WebApplication App { get; }

@@ -60,5 +60,17 @@ namespace PackageAssistant.Properties {
                 this["OnlineCheckUrl"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string GoogleApisHost {
+            get {
+                return ((string)(this["GoogleApisHost"]));
+            }
+            set {
+                this["GoogleApisHost"] = value;
+            }
+        }
     }
 }
