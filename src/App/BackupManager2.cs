@@ -80,11 +80,11 @@ namespace App
 
             int count = 0;
 
-            long totalSize = dataToBackup.Sum(x => x.FileSize);
-
             var type = device.SelectedStorageTransferType.TransferType.ToStorageType();
             if (type != StorageType.None)
                 dataToBackup = dataToBackup.Where(x => x.StorageType == type).ToArray();
+
+            long totalSize = dataToBackup.Sum(x => x.FileSize);
 
             infoReceiver?.StartProcess(totalSize);
             infoReceiver?.SendNotification(string.Format("Counts:(0 : {0})", dataToBackup.Length));
@@ -264,8 +264,11 @@ namespace App
                     string textProblem = string.Empty;
                     if (e is System.Net.Sockets.SocketException || e is ShellCommandUnresponsiveException || e is NoDataException)
                     {
-                        DialogPresenter.ShowInterferingProgram(null).Wait();
+                        await DialogPresenter.ShowInterferingProgram(null);
                         textProblem = device.Localization.ThirdPartyProgramBrokeConnectionWithPhone;
+                        infoReceiver?.SendNotification(item.Name + " (" + item.PackageName + "): " + textProblem + ".");
+                        infoReceiver?.CompleteProcess(false);
+                        return;
                     }
                     else
                     {

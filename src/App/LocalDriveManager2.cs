@@ -521,8 +521,15 @@ namespace App
                     }
 
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    var additionMessage = new Dictionary<string, object>
+                    {
+                        {"Loading of transfer analytic item cache has been failed. Json: ", json }
+                    };
+
+                    var loggingData = new ExceptionDetails(e, additionMessage, nameof(LoadTransferAnalyticItemsCache));
+                    _mLoggingManager.WriteLocal(loggingData, true, LoggingEventType.LocalLogFilesManager);
                 }
             }
 
@@ -684,8 +691,15 @@ namespace App
                     }
 
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    var additionMessage = new Dictionary<string, object>
+                    {
+                        {"Loading of events cache has been failed. Json: ", json }
+                    };
+
+                    var loggingData = new ExceptionDetails(e, additionMessage, nameof(LoadEventsCache));
+                    _mLoggingManager.WriteLocal(loggingData, true, LoggingEventType.LocalLogFilesManager);
                 }
             }
 

@@ -27,7 +27,7 @@ namespace App
         {
             this.deviceManager = deviceManager;
             this.loggingManager = loggingManager;
-            copySuffixRegex = new Regex("\\(\\d\\)$");
+            copySuffixRegex = new Regex("\\((\\d+)\\)$");
         }
 
         private string GetUniqueDevicePath(string sourcePath, PackageAssistant.ViewModels.Pages.AndroidDevice device)
@@ -59,7 +59,7 @@ namespace App
                 Match match = this.copySuffixRegex.Match(fileName);
                 if (match.Success)
                 {
-                    int copyNumber = int.Parse(match.Value[1].ToString());
+                    int copyNumber = int.Parse(match.Groups[1].Value);
                     copyNumber++;
                     newFileName = this.copySuffixRegex.Replace(fileName, $"({copyNumber})");
                 }
@@ -67,7 +67,7 @@ namespace App
                 {
                     newFileName = $"{fileName}(1)";
                 }
-                targetPath = targetPath.Replace(fileName, newFileName);
+                targetPath = targetPath.Substring(0, targetPath.LastIndexOf(Path.AltDirectorySeparatorChar) + 1) + newFileName + Path.GetExtension(targetPath);
             }
             return targetPath;
         }
@@ -158,6 +158,7 @@ namespace App
                 string packageName = pathParts[1];
                 string apkName = pathParts[2];
                 string remotePath = AppConfig.DeviceTempDirectory + apkName;
+                int packageEntryEnd = entryIndex + backupAppsInfo.BackupApps[packageName].Apks.Count;
                 try
                 {
                     try
@@ -216,20 +217,28 @@ namespace App
                     catch (OperationCanceledException)
                     {
                         infoReceiver?.CompleteProcess(false);
-                        await DialogPresenter.ShowInterferingProgram(null);
-                        break;
+                        throw;
                     }
                     catch (Exception ex)
                     {
                         ExceptionDetails details = new ExceptionDetails(ex, new Dictionary<string, object> { { "device", device.GetInfoForErrors() } }, "RecoverApplications");
                         loggingManager.WriteLocalForDevice(device.Serial, details, device.Name, true, 15);
+                        while (entryIndex < packageEntryEnd)
+                        {
+                            entryIndex++;
+                            if (entryIndex < totalApks)
+                            {
+                                zipEntry = zipInputStream.GetNextEntry();
+                            }
+                        }
                         string message = string.Empty;
                         if (ex is SocketException || ex is ShellCommandUnresponsiveException || ex is NoDataException)
                         {
-                            DialogPresenter.ShowInterferingProgram(null).Wait();
+                            await DialogPresenter.ShowInterferingProgram(null);
                             message = device.Localization.ThirdPartyProgramBrokeConnectionWithPhone;
                             infoReceiver?.SendNotification(packageName + ": " + message + ".");
-                            continue;
+                            infoReceiver?.CompleteProcess(false);
+                            return;
                         }
                         message = StatusTextExtensions.GetLocalizedMessage(StatusTextExtensions.ParseInstallResult(ex.Message));
                         infoReceiver?.SendNotification(packageName + ": " + message + ".");
