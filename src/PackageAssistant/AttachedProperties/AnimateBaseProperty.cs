@@ -69,7 +69,7 @@ namespace PackageAssistant.AttachedProperties
                 // if the load has not finished yet, remember the value for it
                 if (!alreadyLoadedReference.Value)
                 {
-                    mFirstLoadValue[new System.WeakReference(sender)] = (bool)value;
+                    mFirstLoadValue[firstLoadReference.Key ?? new System.WeakReference(sender)] = (bool)value;
                     return;
                 }
                 DoAnimation(element, (bool)value, false);

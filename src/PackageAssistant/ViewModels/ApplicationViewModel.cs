@@ -629,6 +629,8 @@ namespace PackageAssistant.ViewModels
             await _cloudStorageManager.LogoutAsync();
             await StopDeviceMonitoringAsync();
             StopDiagnosticTimer();
+            _minuteOfSilenceWarningTimer?.Dispose();
+            _minuteOfSilenceTimer?.Dispose();
 
             if (DiagnosticsIsRunning)
             {

@@ -30,9 +30,9 @@ namespace PackageAssistant.Api.Models
         #endregion
 
         #region public variables
-        public bool Successful { get { return StatusCode.Equals(SuccessfulResult) || StatusCode.Equals(SecondSuccessfulResult); } }
-        public bool IsFound { get { return StatusCode.Equals(FoundResult); } }
-        public bool IsCreated { get { return StatusCode.Equals(CreatedResult); } }
+        public bool Successful { get { return StatusCode == SuccessfulResult || StatusCode == SecondSuccessfulResult; } }
+        public bool IsFound { get { return StatusCode == FoundResult; } }
+        public bool IsCreated { get { return StatusCode == CreatedResult; } }
         #endregion
 
         [JsonProperty(PropertyName = "data")]

@@ -97,7 +97,7 @@ namespace PackageAssistant.Api.Models
                     }
                     catch (ServerUnavailableException) { }
 
-                    GetNextRefreshTimeAsync();
+                    nextRefreshTimeResult = await GetNextRefreshTimeAsync();
                     if (nextRefreshTimeResult.Item1)
                     {
                         refreshTimer.Interval = nextRefreshTimeResult.Item2;
@@ -114,7 +114,7 @@ namespace PackageAssistant.Api.Models
         {
             _loggingManager.WriteLogLocal("Try Refresh Token");
             // The refresh request is abandoned after two seconds.
-            var cancelRequestSource = new CancellationTokenSource(TimeSpan.FromSeconds(2));
+            using var cancelRequestSource = new CancellationTokenSource(TimeSpan.FromSeconds(2));
 
             var result = await HttpHelper.PostAsync<TokenResponse>(Endpoints.OAuthRefresh, cancelRequestSource.Token,
                 new RefreshTokenApiModel(tokenResponse.RefreshToken), null, null, null);

@@ -39,11 +39,11 @@ namespace PackageAssistant.UI.Pages
         }
 
         /// <summary>
-        /// Runs on every navigation start and fetches the script again each time. Failures are
+        /// Runs when each navigation completes and fetches the script again each time. Failures are
         /// logged locally together with the script text, which stays empty if the fetch itself
         /// failed.
         /// </summary>
-        private async void InjectJS(object sender, CoreWebView2NavigationStartingEventArgs e)
+        private async void InjectJS(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
             var script = string.Empty;
             try

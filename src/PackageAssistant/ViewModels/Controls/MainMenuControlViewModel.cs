@@ -86,7 +86,7 @@ namespace PackageAssistant.ViewModels.Controls
         {
             CloseAllPopupsInMainWindow();
             var logFilesPath = DI.ServiceLocator.LoggingManager.GetAllLogsFilesPath();
-            FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog();
+            using FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog();
             if (folderBrowserDialog.ShowDialog() == DialogResult.OK && !string.IsNullOrEmpty(folderBrowserDialog.SelectedPath))
                 foreach (var file in logFilesPath)
                 {

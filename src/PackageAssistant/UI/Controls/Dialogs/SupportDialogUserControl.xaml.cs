@@ -39,7 +39,7 @@ namespace PackageAssistant.UI.Controls.Dialogs
             webView.Source = new Uri(Endpoints.ChatUrl);
         }
 
-        private async void InjectJS(object sender, CoreWebView2NavigationStartingEventArgs e)
+        private async void InjectJS(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
             if (_scriptInjected)
                 return;
@@ -74,7 +74,7 @@ namespace PackageAssistant.UI.Controls.Dialogs
             {
                 return;
             }
-            var parts = msg.Split(':');
+            var parts = msg.Split(new[] { ':' }, 2);
 
             if(parts.Length < 2)
                 return;

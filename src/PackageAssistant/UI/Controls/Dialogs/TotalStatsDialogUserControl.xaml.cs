@@ -35,7 +35,7 @@ namespace PackageAssistant.UI.Controls.Dialogs
             webView.Source = new Uri(Endpoints.DashboardGeneral);
         }
 
-        private async void InjectJS(object sender, CoreWebView2NavigationStartingEventArgs e)
+        private async void InjectJS(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
             string script = string.Empty;
             try
