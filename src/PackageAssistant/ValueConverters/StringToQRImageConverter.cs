@@ -17,14 +17,12 @@ namespace PackageAssistant.ValueConverters
         public override object Convert(object value, Type targetType, object parameter,
             CultureInfo culture)
         {
-            qrGenerator = new QRCodeGenerator();
-            qrData = qrGenerator.CreateQrCode(value?.ToString() ?? string.Empty, QRCodeGenerator.ECCLevel.Q);
-            qrCode = new QRCode(qrData);
-
+            using (qrGenerator = new QRCodeGenerator())
+            using (qrData = qrGenerator.CreateQrCode(value?.ToString() ?? string.Empty, QRCodeGenerator.ECCLevel.Q))
+            using (qrCode = new QRCode(qrData))
             using (MemoryStream memory = new MemoryStream())
+            using (Bitmap qrCodeImage = qrCode.GetGraphic(20, Color.FromArgb(17, 83, 122), Color.White, false))
             {
-                Bitmap qrCodeImage = qrCode.GetGraphic(20, Color.FromArgb(17, 83, 122), Color.White, false);
-
                 qrCodeImage.Save(memory, ImageFormat.Bmp);
                 memory.Position = 0;
 

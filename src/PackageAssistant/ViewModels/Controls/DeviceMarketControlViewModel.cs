@@ -28,7 +28,7 @@ namespace PackageAssistant.ViewModels.Controls
         {
             if (CurrentDevice.QuickInstallSelected && ControlVisible == false)
             {
-                new Task(async () => await CurrentDevice.InstallPackagesAsync(null, (sender as BaseApkFilter).Apks)).Start();
+                Task.Run(() => CurrentDevice.InstallPackagesAsync(null, (sender as BaseApkFilter).Apks));
                 return;
             }
                 

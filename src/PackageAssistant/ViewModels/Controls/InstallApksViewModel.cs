@@ -15,7 +15,8 @@ namespace PackageAssistant.ViewModels.Controls
 
         private async void CancellInstall(object args)
         {
-            if ((await ConfirmationDialogs.ConfirmCancelProcess()).YesButtonWasClicked)
+            var installCancellationTokenSource = _installCancellationTokenSource;
+            if ((await ConfirmationDialogs.ConfirmCancelProcess()).YesButtonWasClicked && installCancellationTokenSource == _installCancellationTokenSource)
                 _installCancellationTokenSource.Cancel();
         }
 

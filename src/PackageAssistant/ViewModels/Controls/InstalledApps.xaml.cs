@@ -82,7 +82,7 @@ namespace PackageAssistant.ViewModels.Controls
 		{
 			if (apk is null)
 				return AllInfoParsed;
-			_iconPath = apk.IconPath;
+			IconPath = apk.IconPath;
 			Label = apk.Name;
 			AllInfoParsed = true;
 			return AllInfoParsed;

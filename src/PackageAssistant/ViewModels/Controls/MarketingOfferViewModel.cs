@@ -62,7 +62,8 @@ namespace PackageAssistant.ViewModels.Controls
             set
             {
                 SetValue(value);
-                Imei = value.Imei; 
+                if (value != null)
+                    Imei = value.Imei;
             }
         }
 
@@ -82,7 +83,7 @@ namespace PackageAssistant.ViewModels.Controls
 
         private void GenerateQr(object executeParam)
         {
-            if (string.IsNullOrEmpty(Imei) || Imei.Length < 15)
+            if (string.IsNullOrEmpty(Imei) || Imei.Length != 15)
             {
                 ImeiErrorMessage = Localization.ImeiMustBeFifteenDigitsLong;
                 RedirectUrl = string.Empty;

@@ -12,6 +12,7 @@ namespace PackageAssistant.ViewModels.Controls
         protected readonly IFiltersManager _filtersManager;
         private MarketControlViewModel _marketControlViewModel;
         private readonly bool _openCloseInstalledApksButtonVisible;
+        private bool _disposed;
         
         protected virtual void InitMarketControl()
         {
@@ -38,7 +39,11 @@ namespace PackageAssistant.ViewModels.Controls
         
         protected override void OpenControl(object executeParam)
         {
-            Task.Delay(400).GetAwaiter().OnCompleted(() => InitMarketControl());
+            Task.Delay(400).GetAwaiter().OnCompleted(() =>
+            {
+                if (ControlVisible && _marketControlViewModel == null && !_disposed)
+                    InitMarketControl();
+            });
             ClearFilterHendlers();
             base.OpenControl(executeParam);
         }
@@ -46,7 +51,10 @@ namespace PackageAssistant.ViewModels.Controls
         protected override void CloseControl(object executeParam)
         {
             SetFilterHendlers();
-            DestroyMarketControl();
+            if (_marketControlViewModel != null)
+            {
+                DestroyMarketControl();
+            }
             base.CloseControl(executeParam);
         }
         
@@ -127,6 +135,7 @@ namespace PackageAssistant.ViewModels.Controls
         public override void Dispose()
         {
             base.Dispose();
+            _disposed = true;
             ClearFilterHendlers();
 
             if (_marketControlViewModel != null)

@@ -411,6 +411,7 @@ namespace PackageAssistant.ViewModels.Pages
 			DeviceIsReadyForWork = false;
 			VerifyAppsOverUSBDisableMessage = "Not seted!";
 			IsMIUIOptimizationEnabled = false;
+			SimCards = Array.Empty<SimCardInfo>();
 
 			#endregion
 
@@ -1194,8 +1195,8 @@ namespace PackageAssistant.ViewModels.Pages
 						if (ex is SocketException)
 						{
 							DialogPresenter.ShowInterferingProgram(Name).Wait();
-							continue;
 						}
+						continue;
 					}
 
 					InstalledPackagesDictionary.Remove(packagesForUninstall[i].PackageName);

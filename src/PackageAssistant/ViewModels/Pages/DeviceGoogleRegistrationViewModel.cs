@@ -258,7 +258,7 @@ namespace PackageAssistant.ViewModels.Pages
                 else if (_numberRegex.IsMatch(value.ToString()))
                 {
                     BirthDayErrorMessage = "";
-                    birthDay = Convert.ToInt32(value);
+                    birthDay = int.TryParse(value, out var day) ? day : int.MaxValue;
                 }
                 
                 if (!string.IsNullOrEmpty(value) && _numberRegex.IsMatch(value.ToString()))
@@ -321,7 +321,7 @@ namespace PackageAssistant.ViewModels.Pages
                 else if (_numberRegex.IsMatch(value.ToString()))
                 {
                     BirthYearErrorMessage = "";
-                    birthYear = Convert.ToInt32(value);
+                    birthYear = int.TryParse(value, out var year) ? year : int.MaxValue;
                 }
                 if (birthYear < DateTime.Now.Year - 120 || birthYear > DateTime.Now.Year)
                 {

@@ -132,6 +132,7 @@ namespace PackageAssistant.ViewModels.Pages
             PackageAdditionControlViewModel.ChangeControlVisible -= HandleChangeVisibleAdditPackageControl;
             PackageAdditionControlViewModel.Dispose();
             PopupMarketControlViewModel.Dispose();
+            DeviceMarketingOffersViewModel.Dispose();
         }
     }
 }

@@ -83,6 +83,7 @@ namespace PackageAssistant.ViewModels.Controls.Information
                 }
 
                 _cancelTokenSource.Cancel();
+                return;
             }
 
             IsImeiErrorMessageVisible = true;
