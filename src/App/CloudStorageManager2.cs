@@ -163,6 +163,7 @@ namespace App
             long totalBytes = 0;
             var md5Hash = string.Empty;
             var bufferSize = (1024 * 1024 * 10);
+            var isFileIncomplete = false;
 
             if (cancellationToken.IsCancellationRequested)
             {
@@ -175,6 +176,7 @@ namespace App
                 using (var response = await request.GetResponseAsync())
                 using (var destinationStream = File.Create(targetPath))
                 {
+                    isFileIncomplete = true;
                     if (response is HttpWebResponse httpWebResponse)
                     {
                         if (httpWebResponse.StatusCode == HttpStatusCode.OK)
@@ -213,6 +215,7 @@ namespace App
                                 result.Md5Hash = md5Hash;
 
                                 progressReporter?.SetCurrentDownloadStatus(ExtendedDownloadStatus.Completed);
+                                isFileIncomplete = false;
                             }
                         }
                         else
@@ -266,6 +269,10 @@ namespace App
                     progressReporter?.SetCurrentDownloadStatus(ExtendedDownloadStatus.InternalError);
                 }
             }
+
+            // A file left half written would pass for a downloaded one on the next call.
+            if (isFileIncomplete)
+                File.Delete(targetPath);
 
             progressReporter?.CompleteDownloadFile();
 

@@ -163,7 +163,7 @@ namespace App
 		public static String ClientUpdateInfo(string version, string lang) { return ClientUpdate + "?version=" + version + "&lang=" + lang; }
 
 		//USERS PATHS
-		public static String UsersRecoverEmail(string email) { return UsersApi + "/sendRecoverEmail?email=" + email; }
+		public static String UsersRecoverEmail(string email) { return UsersApi + "/sendRecoverEmail?email=" + Uri.EscapeDataString(email); }
 
 		public static String DashboardGeoActivityUrl(string companyId, string salesPointId, string userId, long[] operatorCompanyIds, bool airAlarm, string comment, string storeLatitude, string storeLongitude) { string url = $"{PackageAssistantHost}/geoActivity.html?companyId={companyId}&salesPointId={salesPointId}&userId={userId}&airAlarm={airAlarm}"; if (operatorCompanyIds.Length == 1) { url += $"&operatorCompanyId={operatorCompanyIds[0]}"; } if (!String.IsNullOrWhiteSpace(comment)) { url += $"&comment={Uri.EscapeDataString(comment)}"; } if (!String.IsNullOrWhiteSpace(storeLatitude)) { url += $"&storeLatitude={Uri.EscapeDataString(storeLatitude)}"; } if (!String.IsNullOrWhiteSpace(storeLongitude)) { url += $"&storeLongitude={Uri.EscapeDataString(storeLongitude)}"; } return url; }
 	}

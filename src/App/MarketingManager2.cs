@@ -26,8 +26,10 @@ namespace App{
             if(marketingOffers.Count != 0){
                 offers = marketingOffers;
                 OffersChangedEvent?.Invoke(this, EventArgs.Empty);
-            }else 
+            }else{
                 offers.Clear();
+                OffersChangedEvent?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         public void SetMarketingOfferPrefs(OfferPrefsApiModel offerPrefsApiModels){

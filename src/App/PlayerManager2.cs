@@ -71,8 +71,8 @@ namespace App{
         //     ↓↓↓↓↓ Аналитика и запросы ↓↓↓↓↓     //
 
         public async Task RefreshMedia(){
-            var allowedMediaList = await cloudStorageManager.GetAndDownloadPlayerMediaAsync();
             var prevMediaList = localDriveManager.LoadPlayerMediaInfo();
+            var allowedMediaList = await cloudStorageManager.GetAndDownloadPlayerMediaAsync();
 
             if (allowedMediaList == null)
                 return;

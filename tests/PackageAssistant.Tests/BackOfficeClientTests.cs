@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -111,6 +112,17 @@ namespace PackageAssistant.Tests
             Assert.True(await Client.RecoverPasswordAsync(Email));
             Assert.False(await Client.RecoverPasswordAsync("nobody@retail.example"));
             Assert.Contains(_server.State.Mails, mail => (string)mail["to"] == Email);
+
+            var user = _server.State.FindUser("taras@retail.example");
+            user["email"] = "taras+mall@retail.example";
+            try
+            {
+                Assert.True(await Client.RecoverPasswordAsync("taras+mall@retail.example"));
+            }
+            finally
+            {
+                user["email"] = "taras@retail.example";
+            }
         }
 
         [Fact]
@@ -163,6 +175,30 @@ namespace PackageAssistant.Tests
         }
 
         [Fact]
+        public async Task ADownloadCancelledMidwayIsMadeWholeByTheNextOne()
+        {
+            await SignInAsync();
+            await Client.CheckOnlineAsync();
+            File.Delete(Settings.CompanyImageFilePath);
+
+            using (var cancel = new CancellationTokenSource())
+            // Cancelled once the server has answered, so the transfer has begun.
+            using (var listener = new ActivityListener
+            {
+                ShouldListenTo = source => source.Name == "System.Net.Http",
+                Sample = (ref ActivityCreationOptions<ActivityContext> options) => ActivitySamplingResult.AllData,
+                ActivityStopped = activity => { if (Convert.ToString(activity.GetTagItem("url.full")).EndsWith("/api/company/logo")) cancel.Cancel(); }
+            })
+            {
+                ActivitySource.AddActivityListener(listener);
+                await Client.LoadCompanyLogo(cancel.Token);
+            }
+            await Client.LoadCompanyLogo(CancellationToken.None);
+
+            Assert.Equal(File.ReadAllBytes(Path.Combine(_server.State.FilesFolder, "logo.png")), File.ReadAllBytes(Settings.CompanyImageFilePath));
+        }
+
+        [Fact]
         public async Task ErrorsEventsAndSupportLogsReachTheServer()
         {
             await SignInAsync();
@@ -200,6 +236,23 @@ namespace PackageAssistant.Tests
 
             Assert.Equal(new long[] { 4101 }, marketing.GetMarketingOffers().Select(offer => offer.Uid));
             Assert.Equal(new System.Collections.Generic.Dictionary<string, double> { ["eur"] = 0.5 }, marketing.GetAccessibleRewards());
+        }
+
+        [Fact]
+        public async Task OffersLeftEmptyAreAnnouncedToo()
+        {
+            await SignInAsync();
+            var marketing = ServiceLocator.MarketingManager;
+            await marketing.LetDictionariesAsync();
+            var changes = 0;
+            EventHandler counter = (s, e) => changes++;
+            marketing.OffersChangedEvent += counter;
+
+            marketing.SetOffersAndRewardsFromList(new System.Collections.Generic.List<MarketingOfferViewModel2>());
+            marketing.OffersChangedEvent -= counter;
+
+            Assert.Empty(marketing.GetMarketingOffers());
+            Assert.Equal(1, changes);
         }
 
         [Fact]
