@@ -16,7 +16,7 @@ namespace App
             foreach (KeyValuePair<string, object> keyValuePair in (IEnumerable<KeyValuePair<string, object>>)data)
                 stringBuilder.AppendLine(string.Format("{0} : {1},", (object)keyValuePair.Key, keyValuePair.Value));
             if (stringBuilder.Length > 0)
-                --stringBuilder.Length;
+                stringBuilder.Length -= Environment.NewLine.Length;
             stringBuilder.Append(".");
             return stringBuilder.ToString();
         }

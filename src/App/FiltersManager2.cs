@@ -43,7 +43,8 @@ public class FiltersManager2 : IFiltersManager
 
     public void SaveLocalFiltersInAnotherThread()
     {
-        System.Threading.Tasks.Task.Run(() => ServiceLocator.LocalDriveManager.SaveLocalApkFilters(GetLocalFilterDtos()));
+        var filterDtos = GetLocalFilterDtos();
+        System.Threading.Tasks.Task.Run(() => ServiceLocator.LocalDriveManager.SaveLocalApkFilters(filterDtos));
     }
 
     public void LoadLocalFilters()

@@ -18,7 +18,7 @@ namespace App
 {
     class InstallLogExporter
     {
-        static string spreadSheetName = DateTime.Now.Year + "-" + DateTime.Now.Month.ToString("d2");
+        static string spreadSheetName => DateTime.Now.Year + "-" + DateTime.Now.Month.ToString("d2");
         static string valRange = "Лист1!A2:E";
 
         internal static void ExportInstallLog(GoogleOperatorAppInstallLogApiModel googleOperatorAppInstallLogApi)
