@@ -171,12 +171,12 @@ namespace PackageAssistant.ViewModels.Controls
 
             var userAnsver = await ConfirmationDialogs.ConfirmCancelProcess();
             if (!userAnsver.YesButtonWasClicked) return;
-            // Releases a worker blocked in WaitForUserAnswer so it can observe the cancelled
-            // token.
-            if (InstalledApksVisible) UserAnswered(null);
             _cancelInvoked = true;
             OnPropertyChanged(nameof(CancellationButtonText));
             _backupDataCancellationTokenSource.Cancel();
+            // Releases a worker blocked in WaitForUserAnswer so it can observe the cancelled
+            // token.
+            if (InstalledApksVisible) UserAnswered(null);
         }
 
         public void HandleStartBackupEvent()
@@ -242,6 +242,13 @@ namespace PackageAssistant.ViewModels.Controls
                 return;
             _phoneHandling = true;
             _currentPhoneName = notification.Replace("CurrentPhone:", string.Empty);
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            _currentDevice.DeviceData.CompleatBackupEvent -= HandleCompleteBackupEvent;
+            PackageAssistantApp.ChangeLocalization -= LocalizedChangeHandler;
         }
     }
 }

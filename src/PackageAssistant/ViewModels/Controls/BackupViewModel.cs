@@ -134,10 +134,12 @@ namespace PackageAssistant.ViewModels.Controls
 
         private void ChooseFolder(object executeParam)
         {
-            FolderBrowserDialog dialog = new FolderBrowserDialog();
-            if (dialog.ShowDialog() == DialogResult.OK)
+            using (FolderBrowserDialog dialog = new FolderBrowserDialog())
             {
-                BackupFolderPath = dialog.SelectedPath;
+                if (dialog.ShowDialog() == DialogResult.OK)
+                {
+                    BackupFolderPath = dialog.SelectedPath;
+                }
             }
         }
 
@@ -344,10 +346,16 @@ namespace PackageAssistant.ViewModels.Controls
             catch (OperationCanceledException)
             {
                 loggingManager.WriteLogLocalForDevice(_currentDevice.Serial, "Cancel backup files", _currentDevice.Name);
+                if (File.Exists(backupFilePath)) File.Delete(backupFilePath);
             }
             catch (IOException)
             {
+                if (File.Exists(backupFilePath)) File.Delete(backupFilePath);
                 await DialogPresenter.ShowLowMemory(_currentDevice.Name);
+            }
+            catch (UnauthorizedAccessException)
+            {
+                await DialogPresenter.ShowSaveDataDialog();
             }
             finally
             {

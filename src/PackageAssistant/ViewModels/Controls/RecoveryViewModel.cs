@@ -209,7 +209,7 @@ namespace PackageAssistant.ViewModels.Controls
 				BackupFilePath = fileDialog.FileName;
 			}
 
-			if (string.IsNullOrEmpty(BackupFilePath))
+			if (dialogResult != DialogResult.OK || string.IsNullOrEmpty(BackupFilePath))
 			{
 				// No file was chosen or dialog box was closed, so return
 				return;
@@ -223,13 +223,14 @@ namespace PackageAssistant.ViewModels.Controls
 				_recoveryScanCancellationTokenSource.Dispose();
 				_recoveryScanCancellationTokenSource = new CancellationTokenSource();
 
+				DataButtons.Clear();
+				_backup = null;
+				OnPropertyChanged(nameof(IsSelectUnselectAllDataButtonsVisible));
+
 				var scanResult = await Task.Run(() => _recoveryManager.ScanBackupAsync(BackupFilePath, _recoveryScanCancellationTokenSource.Token, 0, this));
 
 				if (scanResult.IsMessageEmpty)
 				{
-					DataButtons.Clear();
-					_backup = null;
-
 					var backupAppsInfo = scanResult.Data.BackupAppsInfo;
 					var mediaFiles = scanResult.Data.MediaFiles;
 					var dataTypes = scanResult.Data.DataTypes;

@@ -348,14 +348,14 @@ namespace PackageAssistant.ViewModels.Controls
             }
             else if ((await ConfirmationDialogs.ConfirmCancelProcess()).YesButtonWasClicked)
             {
+                _cancelInvoked = true;
+                this.OnPropertyChanged(nameof(CancellationButtonText));
+                _transferDataCancellationTokenSource.Cancel();
+
                 if (InstalledApksVisible)
                 {
                     UserAnswered(null);
                 }
-
-                _cancelInvoked = true;
-                this.OnPropertyChanged(nameof(CancellationButtonText));
-                _transferDataCancellationTokenSource.Cancel();
             }
         }
         private void SelectUnselectApplications(object execureParam)

@@ -407,7 +407,8 @@ namespace PackageAssistant.ViewModels.Pages
             var currentDevices = AllDevicesWithoutCurrent;
             var foundDevice = currentDevices.FirstOrDefault(device => device.AndroidId == androidId);
             SelectedDevice = foundDevice ?? currentDevices.FirstOrDefault();
-            CopyTransferButtonsCheckState(SelectedDevice.TransferProcessViewModel.TransferButtons);
+            if (SelectedDevice != null)
+                CopyTransferButtonsCheckState(SelectedDevice.TransferProcessViewModel.TransferButtons);
         }
 
         #endregion
