@@ -264,6 +264,10 @@ namespace App
                 {
                     progressReporter?.SetCurrentDownloadStatus(ExtendedDownloadStatus.Failed);
                 }
+                else if ((ex as WebException)?.Response is HttpWebResponse { StatusCode: HttpStatusCode.Forbidden })
+                {
+                    progressReporter?.SetCurrentDownloadStatus(ExtendedDownloadStatus.InsufficientPermission);
+                }
                 else
                 {
                     progressReporter?.SetCurrentDownloadStatus(ExtendedDownloadStatus.InternalError);
@@ -324,7 +328,7 @@ namespace App
                     using (var response = request.GetResponse())
                     using (var responseStream = response.GetResponseStream())
                     {
-                        if (response.ContentLength > 0)
+                        if (response.ContentLength != 0)
                         {
                             var buffer = new byte[2048 * 1000];
                             var bytesRead = 0;
