@@ -4,10 +4,10 @@
  */
 namespace PackageAssistant.AttachedProperties
 {
-    public class FonsAwesomeIcon : BaseAttachedProperty<FonsAwesomeIcon, string>
+    public class FontAwesomeIcon : BaseAttachedProperty<FontAwesomeIcon, string>
     {
     }
-    public class FonsAwesomeIconSize : BaseAttachedProperty<FonsAwesomeIconSize, double>
+    public class FontAwesomeIconSize : BaseAttachedProperty<FontAwesomeIconSize, double>
     {
     }
     public class ExtraText : BaseAttachedProperty<ExtraText, string>
