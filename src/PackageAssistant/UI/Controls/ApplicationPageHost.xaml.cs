@@ -71,43 +71,43 @@ namespace PackageAssistant.UI.Controls
         /// </summary>
         private static object CurrentPagePropertyChanged(DependencyObject d, object value)
         {
-            var ViewModelObject = d.GetValue(CurrentPageViewModelProperty);
+            var viewModelObject = d.GetValue(CurrentPageViewModelProperty);
 
-            var CurrentPage = (ApplicationPage)value;
-            var NewPageFrame = ((ApplicationPageHost)d).NewPage;
-            var OldPageFrame = ((ApplicationPageHost)d).OldPage;
+            var currentPage = (ApplicationPage)value;
+            var newPageFrame = ((ApplicationPageHost)d).NewPage;
+            var oldPageFrame = ((ApplicationPageHost)d).OldPage;
 
             // Occasionally we need to update VM but keep the current pages content.
-            if (NewPageFrame.Content is BasePage CurrentPageContent && PageExtensions.GetApplicationPage(CurrentPageContent) == CurrentPage)
+            if (newPageFrame.Content is BasePage currentPageContent && PageExtensions.GetApplicationPage(currentPageContent) == currentPage)
             {
-                CurrentPageContent.ViewModelObject = ViewModelObject;
+                currentPageContent.ViewModelObject = viewModelObject;
                 return value;
             }
 
             // Transfer the current New Page frame to the Old Frame
-            var OldPageContent = NewPageFrame.Content;
-            NewPageFrame.Content = null;
-            OldPageFrame.Content = OldPageContent;
+            var oldPageContent = newPageFrame.Content;
+            newPageFrame.Content = null;
+            oldPageFrame.Content = oldPageContent;
 
             // If the Old Page has content we need to animate it out smoothly
-            if (OldPageContent is BasePage OldPage)
+            if (oldPageContent is BasePage oldPage)
             {
-                OldPage.ShouldAnimateOut = true;
+                oldPage.ShouldAnimateOut = true;
 
                 // Dispose of the View Model after a short delay
-                System.Threading.Tasks.Task.Delay((int)(OldPage.SlideSeconds * 1000)).ContinueWith(t =>
+                System.Threading.Tasks.Task.Delay((int)(oldPage.SlideSeconds * 1000)).ContinueWith(t =>
                 {
-                    Application.Current.Dispatcher.Invoke(() => OldPageFrame.Content = null);
+                    Application.Current.Dispatcher.Invoke(() => oldPageFrame.Content = null);
 
-                    if (OldPage.ViewModelObject is PackageAssistantBaseViewModel OldVM)
+                    if (oldPage.ViewModelObject is PackageAssistantBaseViewModel oldViewModel)
                     {
-                        OldVM.Dispose();
+                        oldViewModel.Dispose();
                     }
                 });
             }
 
             // Update the New Page with the new content
-            NewPageFrame.Content = PageExtensions.CreatePage(CurrentPage, ViewModelObject);
+            newPageFrame.Content = PageExtensions.CreatePage(currentPage, viewModelObject);
 
             return value;
         }

@@ -71,38 +71,38 @@ namespace PackageAssistant.UI.Controls
         /// </summary>
         private static object CurrentPagePropertyChanged(DependencyObject d, object value)
         {
-            var ViewModelObject = d.GetValue(CurrentPageViewModelProperty);
+            var viewModelObject = d.GetValue(CurrentPageViewModelProperty);
 
-            var CurrentPage = (DevicePageType)value;
-            var NewPageFrame = ((DevicePageHost)d).NewPage;
-            var OldPageFrame = ((DevicePageHost)d).OldPage;
+            var currentPage = (DevicePageType)value;
+            var newPageFrame = ((DevicePageHost)d).NewPage;
+            var oldPageFrame = ((DevicePageHost)d).OldPage;
 
             // Occasionally we need to update VM but keep the current pages content.
-            if (NewPageFrame.Content is BasePage CurrentPageContent && DevicePageExtensions.ToPageType(CurrentPageContent) == CurrentPage)
+            if (newPageFrame.Content is BasePage currentPageContent && DevicePageExtensions.ToPageType(currentPageContent) == currentPage)
             {
-                CurrentPageContent.ViewModelObject = ViewModelObject;
+                currentPageContent.ViewModelObject = viewModelObject;
                 return value;
             }
 
             // Transfer the current New Page frame to the Old Frame
-            var OldPageContent = NewPageFrame.Content;
-            NewPageFrame.Content = null;
-            OldPageFrame.Content = OldPageContent;
+            var oldPageContent = newPageFrame.Content;
+            newPageFrame.Content = null;
+            oldPageFrame.Content = oldPageContent;
             
             // If the Old Page has content we need to animate it out smoothly
-            if (OldPageContent is BasePage OldPage)
+            if (oldPageContent is BasePage oldPage)
             {
-                OldPage.ShouldAnimateOut = true;
+                oldPage.ShouldAnimateOut = true;
 
                 // Clear the old frame after a short delay
-                System.Threading.Tasks.Task.Delay((int)(OldPage.SlideSeconds * 1000)).ContinueWith(t =>
+                System.Threading.Tasks.Task.Delay((int)(oldPage.SlideSeconds * 1000)).ContinueWith(t =>
                 {
-                    Application.Current.Dispatcher.Invoke(() => OldPageFrame.Content = null);
+                    Application.Current.Dispatcher.Invoke(() => oldPageFrame.Content = null);
                 });
             }
 
             // Update the New Page with the new content
-            NewPageFrame.Content = DevicePageExtensions.ToPage(CurrentPage, ViewModelObject);
+            newPageFrame.Content = DevicePageExtensions.ToPage(currentPage, viewModelObject);
 
             return value;
         }

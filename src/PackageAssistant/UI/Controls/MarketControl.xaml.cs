@@ -24,15 +24,15 @@ namespace PackageAssistant.UI.Controls
 
         private void MarketControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var MainWindow = Application.Current.MainWindow;
+            var mainWindow = Application.Current.MainWindow;
 
-            if (e.NewValue is bool Visibility && Visibility == true)
+            if (e.NewValue is bool isVisible && isVisible == true)
             {
-                MainWindow.KeyDown += Window_KeyDown;
+                mainWindow.KeyDown += Window_KeyDown;
             }
             else
             {
-                MainWindow.KeyDown -= Window_KeyDown;
+                mainWindow.KeyDown -= Window_KeyDown;
             }
         }
 

@@ -24,7 +24,7 @@ namespace PackageAssistant.UI.Pages
         /// <summary>
         /// Instantiates a new instance of the <see cref="DeviceInformationPage"/> class.
         /// </summary>
-        public DeviceInformationPage(AndroidDevice ViewModel) : base(ViewModel)
+        public DeviceInformationPage(AndroidDevice viewModel) : base(viewModel)
         {
             InitializeComponent();
             PageUnloadAnimation = PageAnimation.SlideAndFadeOutToRight;

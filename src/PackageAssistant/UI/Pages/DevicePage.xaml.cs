@@ -22,7 +22,7 @@ namespace PackageAssistant.UI.Pages
         /// <summary>
         /// Instantiates a new instance of the <see cref="DevicePage"/> class.
         /// </summary>
-        public DevicePage(AndroidDevice ViewModel) : base(ViewModel)
+        public DevicePage(AndroidDevice viewModel) : base(viewModel)
         {
             InitializeComponent();
         }

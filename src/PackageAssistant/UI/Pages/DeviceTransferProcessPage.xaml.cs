@@ -26,7 +26,7 @@ namespace PackageAssistant.UI.Pages
         /// <summary>
         /// Instantiates a new instance of the <see cref="DeviceTransferProcessPage"/> class.
         /// </summary>
-        public DeviceTransferProcessPage(TransferProcessViewModel ViewModel) : base(ViewModel)
+        public DeviceTransferProcessPage(TransferProcessViewModel viewModel) : base(viewModel)
         {
             InitializeComponent();
             PageUnloadAnimation = PageAnimation.SlideAndFadeOutToRight;
@@ -36,15 +36,15 @@ namespace PackageAssistant.UI.Pages
 
         private void DeviceTransferProcessPage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var MainWindow = Application.Current.MainWindow;
+            var mainWindow = Application.Current.MainWindow;
 
-            if (e.NewValue is bool Visibility && Visibility == true)
+            if (e.NewValue is bool isVisible && isVisible == true)
             {
-                MainWindow.KeyDown += Window_KeyDown;
+                mainWindow.KeyDown += Window_KeyDown;
             }
             else
             {
-                MainWindow.KeyDown -= Window_KeyDown;
+                mainWindow.KeyDown -= Window_KeyDown;
             }
         }
 

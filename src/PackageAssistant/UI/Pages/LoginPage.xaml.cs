@@ -25,7 +25,7 @@ namespace PackageAssistant.UI.Pages
         /// <summary>
         /// Instantiates a new instance of the <see cref="LoginPage"/> class.
         /// </summary>
-        public LoginPage(LoginViewModel ViewModel) : base(ViewModel)
+        public LoginPage(LoginViewModel viewModel) : base(viewModel)
         {
             InitializeComponent();
         }

@@ -22,7 +22,7 @@ namespace PackageAssistant.UI.Pages
         /// <summary>
         /// Instantiates a new instance of the <see cref="NoDevicesPage"/> class.
         /// </summary>
-        public NoDevicesPage(NoDevicesPageViewModel ViewModel) : base(ViewModel)
+        public NoDevicesPage(NoDevicesPageViewModel viewModel) : base(viewModel)
         {
             InitializeComponent();
         }
