@@ -9,13 +9,13 @@ namespace PackageAssistant.ValueConverters
 {
     public class StyleConverter : BaseValueConverter<StyleConverter>
     {
-        public override object Convert(object values, Type targetType, object parameter,
+        public override object Convert(object value, Type targetType, object parameter,
             CultureInfo culture)
         {
-            return (Style) Application.Current.TryFindResource(values as string);
+            return (Style) Application.Current.TryFindResource(value as string);
         }
 
-        public override object ConvertBack(object value, Type targetTypes, object parameter,
+        public override object ConvertBack(object value, Type targetType, object parameter,
             CultureInfo culture)
         {
             throw new NotImplementedException();

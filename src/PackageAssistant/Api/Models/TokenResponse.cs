@@ -76,10 +76,10 @@ namespace PackageAssistant.Api.Models
         {
             try
             {
-                var jwtParts = new JwtParts(AccessToken).Payload;
+                var payload = new JwtParts(AccessToken).Payload;
                 var decoder = new JwtBase64UrlEncoder();
 
-                var decoded = decoder.Decode(jwtParts);
+                var decoded = decoder.Decode(payload);
                 var payloadDecoded = Encoding.UTF8.GetString(decoded);
 
                 return JsonConvert.DeserializeObject<JwtPayloadApiModel>(payloadDecoded);

@@ -17,7 +17,7 @@ namespace PackageAssistant.DI.Interfaces
 
         OperationStatus2 SaveApksInfo(List<MobileAppInfo> dataList);
 
-        OperationStatus2 SaveClientUpdateInfo(ClientUpdateApiModel dataList);
+        OperationStatus2 SaveClientUpdateInfo(ClientUpdateApiModel clientUpdateApiModel);
 
         ClientUpdateApiModel LoadClientUpdateInfo();
 

@@ -15,7 +15,7 @@ namespace PackageAssistant.DI.Interfaces
         event EventHandler MinuteOfSilenceTimeChanged;
         LocalSettingsData LocalSettings { get; }
         GlobalSettings2 GlobalSettings { get; }
-        void ConfigureGlobalSettings(CompanyApiModel conpanyApiModel);
+        void ConfigureGlobalSettings(CompanyApiModel companyApiModel);
         System.Threading.Tasks.Task ConfigureUserAsync(UserApiModel userApiModel);
         FileMoveResult PathResultInfo { get; }
         System.Threading.Tasks.Task<bool> ConfigureFromSalesPointInfoAsync(SalesPointApiModel salesPointApiModel);
