@@ -64,10 +64,7 @@ namespace PackageAssistant.UI.Base
                 try
                 {
                     // If no view model is passed, a new T is created with default values.
-                    T vm = viewModel ?? new T()
-                    {
-                        
-                    };
+                    T vm = viewModel ?? new T();
 
                     mDialogWindow.ViewModel.WindowMinimumWidth = WindowMinimumWidth;
                     mDialogWindow.ViewModel.WindowMinimumHeight = WindowMinimumHeight;

@@ -56,9 +56,7 @@ namespace PackageAssistant.UI.Base
             {
                 try
                 {
-                    T vm = viewModel ?? new T
-                    {
-                    };
+                    T vm = viewModel ?? new T();
 
                     // Limits are copied only when they are set. A WindowMaxHeight of 300 caps the
                     // window at 300, while the default value leaves the window's existing limit
