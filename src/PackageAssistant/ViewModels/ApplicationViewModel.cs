@@ -582,17 +582,17 @@ namespace PackageAssistant.ViewModels
                 return;
             }
 
-            var zeroTimeOfToday = DateTime.Now;
-            var minuteOfSilenceTimeOfToday = new DateTime(zeroTimeOfToday.Year, zeroTimeOfToday.Month, zeroTimeOfToday.Day, 
+            var now = DateTime.Now;
+            var minuteOfSilenceTimeOfToday = new DateTime(now.Year, now.Month, now.Day, 
                 minuteOfSilenceTime.Hours, minuteOfSilenceTime.Minutes, 0,
-                zeroTimeOfToday.Kind);
+                now.Kind);
 
-            if (zeroTimeOfToday >= minuteOfSilenceTimeOfToday)
+            if (now >= minuteOfSilenceTimeOfToday)
             {
                 minuteOfSilenceTimeOfToday = minuteOfSilenceTimeOfToday.AddDays(1);
             }
             
-            TimeSpan timeBeforeMinuteOfSilence = minuteOfSilenceTimeOfToday - zeroTimeOfToday;
+            TimeSpan timeBeforeMinuteOfSilence = minuteOfSilenceTimeOfToday - now;
 
             TimeSpan timeBefore5MinuteOfSilence = timeBeforeMinuteOfSilence.Subtract(TimeSpan.FromMinutes(5));
 

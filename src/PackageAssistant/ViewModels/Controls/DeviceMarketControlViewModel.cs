@@ -80,10 +80,10 @@ namespace PackageAssistant.ViewModels.Controls
             }
         }
 
-        public DeviceMarketControlViewModel(AndroidDevice a) : base(true)
+        public DeviceMarketControlViewModel(AndroidDevice device) : base(true)
         {
             _installedGridIsOpened = false;
-            CurrentDevice = a;
+            CurrentDevice = device;
             InstalledApksSearchString = string.Empty;
             InstallApksViewModel = new InstallApksViewModel();
             InstallationPakagesResultViewModel = new InstallationPakagesResultViewModel();

@@ -6,8 +6,8 @@ namespace PackageAssistant.ViewModels.Controls
 {
     public class GlobalApkFilter : BaseApkFilter
     {
-        public GlobalApkFilter(string serverId, List<Apk> elements, bool selectable,
-            bool removable, string buttonStyle) : base(elements, selectable, removable, buttonStyle)
+        public GlobalApkFilter(string serverId, List<Apk> apks, bool isFixed,
+            bool isRequiredForChoice, string name) : base(apks, isFixed, isRequiredForChoice, name)
         {
             ServerId = serverId;
             PackageStyle = "GlobalPackageRoundButton";

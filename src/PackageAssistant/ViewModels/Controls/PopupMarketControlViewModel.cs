@@ -60,32 +60,32 @@ namespace PackageAssistant.ViewModels.Controls
         
         private void HandleAnyFiltersChangedEvent(object sender, EventArgs args)
         {
-            if (args is GlobalFiltersChangedEventArgs args1)
+            if (args is GlobalFiltersChangedEventArgs globalFiltersArgs)
             {
-                foreach (var oldFilter in args1.OldFilters)
+                foreach (var oldFilter in globalFiltersArgs.OldFilters)
                 {
                     oldFilter.IWasClicked -= HandleApkFilterClick;
                 }
 
-                foreach (var newFilter in args1.NewFilters)
+                foreach (var newFilter in globalFiltersArgs.NewFilters)
                 {
                     newFilter.IWasClicked += HandleApkFilterClick;
                 }
             }
             else
             {
-                if (!(args is LocalFiltersChangedEventArgs args2)) return;
-                if (args2.OldFilters != null)
+                if (!(args is LocalFiltersChangedEventArgs localFiltersArgs)) return;
+                if (localFiltersArgs.OldFilters != null)
                 {
-                    foreach (var oldFilter in args2.OldFilters)
+                    foreach (var oldFilter in localFiltersArgs.OldFilters)
                     {
                         oldFilter.IWasClicked -= HandleApkFilterClick;
                     }
                 }
 
-                if (args2.NewFilters != null)
+                if (localFiltersArgs.NewFilters != null)
                 {
-                    foreach (var newFilter in args2.NewFilters)
+                    foreach (var newFilter in localFiltersArgs.NewFilters)
                     {
                         newFilter.IWasClicked += HandleApkFilterClick;
                     }

@@ -61,8 +61,8 @@ namespace PackageAssistant.ViewModels.Controls
                 return;
             }
 
-            var customBoolEventArgs = await ConfirmationDialogs.ConfirmCancelProcess();
-            if (!customBoolEventArgs.YesButtonWasClicked)
+            var confirmResult = await ConfirmationDialogs.ConfirmCancelProcess();
+            if (!confirmResult.YesButtonWasClicked)
                 return;
             _cancelInvoked = true;
             OnPropertyChanged(nameof(CancellationButtonText));

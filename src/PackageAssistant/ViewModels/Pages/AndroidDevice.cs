@@ -1663,12 +1663,12 @@ namespace PackageAssistant.ViewModels.Pages
 		{
 			foreach (var installedPackageResult in installedPackageResults)
 			{
-				var hashApkPath = PackageAssistant.DI.ServiceLocator.ApkManager.GetSupportedApkFile(this, installedPackageResult.Apk);
+				var apkFile = PackageAssistant.DI.ServiceLocator.ApkManager.GetSupportedApkFile(this, installedPackageResult.Apk);
 
 				_analyticsManager.SendAnalyticsItem(
 						device: this,
 						apk: installedPackageResult.Apk,
-						apkFile: hashApkPath,
+						apkFile: apkFile,
 						duration: duration,
 						mEvent: NeedToRestoreBackup ? "Restore Backup" : "Install",
 						installStatus: installedPackageResult.InstallationResult.ToString());

@@ -454,7 +454,7 @@ namespace PackageAssistant.ViewModels.Pages
             _nameAndSurnameRegex = new Regex("^[a-zA-Zа-яА-Я]+$");
             _birthdayDateRegex = new Regex("[0-9]{2}-[0-9]{2}-[0-9]{4}");
 
-            GenerateLoginCommand = new MvvmCommand(GenerateLoginAsync);
+            GenerateLoginCommand = new MvvmCommand(GenerateLogin);
             GoogleRegistrationCommand = new MvvmCommand(GoogleRegistrationAsync);
             CancelGoogleRegistrationCommand = new MvvmCommand(CancelGoogleRegistrationAsync);
 
@@ -463,7 +463,7 @@ namespace PackageAssistant.ViewModels.Pages
             cancelTokenSource = new CancellationTokenSource();
         }
 
-        public void GenerateLoginAsync(object executeParam)
+        public void GenerateLogin(object executeParam)
         {
             Login = $"{Name}.{Surname}";
         }

@@ -9,14 +9,14 @@ namespace PackageAssistant.ViewModels.Pages
     public class DeviceMarketingOffersViewModel : PackageAssistantBaseViewModel
     {
         private readonly IMarketingManager _marketingManager;
-        private void HandleApksChangedEvent(object sender, EventArgs args)
+        private void HandleOffersChangedEvent(object sender, EventArgs args)
         {
             OnPropertyChanged(nameof(MarketingOfferViewModels));
         }
         public DeviceMarketingOffersViewModel()
         {
             _marketingManager = DI.ServiceLocator.MarketingManager;
-            _marketingManager.OffersChangedEvent += HandleApksChangedEvent;
+            _marketingManager.OffersChangedEvent += HandleOffersChangedEvent;
         }
 
         public event EventHandler<App.VisibilityEventArgs> ChangePageVisible;
@@ -43,7 +43,7 @@ namespace PackageAssistant.ViewModels.Pages
         public override void Dispose()
         {
             base.Dispose();
-            _marketingManager.OffersChangedEvent -= HandleApksChangedEvent;
+            _marketingManager.OffersChangedEvent -= HandleOffersChangedEvent;
         }
     }
 }

@@ -33,7 +33,7 @@ namespace PackageAssistant.ViewModels.Pages
             MessageText = string.Empty;
             MessageIconFontColor = Brushes.Yellow;
 
-            RecoverPasswordCommand = new MvvmCommand(ChangePasswordAsync);
+            RecoverPasswordCommand = new MvvmCommand(RecoverPasswordAsync);
 
             BackToLoginPageCommand = new MvvmCommand(BackToLoginPage);
         }
@@ -61,7 +61,7 @@ namespace PackageAssistant.ViewModels.Pages
             set => SetValue(value);
         }
 
-        public async Task ChangePasswordAsync(object executeParam)
+        public async Task RecoverPasswordAsync(object executeParam)
         {
             if (string.IsNullOrEmpty(Email))
             {

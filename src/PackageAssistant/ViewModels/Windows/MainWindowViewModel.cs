@@ -84,7 +84,7 @@ namespace PackageAssistant.ViewModels.Windows
                 return;
             }
 
-            bool newWindow = false;
+            bool supportWindowFound = false;
 
             //If Support window already exists, restore it.
             foreach (Window w in Application.Current.Windows)
@@ -93,7 +93,7 @@ namespace PackageAssistant.ViewModels.Windows
                 {
                     if (((DialogWindow)w).ViewModel.Content.GetType().Name == nameof(SupportDialogUserControl))
                     {
-                        newWindow = true;
+                        supportWindowFound = true;
                         DialogWindow window = (DialogWindow)w;
                         BaseDialogUserControl supportDialogUserControl = (BaseDialogUserControl)window.ViewModel.Content;
 
@@ -107,7 +107,7 @@ namespace PackageAssistant.ViewModels.Windows
                 }
             }
 
-            if (!newWindow)
+            if (!supportWindowFound)
             {
                 IUIManager uiManager = ServiceLocator.UIManager;
 
