@@ -79,7 +79,7 @@ namespace App
 
                     computerName = Environment.MachineName,
                     programVersion = _settingManager.CurrentVersion.ToString(),
-                    phoneIsOnline = device.IsWiFiСonnection,
+                    phoneIsOnline = device.IsWiFiConnection,
                     phoneNumbers = _settingManager.GlobalSettings.SaveClientPhoneNumbers ? device.PhoneNumbers : null
                 };
 
@@ -130,7 +130,7 @@ namespace App
 
                 computerName = Environment.MachineName,
                 programVersion = _settingManager.CurrentVersion.ToString(),
-                phoneIsOnline = device.IsWiFiСonnection
+                phoneIsOnline = device.IsWiFiConnection
             };
 
             return SendTransferAnalyticsItem(item);

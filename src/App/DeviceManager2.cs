@@ -231,7 +231,7 @@ namespace App
                     androidDevice.ExternalStorage = GetExternalStoragePath(androidDevice);
                     androidDevice.TotalSpace = GetTotalSpace(androidDevice, DataPartition);
                     androidDevice.FreeSpace = GetFreeSpace(androidDevice, DataPartition);
-                    androidDevice.IsWiFiСonnection = CheckWiFiConnection(androidDevice);
+                    androidDevice.IsWiFiConnection = CheckWiFiConnection(androidDevice);
                     androidDevice.VerifyAppsOverUSBDisableMessage = DisableVerifyAppsOverUSB(androidDevice);
                     androidDevice.IsMIUIOptimizationEnabled = GetProp(androidDevice, "ro.miui.ui.version.name").Length > 0
                         && GetProp(androidDevice, "persist.sys.miui_optimization") != "false";
@@ -348,7 +348,7 @@ namespace App
         private void ConnectToWiFi(AndroidDevice device)
         {
             WiFiCredentials wiFiSettings = _settingManager.LocalSettings.WiFiSettings;
-            if (device.IsWiFiСonnection || !_settingManager.GlobalSettings.AllowDevicesToConnectToWiFi
+            if (device.IsWiFiConnection || !_settingManager.GlobalSettings.AllowDevicesToConnectToWiFi
                 || !_settingManager.LocalSettings.IsNeedConnectDeviceToInternet || wiFiSettings.IsSsidEmpty())
                 return;
 
@@ -362,12 +362,12 @@ namespace App
                 string passphrase = wiFiSettings.nTYPE == WiFiType.Open ? string.Empty : " " + Quote(wiFiSettings.nPASS);
                 _loggingManager.WriteLogLocalForDevice(device.Serial, TryShell(device, $"cmd wifi connect-network {Quote(wiFiSettings.nSSID)} {security}{passphrase}"), device.Name);
 
-                for (int check = 0; check < WiFiConnectionChecks && !device.IsWiFiСonnection; check++)
+                for (int check = 0; check < WiFiConnectionChecks && !device.IsWiFiConnection; check++)
                 {
                     Thread.Sleep(AppConfig.LongDelayMilliseconds);
-                    device.IsWiFiСonnection = CheckWiFiConnection(device);
+                    device.IsWiFiConnection = CheckWiFiConnection(device);
                 }
-                device.IsWiFiСonnectionError = !device.IsWiFiСonnection;
+                device.IsWiFiConnectionError = !device.IsWiFiConnection;
             }
             finally
             {

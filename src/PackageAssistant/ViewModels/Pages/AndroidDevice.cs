@@ -229,13 +229,13 @@ namespace PackageAssistant.ViewModels.Pages
 			set => SetValue(value);
 		}
 
-		public bool IsWiFiСonnection 
+		public bool IsWiFiConnection 
 		{
 			get => GetValue<bool>();
 			set => SetValue(value);
 		}
 
-		public bool IsWiFiСonnectionError
+		public bool IsWiFiConnectionError
 		{
 			get => GetValue<bool>();
 			set => SetValue(value);
@@ -406,8 +406,8 @@ namespace PackageAssistant.ViewModels.Pages
 			InternalStorage = DEFAULT_INFO_FIELD;
 			ExternalStorage = DEFAULT_INFO_FIELD;
 			StorageTypesForTransfer = new List<LocalizedStorageTransferType>();
-			IsWiFiСonnection = false;
-			IsWiFiСonnectionError = false;
+			IsWiFiConnection = false;
+			IsWiFiConnectionError = false;
 			DeviceIsReadyForWork = false;
 			VerifyAppsOverUSBDisableMessage = "Not seted!";
 			IsMIUIOptimizationEnabled = false;
@@ -453,7 +453,7 @@ namespace PackageAssistant.ViewModels.Pages
 			{
 				{ nameof(Name), Name },
 				{ nameof(Model), Model },
-				{ nameof(IsWiFiСonnection), IsWiFiСonnection },
+				{ nameof(IsWiFiConnection), IsWiFiConnection },
 				{ nameof(HaveAccessToDevice), HaveAccessToDevice },
 				{ nameof(FreeSpace), FreeSpace },
 				{ nameof(MaxSdkVersion), MaxSdkVersion },
