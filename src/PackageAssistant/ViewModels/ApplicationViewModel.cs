@@ -480,7 +480,7 @@ namespace PackageAssistant.ViewModels
                     oldItem.IWasClicked -= HandleAndroidDeviceClickEvent;
                     oldItem.ExcludeWasClicked -= HandleAndroidDeviceExcludeEvent;
                     
-                    isDeletedDeviceSelected = ((object)oldItem == CurrentPageViewModel);
+                    isDeletedDeviceSelected = (oldItem == CurrentPageViewModel);
                 }
 
                 if (isDeletedDeviceSelected && AndroidViewModels.Count >= 1)
@@ -499,13 +499,13 @@ namespace PackageAssistant.ViewModels
 
         private void HandleAndroidDeviceClickEvent(object sender, DeviceEventArgs args)
         {
-            if ((object)CurrentPageViewModel != (object)sender)
+            if (CurrentPageViewModel != sender)
             {
                 _apkManager.ClearAllSelected();
 
-                if ((object)CurrentPageViewModel != null)
+                if (CurrentPageViewModel != null)
                 {
-                    if ((object)CurrentPageViewModel is AndroidDevice device)
+                    if (CurrentPageViewModel is AndroidDevice device)
                     {
                         device.ClearMarketHendlers();
                         device.IsChecked = false;

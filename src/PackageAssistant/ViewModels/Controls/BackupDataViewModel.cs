@@ -100,7 +100,7 @@ namespace PackageAssistant.ViewModels.Controls
         /// Completion wins over a pending cancel, and the text is looked up dynamically so it
         /// follows the current language.
         /// </summary>
-        public string CancellationButtonText => _processCompleated ? ((dynamic)Localization).Ready : _cancelInvoked ? ((dynamic)Localization).WaitCancel : ((dynamic)Localization).Cancel;
+        public string CancellationButtonText => _processCompleated ? Localization.Ready : _cancelInvoked ? Localization.WaitCancel : Localization.Cancel;
         public bool DeviceIsPrepearing { get; private set; }
         /// <summary>
         /// Progress rows are shown only while the device is neither preparing nor showing the app
@@ -135,7 +135,7 @@ namespace PackageAssistant.ViewModels.Controls
         public void SetInstalledApksForUser(InstalledApkPAHelperModel[] installedApks)
         {
             _installedApks = installedApks;
-            foreach (var apk in installedApks) apk.IsCheckedWasChanged += new EventHandler(HandleInstalledItemClick);
+            foreach (var apk in installedApks) apk.IsCheckedWasChanged += HandleInstalledItemClick;
             OnPropertyChanged(nameof(InstalledApks), nameof(InstalledApksVisible), nameof(ProcessIsVisible), nameof(InstalledApksDescriptionString));
             // Consumes the signal left by the constructor or by the previous WaitForUserAnswer, so
             // it normally returns at once.

@@ -96,8 +96,8 @@ namespace PackageAssistant.ViewModels.Controls
         
         public ICommand SearchInstalledApksCommand { get; }
         public ICommand ClearSearchInstalledApksCommand { get; }        
-        public new ICommand SelectAllInstalledApksCommand { get; set; }        
-        public new ICommand UnselectAllInstalledApksCommand { get; set; }
+        public ICommand SelectAllInstalledApksCommand { get; set; }        
+        public ICommand UnselectAllInstalledApksCommand { get; set; }
         public string InstalledApksSearchString { get; set; }
         public IReadOnlyCollection<InstalledPackage> InstalledApks
         {

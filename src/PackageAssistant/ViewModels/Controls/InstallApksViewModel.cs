@@ -125,14 +125,14 @@ namespace PackageAssistant.ViewModels.Controls
         public void SetAlreadyInstalledByCount(int count)
         {
             AlreadyInstalledCount = count;
-            AlreadyInstalledPersantage = (int)Math.Round((((100.0)*(double)AlreadyInstalledCount) / (double)AllForInstallCount));
+            AlreadyInstalledPersantage = (int)Math.Round(100.0 * AlreadyInstalledCount / AllForInstallCount);
             OnPropertyChanged(nameof(ProcessInfoString));
         }
 
         public void AddOneForAlreadyInstalledByCount()
         {
             AlreadyInstalledCount++;
-            AlreadyInstalledPersantage = (int)Math.Round((((100.0) * (double)AlreadyInstalledCount) / (double)AllForInstallCount));
+            AlreadyInstalledPersantage = (int)Math.Round(100.0 * AlreadyInstalledCount / AllForInstallCount);
             OnPropertyChanged(nameof(ProcessInfoString));
         }
 

@@ -556,8 +556,7 @@ namespace PackageAssistant.ViewModels.Controls
 		/// <param name="success"></param>
 		public void SetStatus(long count, long all, long success)
 		{
-			BackupScanProgressPercent = (long.Parse((100 * count).ToString()) /
-					  long.Parse(all.ToString()));
+			BackupScanProgressPercent = 100 * count / all;
 		}
 
 		/// <summary>

@@ -169,7 +169,7 @@ namespace PackageAssistant.ViewModels.Controls
             get
             {
                 if (_messageType != TransferDataMessage.Pending)
-                    return $"{(int)CurrentPersantege}% {_prefixMessage} {SuccessCountString} {Localization.From} {ForTransferString}";
+                    return $"{CurrentPersantege}% {_prefixMessage} {SuccessCountString} {Localization.From} {ForTransferString}";
                 return "0%";
             }
         }

@@ -73,7 +73,7 @@ namespace PackageAssistant.ViewModels.Controls
                     return string.Empty;
                 }
 
-                return $"{InstalledApks.Count((InstalledApkPAHelperModel apk) => apk.IsChecked)} ({InstalledApks.Where((InstalledApkPAHelperModel apk) => apk.IsChecked).Sum((InstalledApkPAHelperModel apk) => apk.SizeInMb)} Mb)";
+                return $"{InstalledApks.Count(apk => apk.IsChecked)} ({InstalledApks.Where(apk => apk.IsChecked).Sum(apk => apk.SizeInMb)} Mb)";
             }
         }
 
@@ -164,7 +164,7 @@ namespace PackageAssistant.ViewModels.Controls
             _transferDataEventArgs = transferDataEventArgs;
             _processCompleated = false;
             CurrentDeviceTransferItems = _transferDataEventArgs.Operations
-                .Select((DeviceDataType trasferDataType) =>
+                .Select(trasferDataType =>
                 {
                     switch (trasferDataType)
                     {
@@ -178,16 +178,16 @@ namespace PackageAssistant.ViewModels.Controls
                     return new TransferDataItemViewModel(trasferDataType, false);
                 })
                 .ToArray();
-            UserAnsweredCommand = new MvvmCommand(new Action<object>(UserAnswered));
-            SelectUnselectApplicationsCommand = new MvvmCommand(new Action<object>(SelectUnselectApplications));
-            CancelOrCompleateTransferCommand = new MvvmCommand(new Action<object>(CancelOrCompleateTransfer));
-            RebootToDeviceCommand = new MvvmCommand(new Func<object, Task>(RebootToDevice));
-            _transferDataEventArgs.FromDevice.DeviceData.IsNeedToConfirmBackupEvent += new EventHandler(HandleIsNeedConfirmBackupDeviceFrom);
-            _transferDataEventArgs.FromDevice.DeviceData.BackupConfirmedEvent += new EventHandler(HandleBackupConfirmedDeviceFrom);
-            _transferDataEventArgs.ToDevice.DeviceData.IsNeedToConfirmBackupEvent += new EventHandler(HandleIsNeedConfirmBackupDeviceTo);
-            _transferDataEventArgs.ToDevice.DeviceData.BackupConfirmedEvent += new EventHandler(HandleBackupConfirmedDeviceTo);
-            _transferDataEventArgs.ToDevice.DeviceData.CompleatBackupEvent += new EventHandler<CompleateBackupEventArgs>(HandleCompleatBackupEvent);
-            _transferDataEventArgs.FromDevice.DeviceData.CompleatBackupEvent += new EventHandler<CompleateBackupEventArgs>(HandleCompleatBackupEvent);
+            UserAnsweredCommand = new MvvmCommand(UserAnswered);
+            SelectUnselectApplicationsCommand = new MvvmCommand(SelectUnselectApplications);
+            CancelOrCompleateTransferCommand = new MvvmCommand(CancelOrCompleateTransfer);
+            RebootToDeviceCommand = new MvvmCommand(RebootToDevice);
+            _transferDataEventArgs.FromDevice.DeviceData.IsNeedToConfirmBackupEvent += HandleIsNeedConfirmBackupDeviceFrom;
+            _transferDataEventArgs.FromDevice.DeviceData.BackupConfirmedEvent += HandleBackupConfirmedDeviceFrom;
+            _transferDataEventArgs.ToDevice.DeviceData.IsNeedToConfirmBackupEvent += HandleIsNeedConfirmBackupDeviceTo;
+            _transferDataEventArgs.ToDevice.DeviceData.BackupConfirmedEvent += HandleBackupConfirmedDeviceTo;
+            _transferDataEventArgs.ToDevice.DeviceData.CompleatBackupEvent += HandleCompleatBackupEvent;
+            _transferDataEventArgs.FromDevice.DeviceData.CompleatBackupEvent += HandleCompleatBackupEvent;
             _rebootableDelegate = _transferDataEventArgs.ToDevice;
             PackageAssistantApp.ChangeLocalization += LocalizadChangeHendler;
         }
@@ -200,7 +200,7 @@ namespace PackageAssistant.ViewModels.Controls
 
         public DataItemProgress GetTransferItemBy(DeviceDataType deviceDataType)
         {
-            TransferDataItemViewModel result = CurrentDeviceTransferItems.Where((TransferDataItemViewModel deviceDataItem) => deviceDataItem.DeviceDataType == deviceDataType).FirstOrDefault();
+            TransferDataItemViewModel result = CurrentDeviceTransferItems.Where(deviceDataItem => deviceDataItem.DeviceDataType == deviceDataType).FirstOrDefault();
 
             if (result != null)
             {
@@ -378,11 +378,11 @@ namespace PackageAssistant.ViewModels.Controls
         }
         private void UnsubscribeInstalledApk(InstalledApkPAHelperModel apk)
         {
-            apk.IsCheckedWasChanged -= new EventHandler(HandleInstalledItemClick);
+            apk.IsCheckedWasChanged -= HandleInstalledItemClick;
         }
         private void SubscribeInstalledApk(InstalledApkPAHelperModel apk)
         {
-            apk.IsCheckedWasChanged += new EventHandler(HandleInstalledItemClick);
+            apk.IsCheckedWasChanged += HandleInstalledItemClick;
         }
     }
 }

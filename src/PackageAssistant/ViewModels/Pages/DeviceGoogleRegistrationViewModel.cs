@@ -255,13 +255,13 @@ namespace PackageAssistant.ViewModels.Pages
                     BirthDayErrorMessage = Localization.FillInTheField;
                     birthDay = 0;
                 }
-                else if (_numberRegex.IsMatch(value.ToString()))
+                else if (_numberRegex.IsMatch(value))
                 {
                     BirthDayErrorMessage = "";
                     birthDay = int.TryParse(value, out var day) ? day : int.MaxValue;
                 }
                 
-                if (!string.IsNullOrEmpty(value) && _numberRegex.IsMatch(value.ToString()))
+                if (!string.IsNullOrEmpty(value) && _numberRegex.IsMatch(value))
                 {
                     switch (BirthMonth)
                     {
@@ -318,14 +318,14 @@ namespace PackageAssistant.ViewModels.Pages
                     BirthYearErrorMessage = Localization.FillInTheField;
                     birthYear = 0;
                 }
-                else if (_numberRegex.IsMatch(value.ToString()))
+                else if (_numberRegex.IsMatch(value))
                 {
                     BirthYearErrorMessage = "";
                     birthYear = int.TryParse(value, out var year) ? year : int.MaxValue;
                 }
                 if (birthYear < DateTime.Now.Year - 120 || birthYear > DateTime.Now.Year)
                 {
-                    if (!string.IsNullOrEmpty(value) && _numberRegex.IsMatch(value.ToString()))
+                    if (!string.IsNullOrEmpty(value) && _numberRegex.IsMatch(value))
                     {
                         BirthYearErrorMessage = Localization.IncorrectInput;
                     }

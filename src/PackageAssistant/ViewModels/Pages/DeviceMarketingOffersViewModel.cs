@@ -23,8 +23,8 @@ namespace PackageAssistant.ViewModels.Pages
 
         public IReadOnlyCollection<MarketingOfferViewModel> MarketingOfferViewModels
         {
-            get => ((IEnumerable<App.MarketingOfferViewModel2>)_marketingManager
-                .GetMarketingOffers())
+            get => _marketingManager
+                .GetMarketingOffers()
                 .Select(offer => new MarketingOfferViewModel(offer))
                 .ToArray();
 

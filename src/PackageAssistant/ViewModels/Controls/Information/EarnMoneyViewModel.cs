@@ -18,7 +18,7 @@ namespace PackageAssistant.ViewModels.Controls.Information
         public EarnMoneyViewModel(AndroidDevice currentDevice)
         {
             _currentDevice = currentDevice;
-            EarnMoneyCommand = new MvvmCommand(new Action<object>(EarnMoney));
+            EarnMoneyCommand = new MvvmCommand(EarnMoney);
         }
 
         public ICommand EarnMoneyCommand { get; set; }
