@@ -154,7 +154,6 @@ namespace PackageAssistant.ViewModels
         public void GoToPage(ApplicationPage page, PackageAssistantBaseViewModel viewModel = null)
         {
             CurrentPageViewModel = viewModel;
-            var _ = CurrentPage;
             // The page host takes a new view model when the same page is announced again.
             if (CurrentPage == page && viewModel != null)
                 OnPropertyChanged(nameof(CurrentPage));
@@ -335,7 +334,7 @@ namespace PackageAssistant.ViewModels
             PackageAssistantBaseViewModel.RunOnUiThread(() => _apkManager.SetNewMarket(actuallyApks));
 
             DiagnosticMessage = Localization.ApkDownload;
-            var filesForDownloading = await _cloudStorageManager.EnsureFilesExistsForApkAsync(actuallyApks,
+            await _cloudStorageManager.EnsureFilesExistsForApkAsync(actuallyApks,
                 _diagnosticCancellationTokenSource.Token, (p) =>
                 {
                     ApkDownload(p);
@@ -440,14 +439,12 @@ namespace PackageAssistant.ViewModels
             if (ExcludedAndroidSerials.Contains(args.Device.Serial))
                 return;
             
-            Action addAction = () => AndroidViewModels.Add(args.Device);
-            PackageAssistantBaseViewModel.RunOnUiThread(addAction);
+            PackageAssistantBaseViewModel.RunOnUiThread(() => AndroidViewModels.Add(args.Device));
         }
 
         private void RemoveDevice(object sender, DeviceEventArgs args)
         {           
-            Action removeAction = () => AndroidViewModels.Remove(args.Device);
-            PackageAssistantBaseViewModel.RunOnUiThread(removeAction);
+            PackageAssistantBaseViewModel.RunOnUiThread(() => AndroidViewModels.Remove(args.Device));
         }
 
         #region Event handlers

@@ -82,9 +82,8 @@ namespace PackageAssistant.ViewModels.Controls
                 string description = "{0} - {1} {2}";
 
                 string size = ByteSizeFormatter.FormatBytesWithUnit(Apks.Select(apk => apk.MaxFileSize).Sum(), 1);
-                object ApksAmount = Apks.Count;
                 object app = Localization.Applications;
-                return string.Format(description, size, ApksAmount, app);
+                return string.Format(description, size, Apks.Count, app);
             }
         }
         public int ApksCount => Apks.Count;
