@@ -321,17 +321,17 @@ namespace PackageAssistant.ViewModels.Controls
                                     await backupManager.BackupAudio(_currentDevice, zipOutputStream, cancellationToken, currentProcessInfoReceiver);
                                     break;
                                 case DeviceDataType.Applications:
-                                    List<InstalledApkPAHelperModel> installedAppsMODELS = await deviceManager.GetDeviceInstalledApplicationsAsync(_currentDevice, cancellationToken);
-                                    if (installedAppsMODELS == null)
+                                    List<InstalledApkPAHelperModel> installedApps = await deviceManager.GetDeviceInstalledApplicationsAsync(_currentDevice, cancellationToken);
+                                    if (installedApps == null)
                                     {
                                         currentProcessInfoReceiver?.CompleteProcess(false);
                                         break;
                                     }
 
-                                    popupViewModel.SetInstalledApksForUser(installedAppsMODELS.ToArray());
+                                    popupViewModel.SetInstalledApksForUser(installedApps.ToArray());
                                     popupViewModel.WaitForUserAnswer();
 
-                                    List<InstalledApkPAHelperModel> selectedInstalledApks = installedAppsMODELS.Where(installedApp => installedApp.IsChecked).ToList();
+                                    List<InstalledApkPAHelperModel> selectedInstalledApks = installedApps.Where(installedApp => installedApp.IsChecked).ToList();
 
                                     await backupManager.BackupApplicationsAsync(_currentDevice, selectedInstalledApks, zipOutputStream, cancellationToken, currentProcessInfoReceiver);
                                     break;
