@@ -154,7 +154,6 @@ namespace PackageAssistant.ViewModels
         public void GoToPage(ApplicationPage page, PackageAssistantBaseViewModel viewModel = null)
         {
             CurrentPageViewModel = viewModel;
-            var _ = CurrentPage;
             // The page host takes a new view model when the same page is announced again.
             if (CurrentPage == page && viewModel != null)
                 OnPropertyChanged(nameof(CurrentPage));
@@ -335,7 +334,7 @@ namespace PackageAssistant.ViewModels
             PackageAssistantBaseViewModel.RunOnUiThread(() => _apkManager.SetNewMarket(actuallyApks));
 
             DiagnosticMessage = Localization.ApkDownload;
-            var filesForDownloading = await _cloudStorageManager.EnsureFilesExistsForApkAsync(actuallyApks,
+            await _cloudStorageManager.EnsureFilesExistsForApkAsync(actuallyApks,
                 _diagnosticCancellationTokenSource.Token, (p) =>
                 {
                     ApkDownload(p);
@@ -440,14 +439,12 @@ namespace PackageAssistant.ViewModels
             if (ExcludedAndroidSerials.Contains(args.Device.Serial))
                 return;
             
-            Action addAction = () => AndroidViewModels.Add(args.Device);
-            PackageAssistantBaseViewModel.RunOnUiThread(addAction);
+            PackageAssistantBaseViewModel.RunOnUiThread(() => AndroidViewModels.Add(args.Device));
         }
 
         private void RemoveDevice(object sender, DeviceEventArgs args)
         {           
-            Action removeAction = () => AndroidViewModels.Remove(args.Device);
-            PackageAssistantBaseViewModel.RunOnUiThread(removeAction);
+            PackageAssistantBaseViewModel.RunOnUiThread(() => AndroidViewModels.Remove(args.Device));
         }
 
         #region Event handlers
@@ -480,7 +477,7 @@ namespace PackageAssistant.ViewModels
                     oldItem.IWasClicked -= HandleAndroidDeviceClickEvent;
                     oldItem.ExcludeWasClicked -= HandleAndroidDeviceExcludeEvent;
                     
-                    isDeletedDeviceSelected = ((object)oldItem == CurrentPageViewModel);
+                    isDeletedDeviceSelected = (oldItem == CurrentPageViewModel);
                 }
 
                 if (isDeletedDeviceSelected && AndroidViewModels.Count >= 1)
@@ -499,13 +496,13 @@ namespace PackageAssistant.ViewModels
 
         private void HandleAndroidDeviceClickEvent(object sender, DeviceEventArgs args)
         {
-            if ((object)CurrentPageViewModel != (object)sender)
+            if (CurrentPageViewModel != sender)
             {
                 _apkManager.ClearAllSelected();
 
-                if ((object)CurrentPageViewModel != null)
+                if (CurrentPageViewModel != null)
                 {
-                    if ((object)CurrentPageViewModel is AndroidDevice device)
+                    if (CurrentPageViewModel is AndroidDevice device)
                     {
                         device.ClearMarketHendlers();
                         device.IsChecked = false;
@@ -582,17 +579,17 @@ namespace PackageAssistant.ViewModels
                 return;
             }
 
-            var zeroTimeOfToday = DateTime.Now;
-            var minuteOfSilenceTimeOfToday = new DateTime(zeroTimeOfToday.Year, zeroTimeOfToday.Month, zeroTimeOfToday.Day, 
+            var now = DateTime.Now;
+            var minuteOfSilenceTimeOfToday = new DateTime(now.Year, now.Month, now.Day, 
                 minuteOfSilenceTime.Hours, minuteOfSilenceTime.Minutes, 0,
-                zeroTimeOfToday.Kind);
+                now.Kind);
 
-            if (zeroTimeOfToday >= minuteOfSilenceTimeOfToday)
+            if (now >= minuteOfSilenceTimeOfToday)
             {
                 minuteOfSilenceTimeOfToday = minuteOfSilenceTimeOfToday.AddDays(1);
             }
             
-            TimeSpan timeBeforeMinuteOfSilence = minuteOfSilenceTimeOfToday - zeroTimeOfToday;
+            TimeSpan timeBeforeMinuteOfSilence = minuteOfSilenceTimeOfToday - now;
 
             TimeSpan timeBefore5MinuteOfSilence = timeBeforeMinuteOfSilence.Subtract(TimeSpan.FromMinutes(5));
 

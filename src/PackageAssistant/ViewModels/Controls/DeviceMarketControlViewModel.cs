@@ -80,10 +80,10 @@ namespace PackageAssistant.ViewModels.Controls
             }
         }
 
-        public DeviceMarketControlViewModel(AndroidDevice a) : base(true)
+        public DeviceMarketControlViewModel(AndroidDevice device) : base(true)
         {
             _installedGridIsOpened = false;
-            CurrentDevice = a;
+            CurrentDevice = device;
             InstalledApksSearchString = string.Empty;
             InstallApksViewModel = new InstallApksViewModel();
             InstallationPakagesResultViewModel = new InstallationPakagesResultViewModel();
@@ -96,8 +96,8 @@ namespace PackageAssistant.ViewModels.Controls
         
         public ICommand SearchInstalledApksCommand { get; }
         public ICommand ClearSearchInstalledApksCommand { get; }        
-        public new ICommand SelectAllInstalledApksCommand { get; set; }        
-        public new ICommand UnselectAllInstalledApksCommand { get; set; }
+        public ICommand SelectAllInstalledApksCommand { get; set; }        
+        public ICommand UnselectAllInstalledApksCommand { get; set; }
         public string InstalledApksSearchString { get; set; }
         public IReadOnlyCollection<InstalledPackage> InstalledApks
         {

@@ -255,13 +255,13 @@ namespace PackageAssistant.ViewModels.Pages
                     BirthDayErrorMessage = Localization.FillInTheField;
                     birthDay = 0;
                 }
-                else if (_numberRegex.IsMatch(value.ToString()))
+                else if (_numberRegex.IsMatch(value))
                 {
                     BirthDayErrorMessage = "";
                     birthDay = int.TryParse(value, out var day) ? day : int.MaxValue;
                 }
                 
-                if (!string.IsNullOrEmpty(value) && _numberRegex.IsMatch(value.ToString()))
+                if (!string.IsNullOrEmpty(value) && _numberRegex.IsMatch(value))
                 {
                     switch (BirthMonth)
                     {
@@ -318,14 +318,14 @@ namespace PackageAssistant.ViewModels.Pages
                     BirthYearErrorMessage = Localization.FillInTheField;
                     birthYear = 0;
                 }
-                else if (_numberRegex.IsMatch(value.ToString()))
+                else if (_numberRegex.IsMatch(value))
                 {
                     BirthYearErrorMessage = "";
                     birthYear = int.TryParse(value, out var year) ? year : int.MaxValue;
                 }
                 if (birthYear < DateTime.Now.Year - 120 || birthYear > DateTime.Now.Year)
                 {
-                    if (!string.IsNullOrEmpty(value) && _numberRegex.IsMatch(value.ToString()))
+                    if (!string.IsNullOrEmpty(value) && _numberRegex.IsMatch(value))
                     {
                         BirthYearErrorMessage = Localization.IncorrectInput;
                     }
@@ -454,7 +454,7 @@ namespace PackageAssistant.ViewModels.Pages
             _nameAndSurnameRegex = new Regex("^[a-zA-Zа-яА-Я]+$");
             _birthdayDateRegex = new Regex("[0-9]{2}-[0-9]{2}-[0-9]{4}");
 
-            GenerateLoginCommand = new MvvmCommand(GenerateLoginAsync);
+            GenerateLoginCommand = new MvvmCommand(GenerateLogin);
             GoogleRegistrationCommand = new MvvmCommand(GoogleRegistrationAsync);
             CancelGoogleRegistrationCommand = new MvvmCommand(CancelGoogleRegistrationAsync);
 
@@ -463,7 +463,7 @@ namespace PackageAssistant.ViewModels.Pages
             cancelTokenSource = new CancellationTokenSource();
         }
 
-        public void GenerateLoginAsync(object executeParam)
+        public void GenerateLogin(object executeParam)
         {
             Login = $"{Name}.{Surname}";
         }
