@@ -244,33 +244,33 @@ namespace App
         }
     }
 
-    public class OperationStatus2
+    public class OperationStatus
     {
         public string Message { get; }
 
         public bool IsMessageEmpty => string.IsNullOrEmpty(Message);
 
-        public OperationStatus2()
+        public OperationStatus()
         {
             Message = string.Empty;
         }
 
-        public OperationStatus2(string message)
+        public OperationStatus(string message)
         {
             Message = message;
         }
     }
 
-    public class OperationResult2<T> : OperationStatus2
+    public class OperationResult<T> : OperationStatus
     {
         public T Data { get; }
 
-        public OperationResult2(T data)
+        public OperationResult(T data)
         {
             Data = data;
         }
 
-        public OperationResult2(string message)
+        public OperationResult(string message)
             : base(message)
         {
         }

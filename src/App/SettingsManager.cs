@@ -29,7 +29,7 @@ namespace App
         private FileMoveResult pendingSettings;
 
         public LocalSettingsData LocalSettings { get; }
-        public GlobalSettings2 GlobalSettings { get; }
+        public GlobalSettings GlobalSettings { get; }
 
         private WiFiCredentials WiFiSettings => LocalSettings.WiFiSettings;
 

@@ -83,7 +83,7 @@ namespace PackageAssistant.Tests
                 }
             }
 
-            var scan = await new RecoveryManager2(null, ServiceLocator.LoggingManager).ScanBackupAsync(path, CancellationToken.None);
+            var scan = await new RecoveryManager(null, ServiceLocator.LoggingManager).ScanBackupAsync(path, CancellationToken.None);
 
             Assert.False(string.IsNullOrEmpty(CodeGenerator.GenerateCode(fileName, AppConfig.HashLength)));
             Assert.True(scan.IsMessageEmpty);

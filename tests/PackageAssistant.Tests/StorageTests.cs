@@ -24,7 +24,7 @@ namespace PackageAssistant.Tests
             var local = new LocalSettingsData { CurrentLanguage = "Русский", CustomPackagesPath = "/packages", IsNeedConnectDeviceToInternet = true };
             local.WiFiSettings.nSSID = "shop";
             local.SalesPointAttributes["nameOfNetworkWifi"] = new SalesPointAttribute { value = "shop" };
-            var global = new GlobalSettings2 { CompanyId = "101", AllowLoans = true, ReplaceAPK = ReplaceApk.Replase };
+            var global = new GlobalSettings { CompanyId = "101", AllowLoans = true, ReplaceAPK = ReplaceApk.Replase };
             global.GoogleCloudCredential.ClientSecrets.ClientId = "client";
 
             Assert.True(drive.SaveLocalSettings(local));
@@ -98,7 +98,7 @@ namespace PackageAssistant.Tests
             File.WriteAllText(oldLog, "old");
             File.SetLastWriteTime(oldLog, DateTime.Now.AddDays(-30));
 
-            var loggingManager = new LoggingManager2();
+            var loggingManager = new LoggingManager();
             loggingManager.WriteLogLocal("written by the test");
 
             Assert.False(File.Exists(oldLog));

@@ -32,13 +32,13 @@ namespace PackageAssistant.Tests
         {
             protected override void RegisterDependencies(ContainerBuilder builder)
             {
-                builder.RegisterType<LoggingManager2>().As<ILoggingManager>().SingleInstance();
-                builder.RegisterType<LocalDriveManager2>().As<ILocalDriveManager>().SingleInstance();
+                builder.RegisterType<LoggingManager>().As<ILoggingManager>().SingleInstance();
+                builder.RegisterType<LocalDriveManager>().As<ILocalDriveManager>().SingleInstance();
                 builder.RegisterType<SettingsManager>().As<ISettingManager>().SingleInstance();
-                builder.RegisterType<CloudStorageManager2>().As<ICloudStorageManager>().SingleInstance();
+                builder.RegisterType<CloudStorageManager>().As<ICloudStorageManager>().SingleInstance();
                 builder.RegisterType<AnalyticsReporter>().As<IAnalyticsManager>().SingleInstance();
-                builder.RegisterType<MarketingManager2>().As<IMarketingManager>().SingleInstance();
-                builder.RegisterType<RecoveryManager2>().As<IRecoveryManager>().SingleInstance();
+                builder.RegisterType<MarketingManager>().As<IMarketingManager>().SingleInstance();
+                builder.RegisterType<RecoveryManager>().As<IRecoveryManager>().SingleInstance();
             }
         }
     }

@@ -35,21 +35,21 @@ namespace PackageAssistant.DI
         {
             // SingleInstance gives one shared object per container for each interface. That object
             // is created on the first resolve and reused by every later resolve.
-            builder.RegisterType<LoggingManager2>().As<ILoggingManager>().SingleInstance();
+            builder.RegisterType<LoggingManager>().As<ILoggingManager>().SingleInstance();
             builder.RegisterType<TaskRunner>().As<ITaskManager>().SingleInstance();
-            builder.RegisterType<UIManager2>().As<IUIManager>().SingleInstance();
-            builder.RegisterType<LocalDriveManager2>().As<ILocalDriveManager>().SingleInstance();
+            builder.RegisterType<UIManager>().As<IUIManager>().SingleInstance();
+            builder.RegisterType<LocalDriveManager>().As<ILocalDriveManager>().SingleInstance();
             builder.RegisterType<SettingsManager>().As<ISettingManager>().SingleInstance();
-            builder.RegisterType<ApkManager2>().As<IApkManager>().SingleInstance();
-            builder.RegisterType<FiltersManager2>().As<IFiltersManager>().SingleInstance();
-            builder.RegisterType<CloudStorageManager2>().As<ICloudStorageManager>().SingleInstance();
-            builder.RegisterType<DeviceManager2>().As<IDeviceManager>().SingleInstance();
+            builder.RegisterType<ApkManager>().As<IApkManager>().SingleInstance();
+            builder.RegisterType<FiltersManager>().As<IFiltersManager>().SingleInstance();
+            builder.RegisterType<CloudStorageManager>().As<ICloudStorageManager>().SingleInstance();
+            builder.RegisterType<DeviceManager>().As<IDeviceManager>().SingleInstance();
             builder.RegisterType<AnalyticsReporter>().As<IAnalyticsManager>().SingleInstance();
-            builder.RegisterType<BackupManager2>().As<IBackupManager>().SingleInstance();
-            builder.RegisterType<RecoveryManager2>().As<IRecoveryManager>().SingleInstance();
-            builder.RegisterType<MarketingManager2>().As<IMarketingManager>().SingleInstance();
-            builder.RegisterType<UpdateManager2>().As<IUpdateManager>().SingleInstance();
-            builder.RegisterType<PlayerManager2>().As<IPlayerManager>().SingleInstance();
+            builder.RegisterType<BackupManager>().As<IBackupManager>().SingleInstance();
+            builder.RegisterType<RecoveryManager>().As<IRecoveryManager>().SingleInstance();
+            builder.RegisterType<MarketingManager>().As<IMarketingManager>().SingleInstance();
+            builder.RegisterType<UpdateManager>().As<IUpdateManager>().SingleInstance();
+            builder.RegisterType<PlayerManager>().As<IPlayerManager>().SingleInstance();
             // Registered as itself with no interface, so it is resolved by the
             // ApplicationViewModel type; it is also one shared instance.
             builder.RegisterType<ApplicationViewModel>().SingleInstance();

@@ -17,7 +17,7 @@ namespace PackageAssistant.DI.Interfaces
         List<Apk> GetApksForSynchronization();
         List<Apk> GetApksWithoutIcons();
         void ConfigureApkFilesDownloadingInfoFromLocal();
-        OperationStatus2 SaveApkFilesDownloadInfoLocal();
+        OperationStatus SaveApkFilesDownloadInfoLocal();
         List<Apk> GetApksBy(string[] apkIds);
         List<Apk> GetApksByPackageName(string[] apkPackageNames);
 

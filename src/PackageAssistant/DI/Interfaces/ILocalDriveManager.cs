@@ -15,9 +15,9 @@ namespace PackageAssistant.DI.Interfaces
     {
         List<Apk> LoadApksInfo();
 
-        OperationStatus2 SaveApksInfo(List<MobileAppInfo> dataList);
+        OperationStatus SaveApksInfo(List<MobileAppInfo> dataList);
 
-        OperationStatus2 SaveClientUpdateInfo(ClientUpdateApiModel dataList);
+        OperationStatus SaveClientUpdateInfo(ClientUpdateApiModel dataList);
 
         ClientUpdateApiModel LoadClientUpdateInfo();
 
@@ -25,15 +25,15 @@ namespace PackageAssistant.DI.Interfaces
 
         List<PackageGroup> LoadLocalApkFilters();
 
-        OperationStatus2 SaveApkFilters(List<BundleApiModel> dataList);
+        OperationStatus SaveApkFilters(List<BundleApiModel> dataList);
 
-        OperationStatus2 SaveLocalApkFilters(List<PackageGroup> dataList);
+        OperationStatus SaveLocalApkFilters(List<PackageGroup> dataList);
 
-        GlobalSettings2 LoadGlobalSettings();
+        GlobalSettings LoadGlobalSettings();
 
         LocalSettingsData LoadLocalSettings();
 
-        bool SaveGlobalSettings(GlobalSettings2 globalSettings);
+        bool SaveGlobalSettings(GlobalSettings globalSettings);
 
         bool SaveLocalSettings(LocalSettingsData localSettings);
 
@@ -88,21 +88,21 @@ namespace PackageAssistant.DI.Interfaces
 
         void DeletePlayerStats();
 
-        OperationStatus2 SaveApkFilesDownloadInfo(List<IdentifiedFileFingerprint> apkFilesDownloadInfo);
+        OperationStatus SaveApkFilesDownloadInfo(List<IdentifiedFileFingerprint> apkFilesDownloadInfo);
 
         List<IdentifiedFileFingerprint> LoadApkFilesDownloadInfo();
 
-        OperationStatus2 SaveApkFileDownloadInfo(IdentifiedFileFingerprint downloadingInfo);
+        OperationStatus SaveApkFileDownloadInfo(IdentifiedFileFingerprint downloadingInfo);
 
-        OperationStatus2 SaveMarketingOffers(List<MarketingOfferViewModel2> marketingOffers);
+        OperationStatus SaveMarketingOffers(List<MarketingOfferViewModel2> marketingOffers);
 
         List<MarketingOfferViewModel2> LoadMarketingOffers();
 
-        OperationStatus2 SaveMarketingOfferPrefs(OfferPrefsApiModel marketingOfferPrefs);
+        OperationStatus SaveMarketingOfferPrefs(OfferPrefsApiModel marketingOfferPrefs);
 
         OfferPrefsApiModel LoadMarketingOfferPrefs();
 
-        OperationStatus2 SavePlayerMediaInfo(List<MediaFileRecord> playerMedia);
+        OperationStatus SavePlayerMediaInfo(List<MediaFileRecord> playerMedia);
 
         List<MediaFileRecord> LoadPlayerMediaInfo();
 

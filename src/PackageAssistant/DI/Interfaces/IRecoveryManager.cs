@@ -11,6 +11,6 @@ namespace PackageAssistant.DI.Interfaces
     {
         Task RecoverMediaFiles(ZipInputStream zipInputStream, ZipEntry zipEntry, MediaTypeStats mediaFilesInfo, AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
         Task RecoverApplications(ZipInputStream zipInputStream, ZipEntry zipEntry, BackupAppsSummary backupAppsInfo, AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
-        Task<OperationResult2<BackupSummary>> ScanBackupAsync(string backupFilePath, CancellationToken cancellationToken, int delay = 0, IProcessReporter infoReceiver = null);
+        Task<OperationResult<BackupSummary>> ScanBackupAsync(string backupFilePath, CancellationToken cancellationToken, int delay = 0, IProcessReporter infoReceiver = null);
     }
 }

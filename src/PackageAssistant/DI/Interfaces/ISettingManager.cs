@@ -14,7 +14,7 @@ namespace PackageAssistant.DI.Interfaces
         event EventHandler SaveClientPhoneNumbersChanged;
         event EventHandler MinuteOfSilenceTimeChanged;
         LocalSettingsData LocalSettings { get; }
-        GlobalSettings2 GlobalSettings { get; }
+        GlobalSettings GlobalSettings { get; }
         void ConfigureGlobalSettings(CompanyApiModel conpanyApiModel);
         System.Threading.Tasks.Task ConfigureUserAsync(UserApiModel userApiModel);
         FileMoveResult PathResultInfo { get; }

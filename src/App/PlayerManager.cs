@@ -11,7 +11,7 @@ using PackageAssistant.DI.Interfaces;
 using Task = System.Threading.Tasks.Task;
 
 namespace App{
-    public class PlayerManager2 : IPlayerManager{
+    public class PlayerManager : IPlayerManager{
         private readonly ISettingManager settingManager;
         private readonly ICloudStorageManager cloudStorageManager;
         private readonly ILocalDriveManager localDriveManager;
@@ -26,7 +26,7 @@ namespace App{
 
         //     ↓↓↓↓↓ Конструктор ↓↓↓↓↓     //
 
-        public PlayerManager2(){
+        public PlayerManager(){
             settingManager = ServiceLocator.SettingManager;
             cloudStorageManager = ServiceLocator.CloudStorageManager;
             localDriveManager = ServiceLocator.LocalDriveManager;

@@ -19,7 +19,7 @@ namespace App
     /// <summary>
     /// Provides methods to work with the CloudStorage API
     /// </summary>
-    internal class CloudStorageManager2 : ICloudStorageManager, IDisposable
+    internal class CloudStorageManager : ICloudStorageManager, IDisposable
     {
         #region Private Fields
         private UserCredentialDataModel userCredentials;
@@ -45,7 +45,7 @@ namespace App
 
         #region Public Methods
 
-        public CloudStorageManager2(ILoggingManager loggingManager, ILocalDriveManager localDriveManager, ISettingManager settingManager)
+        public CloudStorageManager(ILoggingManager loggingManager, ILocalDriveManager localDriveManager, ISettingManager settingManager)
         {
             _loggingManager = loggingManager;
             _localDriveManager = localDriveManager;

@@ -7,7 +7,7 @@ using PackageAssistant.DI.Interfaces;
 
 namespace App
 {
-    public class UpdateManager2 : IUpdateManager
+    public class UpdateManager : IUpdateManager
     {
         private readonly ICloudStorageManager cloudStorageManager;
         private readonly ILocalDriveManager localDriveManager;
@@ -18,7 +18,7 @@ namespace App
         private bool isChecking;
         private Timer checkUpdateTimer;
 
-        public UpdateManager2()
+        public UpdateManager()
         {
             cloudStorageManager = ServiceLocator.CloudStorageManager;
             localDriveManager = ServiceLocator.LocalDriveManager;

@@ -9,13 +9,13 @@ using PackageAssistant.DI.Interfaces;
 
 namespace App
 {
-    public partial class LoggingManager2 : ILoggingManager
+    public partial class LoggingManager : ILoggingManager
     {
         private const int maximumLocalHoldingDays = 7;
         private const int maximumOnlineHoldingDays = 14;
         private object lockObject = new object();
 
-        public LoggingManager2()
+        public LoggingManager()
         {
 
             RemoveOutdatedLogsLocal();

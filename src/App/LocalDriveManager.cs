@@ -19,7 +19,7 @@ namespace App
     using PackageAssistant.DI.Interfaces;
     using PackageAssistant.ViewModels.Controls;
 
-    public partial class LocalDriveManager2 : ILocalDriveManager
+    public partial class LocalDriveManager : ILocalDriveManager
     {
         readonly ILoggingManager _mLoggingManager;
 
@@ -34,7 +34,7 @@ namespace App
 
         #endregion ThreadLockObjects
 
-        public LocalDriveManager2(ILoggingManager loggingManager)
+        public LocalDriveManager(ILoggingManager loggingManager)
         {
             _mLoggingManager = loggingManager;
         }
@@ -114,7 +114,7 @@ namespace App
                 return string.Empty;
             }
         }
-        public OperationStatus2 SaveObjectToFile<T>(string directoryPath, string fileName, T dataList) where T : class
+        public OperationStatus SaveObjectToFile<T>(string directoryPath, string fileName, T dataList) where T : class
         {
             var content = this.SerializeCode(dataList);
             if (!string.IsNullOrEmpty(content) && this.EnsureFolderExists(directoryPath))
@@ -122,15 +122,15 @@ namespace App
                 try
                 {
                     File.WriteAllText(Path.Combine(directoryPath, fileName), content, System.Text.Encoding.UTF8);
-                    return new OperationStatus2();
+                    return new OperationStatus();
                 }
                 catch (Exception e)
                 {
                     _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, "SaveTo"), true, LoggingEventType.LocalLogFilesManager);
-                    return new OperationStatus2(e.Message);
+                    return new OperationStatus(e.Message);
                 }
             }
-            return new OperationStatus2("Can't create " + directoryPath + " Folder! Or Serialize dataList!");
+            return new OperationStatus("Can't create " + directoryPath + " Folder! Or Serialize dataList!");
         }
         public T LoadObjectFromFile<T>(string directoryPath, string fileName, bool onlyLists) where T : class, new()
         {
@@ -907,9 +907,9 @@ namespace App
 
             return localSettings;
         }
-        public GlobalSettings2 LoadGlobalSettings()
+        public GlobalSettings LoadGlobalSettings()
         {
-            var globalSettings = new GlobalSettings2();
+            var globalSettings = new GlobalSettings();
             var globalSettingsFilePath = Path.Combine(AppPaths.SettingsFolder, AppPaths.GlobalSettingsFile);
             var isGlobalSettingsFileExist = File.Exists(globalSettingsFilePath);
             if (isGlobalSettingsFileExist)
@@ -926,7 +926,7 @@ namespace App
 
                 if (!string.IsNullOrEmpty(globalSettingsJson))
                 {
-                    var tempGlobalSettings = SerializeDataFromJson<GlobalSettings2>(globalSettingsJson, false);
+                    var tempGlobalSettings = SerializeDataFromJson<GlobalSettings>(globalSettingsJson, false);
                     if (tempGlobalSettings != null)
                         globalSettings = tempGlobalSettings;
                 }
@@ -951,7 +951,7 @@ namespace App
             }
             return false;
         }
-        public bool SaveGlobalSettings(GlobalSettings2 globalSettings)
+        public bool SaveGlobalSettings(GlobalSettings globalSettings)
         {
             var globalSettingsJson = this.SerializeCode(globalSettings);
             if (!string.IsNullOrEmpty(globalSettingsJson) && this.EnsureFolderExists(AppPaths.SettingsFolder))
@@ -969,7 +969,7 @@ namespace App
 
             return false;
         }
-        public OperationStatus2 SaveApksInfo(List<MobileAppInfo> mobilesAppInfo)
+        public OperationStatus SaveApksInfo(List<MobileAppInfo> mobilesAppInfo)
         {
             var apksJson = SerializeCode(mobilesAppInfo);
             if (!string.IsNullOrEmpty(apksJson) && this.EnsureFolderExists(AppPaths.DataFolder))
@@ -977,17 +977,17 @@ namespace App
                 try
                 {
                     File.WriteAllText(Path.Combine(AppPaths.DataFolder, AppPaths.ApksLocalStoreFile), apksJson, System.Text.Encoding.UTF8);
-                    return new OperationStatus2();
+                    return new OperationStatus();
                 }
                 catch (Exception e)
                 {
                     _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SaveApksInfo)), true, LoggingEventType.LocalLogFilesManager);
-                    return new OperationStatus2(e.Message);
+                    return new OperationStatus(e.Message);
                 }
             }
-            return new OperationStatus2("Can't create data folder or serialize apks server responce!");
+            return new OperationStatus("Can't create data folder or serialize apks server responce!");
         }
-        public OperationStatus2 SaveClientUpdateInfo(ClientUpdateApiModel clientUpdateApiModel)
+        public OperationStatus SaveClientUpdateInfo(ClientUpdateApiModel clientUpdateApiModel)
         {
             if (EnsureFolderExists(AppPaths.UpdateFolder))
             {
@@ -1005,15 +1005,15 @@ namespace App
                             }
                         }
                     }
-                    return new OperationStatus2();
+                    return new OperationStatus();
                 }
                 catch (Exception e)
                 {
                     _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SaveClientUpdateInfo)), true, LoggingEventType.LocalLogFilesManager);
-                    return new OperationStatus2("Can't save client update info !!!!! " + e.Message);
+                    return new OperationStatus("Can't save client update info !!!!! " + e.Message);
                 }
             }
-            return new OperationStatus2("Can't save client update info !!!!!");
+            return new OperationStatus("Can't save client update info !!!!!");
         }
 
         public ClientUpdateApiModel LoadClientUpdateInfo()
@@ -1081,7 +1081,7 @@ namespace App
 
             return result;
         }
-        public OperationStatus2 SaveApkFilters(List<BundleApiModel> apkFilters)
+        public OperationStatus SaveApkFilters(List<BundleApiModel> apkFilters)
         {
             var json = this.SerializeCode(apkFilters);
             if (!string.IsNullOrEmpty(json) && this.EnsureFolderExists(AppPaths.DataFolder))
@@ -1089,15 +1089,15 @@ namespace App
                 try
                 {
                     File.WriteAllText(Path.Combine(AppPaths.DataFolder, AppPaths.ApkFiltersStoreFile), json, System.Text.Encoding.UTF8);
-                    return new OperationStatus2();
+                    return new OperationStatus();
                 }
                 catch (Exception e)
                 {
                     _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SaveApkFilters)), true, LoggingEventType.LocalLogFilesManager);
-                    return new OperationStatus2(e.Message);
+                    return new OperationStatus(e.Message);
                 }
             }
-            return new OperationStatus2("Can't create data Folder! Or Serialize filters server responce!");
+            return new OperationStatus("Can't create data Folder! Or Serialize filters server responce!");
         }
         public List<GlobalApkFilter> LoadGlobalApkFilters()
         {
@@ -1128,7 +1128,7 @@ namespace App
             return result;
         }
 
-        public OperationStatus2 SaveLocalApkFilters(List<PackageGroup> baseApkFilters)
+        public OperationStatus SaveLocalApkFilters(List<PackageGroup> baseApkFilters)
         {
             var json = this.SerializeCode(baseApkFilters);
             if (!string.IsNullOrEmpty(json) && this.EnsureFolderExists(AppPaths.DataFolder))
@@ -1136,15 +1136,15 @@ namespace App
                 try
                 {
                     File.WriteAllText(Path.Combine(AppPaths.DataFolder, AppPaths.LocalApkFiltersStoreFile), json, System.Text.Encoding.UTF8);
-                    return new OperationStatus2();
+                    return new OperationStatus();
                 }
                 catch (Exception e)
                 {
                     _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SaveLocalApkFilters)), true, LoggingEventType.LocalLogFilesManager);
-                    return new OperationStatus2(e.Message);
+                    return new OperationStatus(e.Message);
                 }
             }
-            return new OperationStatus2("Can't create data Folder! Or Serialize filters server responce!");
+            return new OperationStatus("Can't create data Folder! Or Serialize filters server responce!");
         }
         public List<PackageGroup> LoadLocalApkFilters()
         {
@@ -1362,7 +1362,7 @@ namespace App
             }
         }
 
-        public OperationStatus2 SaveApkFilesDownloadInfo(List<IdentifiedFileFingerprint> apkFilesDownloadInfo)
+        public OperationStatus SaveApkFilesDownloadInfo(List<IdentifiedFileFingerprint> apkFilesDownloadInfo)
         {
             lock (_objLockDownloadInfo)
             {
@@ -1378,7 +1378,7 @@ namespace App
             }
         }
 
-        public OperationStatus2 SaveApkFileDownloadInfo(IdentifiedFileFingerprint downloadingInfo)
+        public OperationStatus SaveApkFileDownloadInfo(IdentifiedFileFingerprint downloadingInfo)
         {
             lock (_objLockDownloadInfo)
             {
@@ -1389,19 +1389,19 @@ namespace App
             }
         }
 
-        public OperationStatus2 SaveMarketingOffers(List<MarketingOfferViewModel2> marketingOffers)
+        public OperationStatus SaveMarketingOffers(List<MarketingOfferViewModel2> marketingOffers)
             => SaveObjectToFile(AppPaths.DataFolder, AppPaths.MarketingOffersStoreFile, marketingOffers);
 
         public List<MarketingOfferViewModel2> LoadMarketingOffers()
             => LoadObjectFromFile<List<MarketingOfferViewModel2>>(AppPaths.DataFolder, AppPaths.MarketingOffersStoreFile, true);
 
-        public OperationStatus2 SaveMarketingOfferPrefs(OfferPrefsApiModel marketingOfferPrefs)
+        public OperationStatus SaveMarketingOfferPrefs(OfferPrefsApiModel marketingOfferPrefs)
             => SaveObjectToFile(AppPaths.DataFolder, AppPaths.MarketingOfferPrefsStoreFile, marketingOfferPrefs);
 
         public OfferPrefsApiModel LoadMarketingOfferPrefs()
             => LoadObjectFromFile<OfferPrefsApiModel>(AppPaths.DataFolder, AppPaths.MarketingOfferPrefsStoreFile, false);
 
-        public OperationStatus2 SavePlayerMediaInfo(List<MediaFileRecord> playerMedia)
+        public OperationStatus SavePlayerMediaInfo(List<MediaFileRecord> playerMedia)
             => SaveObjectToFile(AppPaths.DataFolder, AppPaths.PlayerMediaStoreFile, playerMedia);
 
         public List<MediaFileRecord> LoadPlayerMediaInfo()

@@ -18,12 +18,12 @@ using SharpAdbClient.Exceptions;
 
 namespace App
 {
-    public class BackupManager2 : IBackupManager
+    public class BackupManager : IBackupManager
     {
         private readonly IDeviceManager _deviceManager;
         private readonly ILoggingManager _loggingManager;
 
-        public BackupManager2(IDeviceManager deviceManager, ILoggingManager loggingManager)
+        public BackupManager(IDeviceManager deviceManager, ILoggingManager loggingManager)
         {
             _deviceManager = deviceManager;
             _loggingManager = loggingManager;

@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 
 namespace App
 {
-    public class RecoveryManager2 : IRecoveryManager
+    public class RecoveryManager : IRecoveryManager
     {
         private readonly PackageAssistant.DI.Interfaces.IDeviceManager deviceManager;
 
@@ -23,7 +23,7 @@ namespace App
 
         private readonly Regex copySuffixRegex;
 
-        public RecoveryManager2(PackageAssistant.DI.Interfaces.IDeviceManager deviceManager, PackageAssistant.DI.Interfaces.ILoggingManager loggingManager)
+        public RecoveryManager(PackageAssistant.DI.Interfaces.IDeviceManager deviceManager, PackageAssistant.DI.Interfaces.ILoggingManager loggingManager)
         {
             this.deviceManager = deviceManager;
             this.loggingManager = loggingManager;
@@ -255,7 +255,7 @@ namespace App
             loggingManager.WriteLogLocalForDevice(device.Serial, "End applications recovery", device.Name);
         }
 
-        public async Task<OperationResult2<BackupSummary>> ScanBackupAsync(string backupFilePath, CancellationToken cancellationToken, int delay = 0, IProcessReporter infoReceiver = null)
+        public async Task<OperationResult<BackupSummary>> ScanBackupAsync(string backupFilePath, CancellationToken cancellationToken, int delay = 0, IProcessReporter infoReceiver = null)
         {
             await Task.Delay(delay).ConfigureAwait(false);
             loggingManager.WriteLogLocal("Start scanning backup from " + backupFilePath);
@@ -315,7 +315,7 @@ namespace App
             catch (OperationCanceledException)
             {
                 infoReceiver?.CompleteProcess(false);
-                return new OperationResult2<BackupSummary>("Operation was canceled");
+                return new OperationResult<BackupSummary>("Operation was canceled");
             }
             catch (Exception ex)
             {
@@ -330,10 +330,10 @@ namespace App
                 {
                     await DialogPresenter.ShowDamagedArchive();
                 }
-                return new OperationResult2<BackupSummary>(details.FormattedData);
+                return new OperationResult<BackupSummary>(details.FormattedData);
             }
             infoReceiver?.CompleteProcess(true);
-            return new OperationResult2<BackupSummary>(summary);
+            return new OperationResult<BackupSummary>(summary);
         }
     }
 }

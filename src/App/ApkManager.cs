@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace App
 {
-    public partial class ApkManager2 : IApkManager
+    public partial class ApkManager : IApkManager
     {
         private readonly ISettingManager _settingManager;
         private readonly ILocalDriveManager _googleDriveManager;
@@ -20,7 +20,7 @@ namespace App
         private bool IsSetupAble(AndroidDevice device, ApkFileInfo apkFile)
             => device.SupportedArchitecture.Intersect(apkFile.Architectutres, StringComparer.OrdinalIgnoreCase).Any() && !(apkFile.SupportedSdkVersion > device.MaxSdkVersion);
 
-        public ApkManager2(ISettingManager settingManager, ILocalDriveManager googleDriveManager)
+        public ApkManager(ISettingManager settingManager, ILocalDriveManager googleDriveManager)
         {
             _settingManager = settingManager;
             _googleDriveManager = googleDriveManager;
@@ -64,7 +64,7 @@ namespace App
         public List<Apk> GetApksWithoutIcons()
             => _apksInMarket.Values.Where(a => !a.IconExist).ToList();
 
-        public OperationStatus2 SaveApkFilesDownloadInfoLocal()
+        public OperationStatus SaveApkFilesDownloadInfoLocal()
         {
             var apkFiles = _apksInMarket.Values.SelectMany(a => a.FileList).Select(a => a.ToFileHashInfo()).ToList();
             return _googleDriveManager.SaveApkFilesDownloadInfo(apkFiles);

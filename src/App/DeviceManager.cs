@@ -27,7 +27,7 @@ using SharpAdbClient.DeviceCommands;
 
 namespace App
 {
-    public class DeviceManager2 : IDeviceManager
+    public class DeviceManager : IDeviceManager
     {
         private const string HelperPackage = "com.example.as.apkinstallhelper";
         private const string HelperTestPackage = HelperPackage + ".test";
@@ -52,7 +52,7 @@ namespace App
         private readonly Dictionary<string, int> _helperUsers = new Dictionary<string, int>();
         private DeviceMonitor _deviceMonitor;
 
-        public DeviceManager2(ILoggingManager loggingManager, ISettingManager settingManager, ILocalDriveManager localDriveManager, IApkManager apkManager, IAnalyticsManager analyticsManager)
+        public DeviceManager(ILoggingManager loggingManager, ISettingManager settingManager, ILocalDriveManager localDriveManager, IApkManager apkManager, IAnalyticsManager analyticsManager)
         {
             _loggingManager = loggingManager;
             _settingManager = settingManager;
@@ -492,21 +492,21 @@ namespace App
             }).ToArray());
         }
 
-        public async Task<OperationResult2<SimCardInfo[]>> GetSimCardInfoAsync(AndroidDevice device, IProcessReporter infoReceiver)
+        public async Task<OperationResult<SimCardInfo[]>> GetSimCardInfoAsync(AndroidDevice device, IProcessReporter infoReceiver)
         {
             try
             {
                 if (!await PrepareHelperAsync(device, null, infoReceiver, CancellationToken.None))
-                    return new OperationResult2<SimCardInfo[]>("The helper app is not ready on " + device.Name);
+                    return new OperationResult<SimCardInfo[]>("The helper app is not ready on " + device.Name);
 
                 var result = await RequestHelperAsync(device, "getSimCards", null, CancellationToken.None);
 
-                return result.IsMessageEmpty ? Result(JsonConvert.DeserializeObject<SimCardInfo[]>(result.Data)) : new OperationResult2<SimCardInfo[]>(result.Message);
+                return result.IsMessageEmpty ? Result(JsonConvert.DeserializeObject<SimCardInfo[]>(result.Data)) : new OperationResult<SimCardInfo[]>(result.Message);
             }
             catch (Exception ex)
             {
                 _loggingManager.WriteLocalForDevice(device.Serial, new ExceptionDetails(ex, null, nameof(GetSimCardInfoAsync)), device.Name);
-                return new OperationResult2<SimCardInfo[]>(ex.Message);
+                return new OperationResult<SimCardInfo[]>(ex.Message);
             }
             finally
             {
@@ -514,31 +514,31 @@ namespace App
             }
         }
 
-        public Task<OperationResult2<string>> GetContactsAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
+        public Task<OperationResult<string>> GetContactsAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
             => RequestDataAsync(device, "getContacts", null, cancellationToken, infoReceiver);
 
-        public Task<OperationResult2<string>> SetContactsAsync(AndroidDevice device, string allContacts, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
+        public Task<OperationResult<string>> SetContactsAsync(AndroidDevice device, string allContacts, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
             => RequestDataAsync(device, "setContacts", allContacts, cancellationToken, infoReceiver);
 
-        public Task<OperationResult2<string>> GetCallHistoryAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
+        public Task<OperationResult<string>> GetCallHistoryAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
             => RequestDataAsync(device, "getCallLog", null, cancellationToken, infoReceiver);
 
-        public Task<OperationResult2<string>> SetCallHistoryAsync(AndroidDevice device, string allContacts, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
+        public Task<OperationResult<string>> SetCallHistoryAsync(AndroidDevice device, string allContacts, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
             => RequestDataAsync(device, "setCallLog", allContacts, cancellationToken, infoReceiver);
 
-        public Task<OperationResult2<string>> GetSMSAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
+        public Task<OperationResult<string>> GetSMSAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
             => RequestDataAsync(device, "getSms", null, cancellationToken, infoReceiver);
 
-        public Task<OperationResult2<string>> SetSMSAsync(AndroidDevice device, string allContacts, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
+        public Task<OperationResult<string>> SetSMSAsync(AndroidDevice device, string allContacts, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
             => RequestDataAsync(device, "setSms", allContacts, cancellationToken, infoReceiver);
 
-        public Task<OperationResult2<ParsedDeviceFile[]>> GetPhotoFilesAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
+        public Task<OperationResult<ParsedDeviceFile[]>> GetPhotoFilesAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
             => GetFilesAsync(device, "getPhotos", cancellationToken, infoReceiver);
 
-        public Task<OperationResult2<ParsedDeviceFile[]>> GetVideoFilesAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
+        public Task<OperationResult<ParsedDeviceFile[]>> GetVideoFilesAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
             => GetFilesAsync(device, "getVideos", cancellationToken, infoReceiver);
 
-        public Task<OperationResult2<ParsedDeviceFile[]>> GetAudioFilesAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
+        public Task<OperationResult<ParsedDeviceFile[]>> GetAudioFilesAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
             => GetFilesAsync(device, "getAudio", cancellationToken, infoReceiver);
 
         public async Task<List<InstalledApkPAHelperModel>> GetDeviceInstalledApplicationsAsync(AndroidDevice device, CancellationToken cancellationToken)
@@ -629,10 +629,10 @@ namespace App
             }
         }
 
-        private async Task<OperationResult2<string>> RequestDataAsync(AndroidDevice device, string command, string data, CancellationToken cancellationToken, IProcessReporter infoReceiver)
+        private async Task<OperationResult<string>> RequestDataAsync(AndroidDevice device, string command, string data, CancellationToken cancellationToken, IProcessReporter infoReceiver)
         {
             infoReceiver?.StartProcess(0);
-            OperationResult2<string> result;
+            OperationResult<string> result;
             try
             {
                 result = await RequestHelperAsync(device, command, data, cancellationToken, progress => infoReceiver?.SetStatus(progress), notification => infoReceiver?.SendNotification(notification));
@@ -650,7 +650,7 @@ namespace App
             return result;
         }
 
-        private async Task<OperationResult2<ParsedDeviceFile[]>> GetFilesAsync(AndroidDevice device, string command, CancellationToken cancellationToken, IProcessReporter infoReceiver)
+        private async Task<OperationResult<ParsedDeviceFile[]>> GetFilesAsync(AndroidDevice device, string command, CancellationToken cancellationToken, IProcessReporter infoReceiver)
         {
             var result = await RequestHelperAsync(device, command, null, cancellationToken);
             ParsedDeviceFile[] files = result.IsMessageEmpty ? ParsedDeviceFile.ParseFromJson(result.Data) : null;
@@ -658,17 +658,17 @@ namespace App
                 return Result(files);
 
             infoReceiver?.CompleteProcess(false);
-            return new OperationResult2<ParsedDeviceFile[]>(result.IsMessageEmpty ? "The file list of " + device.Name + " does not parse" : result.Message);
+            return new OperationResult<ParsedDeviceFile[]>(result.IsMessageEmpty ? "The file list of " + device.Name + " does not parse" : result.Message);
         }
 
         /// <summary>
         /// One request to the helper app: a JSON line {command, data}; the app answers with lines
         /// {progress: "done:all"}, {notification}, and at last {result} or {error}.
         /// </summary>
-        private async Task<OperationResult2<string>> RequestHelperAsync(AndroidDevice device, string command, string data, CancellationToken cancellationToken, Action<string> onProgress = null, Action<string> onNotification = null)
+        private async Task<OperationResult<string>> RequestHelperAsync(AndroidDevice device, string command, string data, CancellationToken cancellationToken, Action<string> onProgress = null, Action<string> onNotification = null)
         {
             if (!device.DeviceIsForwarded)
-                return new OperationResult2<string>("The helper app is not prepared on " + device.Name);
+                return new OperationResult<string>("The helper app is not prepared on " + device.Name);
 
             device.StartWorkWithPaHelper();
             try
@@ -693,17 +693,17 @@ namespace App
                             else if (answer["result"] != null)
                                 return Result((string)answer["result"]);
                             else
-                                return new OperationResult2<string>((string)answer["error"] ?? line);
+                                return new OperationResult<string>((string)answer["error"] ?? line);
                         }
                     }
                 }
 
-                return new OperationResult2<string>("The helper app on " + device.Name + " closed the connection");
+                return new OperationResult<string>("The helper app on " + device.Name + " closed the connection");
             }
             catch (Exception ex) when (!(ex is OperationCanceledException))
             {
                 _loggingManager.WriteLocalForDevice(device.Serial, new ExceptionDetails(ex, new Dictionary<string, object> { { nameof(command), command } }, nameof(RequestHelperAsync)), device.Name);
-                return new OperationResult2<string>(ex.Message);
+                return new OperationResult<string>(ex.Message);
             }
             finally
             {
@@ -865,7 +865,7 @@ namespace App
 
         #region Shell
 
-        private static OperationResult2<T> Result<T>(T data) => new OperationResult2<T>(data);
+        private static OperationResult<T> Result<T>(T data) => new OperationResult<T>(data);
 
         private static string Quote(string argument) => "'" + argument.Replace("'", "'\\''") + "'";
 

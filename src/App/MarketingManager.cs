@@ -7,13 +7,13 @@ using PackageAssistant.Api.Models;
 using PackageAssistant.DI.Interfaces;
 
 namespace App{
-    public class MarketingManager2 : IMarketingManager{
+    public class MarketingManager : IMarketingManager{
         private List<MarketingOfferViewModel2> offers;
         private Dictionary<long, string> currencies;
 
         public event EventHandler OffersChangedEvent;
 
-        public MarketingManager2(){
+        public MarketingManager(){
             offers = new List<MarketingOfferViewModel2>();
             currencies = new Dictionary<long, string>();
         }

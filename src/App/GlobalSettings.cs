@@ -7,7 +7,7 @@ namespace App
     /// <summary>
     /// Settings of the company, taken from its attributes on the server and saved in the settings folder.
     /// </summary>
-    public class GlobalSettings2
+    public class GlobalSettings
     {
         public string CompanyId { get; set; } = string.Empty;
 

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace App;
 
-public class FiltersManager2 : IFiltersManager
+public class FiltersManager : IFiltersManager
 {
     public event EventHandler<GlobalFiltersChangedEventArgs> GlobalFiltersChangedEvent;
 

@@ -9,7 +9,7 @@ using Apk = PackageAssistant.ViewModels.Controls.Apk;
 
 namespace App
 {
-    public class UIManager2 : IUIManager
+    public class UIManager : IUIManager
     {
         public Task ShowArchitecturesWindow(ArchitecturesDialogViewModel viewModel = null)
         {
