@@ -198,7 +198,7 @@ namespace App
 
     #endregion apk flash
 
-    public class ApkFileInfo2 : IApkFile
+    public class LocalApkFileInfo : IApkFile
     {
         /// <summary>
         /// Full path: 'C:\PA\1234-4567-8945-1234.apk'
@@ -214,7 +214,7 @@ namespace App
 
         #region constructors
 
-        public ApkFileInfo2(string fullFilePath, string packageName, string appLabel)
+        public LocalApkFileInfo(string fullFilePath, string packageName, string appLabel)
         {
             FullFilePath = fullFilePath;
             PackageName = packageName;

@@ -71,10 +71,10 @@ namespace App
         }
 
         public List<Apk> GetApksBy(string[] apkIds)
-            => apkIds.Select(apkId => DictionaryExtensions2.GetValueOrDefault(_apksInMarket, apkId)).Where(a => a != null).ToList();
+            => apkIds.Select(apkId => DictionaryLookupExtensions.GetValueOrDefault(_apksInMarket, apkId)).Where(a => a != null).ToList();
 
         public List<Apk> GetApksByPackageName(string[] apkPackageNames)
-            => apkPackageNames.Select(apkPackageName => DictionaryExtensions2.GetValueOrDefault(ApksByPackageName, apkPackageName)).Where(a => a != null).ToList();
+            => apkPackageNames.Select(apkPackageName => DictionaryLookupExtensions.GetValueOrDefault(ApksByPackageName, apkPackageName)).Where(a => a != null).ToList();
 
         public void StartLookingForCorruptedApkFiles(Action<int> listener, CancellationToken cancellationToken)
         {
@@ -128,7 +128,7 @@ namespace App
 
         public bool TryToFill(InstalledPackage installedPackage)
         {
-            return installedPackage.GetInfoFrom(DictionaryExtensions2.GetValueOrDefault(ApksByPackageName, installedPackage.PackageName));
+            return installedPackage.GetInfoFrom(DictionaryLookupExtensions.GetValueOrDefault(ApksByPackageName, installedPackage.PackageName));
         }
 
         public AppShortcut FindTinyApkInfoByPackageName(string packageName)
@@ -137,7 +137,7 @@ namespace App
             {
                 return null;
             }
-            return DictionaryExtensions2.GetValueOrDefault(ApksByPackageName, packageName)?.GetTinyInfo();
+            return DictionaryLookupExtensions.GetValueOrDefault(ApksByPackageName, packageName)?.GetTinyInfo();
         }
 
         public void ClearAllSelected()

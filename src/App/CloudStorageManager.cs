@@ -941,7 +941,7 @@ namespace App
             return directoryPath;
         }
 
-        public async Task LoadMarketingOfferIconsAsync(IReadOnlyCollection<MarketingOfferViewModel2> marketingOffers, CancellationToken cancellationToken)
+        public async Task LoadMarketingOfferIconsAsync(IReadOnlyCollection<MarketingOffer> marketingOffers, CancellationToken cancellationToken)
         {
             foreach (var marketingOffer in marketingOffers)
             {
@@ -949,7 +949,7 @@ namespace App
             }
         }
 
-        public async Task<List<MarketingOfferViewModel2>> GetMarketingOffersAsync()
+        public async Task<List<MarketingOffer>> GetMarketingOffersAsync()
         {
             _loggingManager.WriteLogLocal("Load marketing offers");
 

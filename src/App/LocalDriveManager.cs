@@ -1389,11 +1389,11 @@ namespace App
             }
         }
 
-        public OperationStatus SaveMarketingOffers(List<MarketingOfferViewModel2> marketingOffers)
+        public OperationStatus SaveMarketingOffers(List<MarketingOffer> marketingOffers)
             => SaveObjectToFile(AppPaths.DataFolder, AppPaths.MarketingOffersStoreFile, marketingOffers);
 
-        public List<MarketingOfferViewModel2> LoadMarketingOffers()
-            => LoadObjectFromFile<List<MarketingOfferViewModel2>>(AppPaths.DataFolder, AppPaths.MarketingOffersStoreFile, true);
+        public List<MarketingOffer> LoadMarketingOffers()
+            => LoadObjectFromFile<List<MarketingOffer>>(AppPaths.DataFolder, AppPaths.MarketingOffersStoreFile, true);
 
         public OperationStatus SaveMarketingOfferPrefs(OfferPrefsApiModel marketingOfferPrefs)
             => SaveObjectToFile(AppPaths.DataFolder, AppPaths.MarketingOfferPrefsStoreFile, marketingOfferPrefs);

@@ -8,21 +8,21 @@ using PackageAssistant.DI.Interfaces;
 
 namespace App{
     public class MarketingManager : IMarketingManager{
-        private List<MarketingOfferViewModel2> offers;
+        private List<MarketingOffer> offers;
         private Dictionary<long, string> currencies;
 
         public event EventHandler OffersChangedEvent;
 
         public MarketingManager(){
-            offers = new List<MarketingOfferViewModel2>();
+            offers = new List<MarketingOffer>();
             currencies = new Dictionary<long, string>();
         }
 
-        public IReadOnlyCollection<MarketingOfferViewModel2> GetMarketingOffers(){
+        public IReadOnlyCollection<MarketingOffer> GetMarketingOffers(){
             return offers.AsReadOnly();
         }
 
-        public void SetMarketingOffers(List<MarketingOfferViewModel2> marketingOffers){
+        public void SetMarketingOffers(List<MarketingOffer> marketingOffers){
             if(marketingOffers.Count != 0){
                 offers = marketingOffers;
                 OffersChangedEvent?.Invoke(this, EventArgs.Empty);
@@ -39,7 +39,7 @@ namespace App{
                 currencies.Clear();
         }
 
-        private List<MarketingOfferViewModel2> receivedOffers = new List<MarketingOfferViewModel2>();
+        private List<MarketingOffer> receivedOffers = new List<MarketingOffer>();
 
         // The currencies and the accepted offers from the server, or those kept from the last time.
         public async Task LetDictionariesAsync(){
@@ -56,19 +56,19 @@ namespace App{
             SetOffersAndRewardsFromList(GetFullAccessOffers());
         }
 
-        public List<MarketingOfferViewModel2> GetExistingOffers(){
+        public List<MarketingOffer> GetExistingOffers(){
             return offers.ToList();
         }
 
-        public List<MarketingOfferViewModel2> GetFullAccessOffers(){
+        public List<MarketingOffer> GetFullAccessOffers(){
             return receivedOffers.ToList();
         }
 
-        public List<MarketingOfferViewModel2> GetPublicOffers(){
+        public List<MarketingOffer> GetPublicOffers(){
             return receivedOffers.Where(received => offers.All(offer => offer.Uid != received.Uid)).ToList();
         }
 
-        public void SetOffersAndRewardsFromList(List<MarketingOfferViewModel2> marketingOffers){
+        public void SetOffersAndRewardsFromList(List<MarketingOffer> marketingOffers){
             SetMarketingOffers(marketingOffers);
         }
 

@@ -248,7 +248,7 @@ namespace PackageAssistant.Tests
             EventHandler counter = (s, e) => changes++;
             marketing.OffersChangedEvent += counter;
 
-            marketing.SetOffersAndRewardsFromList(new System.Collections.Generic.List<MarketingOfferViewModel2>());
+            marketing.SetOffersAndRewardsFromList(new System.Collections.Generic.List<MarketingOffer>());
             marketing.OffersChangedEvent -= counter;
 
             Assert.Empty(marketing.GetMarketingOffers());

@@ -363,7 +363,7 @@ namespace PackageAssistant.ViewModels
                 .Join(fullAccessOffer, e => e.Uid, f => f.Uid, (e, f) => e).ToList();
             offersToUpdate.AddRange(publicOffers);
 
-            Func<MarketingOfferViewModel2, string> localPathProvider = offer => offer.IconPath;
+            Func<MarketingOffer, string> localPathProvider = offer => offer.IconPath;
 
             PackageAssistantBaseViewModel.RunOnUiThread(() =>
                 _marketingManager.SetOffersAndRewardsFromList(offersToUpdate));

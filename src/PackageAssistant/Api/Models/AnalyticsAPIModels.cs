@@ -83,7 +83,7 @@ namespace PackageAssistant.Api.Models
         public long employeeRewardPercent { get; set; }
 
         // The assistant's part of the offer's reward, in the currency the offer prefs name.
-        public MarketingOfferViewModel2 ToMarketingOffer() => new MarketingOfferViewModel2
+        public MarketingOffer ToMarketingOffer() => new MarketingOffer
         {
             Id = offer.id,
             Uid = id,

@@ -49,8 +49,8 @@ namespace PackageAssistant.DI.Interfaces
 
         Task<string> LoadCompanyLogo(CancellationToken cancellationToken);
 
-        Task LoadMarketingOfferIconsAsync(IReadOnlyCollection<MarketingOfferViewModel2> marketingOffers, CancellationToken cancellationToken);
-        Task<List<MarketingOfferViewModel2>> GetMarketingOffersAsync();
+        Task LoadMarketingOfferIconsAsync(IReadOnlyCollection<MarketingOffer> marketingOffers, CancellationToken cancellationToken);
+        Task<List<MarketingOffer>> GetMarketingOffersAsync();
         Task<OfferPrefsApiModel> GetMarketingOfferPrefsAsync();
         Task<ClientUpdateApiModel> GetClientUpdateInfoAsync();
         string DownloadClientInstaller(ClientUpdateApiModel clientUpdateInfo);

@@ -94,9 +94,9 @@ namespace PackageAssistant.DI.Interfaces
 
         OperationStatus SaveApkFileDownloadInfo(IdentifiedFileFingerprint downloadingInfo);
 
-        OperationStatus SaveMarketingOffers(List<MarketingOfferViewModel2> marketingOffers);
+        OperationStatus SaveMarketingOffers(List<MarketingOffer> marketingOffers);
 
-        List<MarketingOfferViewModel2> LoadMarketingOffers();
+        List<MarketingOffer> LoadMarketingOffers();
 
         OperationStatus SaveMarketingOfferPrefs(OfferPrefsApiModel marketingOfferPrefs);
 

@@ -8,15 +8,15 @@ namespace PackageAssistant.DI.Interfaces
     public interface IMarketingManager
     {
         event EventHandler OffersChangedEvent;
-        IReadOnlyCollection<MarketingOfferViewModel2> GetMarketingOffers();
-        void SetMarketingOffers(List<MarketingOfferViewModel2> marketingOffers);
+        IReadOnlyCollection<MarketingOffer> GetMarketingOffers();
+        void SetMarketingOffers(List<MarketingOffer> marketingOffers);
         void SetMarketingOfferPrefs(OfferPrefsApiModel offerPrefsApiModel);
         string GetCurrencyById(long id);
         Dictionary<string, double> GetAccessibleRewards();
         System.Threading.Tasks.Task LetDictionariesAsync();
-        List<MarketingOfferViewModel2> GetExistingOffers();
-        List<MarketingOfferViewModel2> GetPublicOffers();
-        List<MarketingOfferViewModel2> GetFullAccessOffers();
-        void SetOffersAndRewardsFromList(List<MarketingOfferViewModel2> marketingOffers);
+        List<MarketingOffer> GetExistingOffers();
+        List<MarketingOffer> GetPublicOffers();
+        List<MarketingOffer> GetFullAccessOffers();
+        void SetOffersAndRewardsFromList(List<MarketingOffer> marketingOffers);
     }
 }

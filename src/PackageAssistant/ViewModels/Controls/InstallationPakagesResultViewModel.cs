@@ -214,7 +214,7 @@ namespace PackageAssistant.ViewModels.Controls
 
         public InstallationStatusResult InstallationResult { get; }
 
-        public ApkFileInfo2 ApkFileInfo { get; }
+        public LocalApkFileInfo ApkFileInfo { get; }
 
         public InstallationStatusResult GetInstallationStatusResult(IBackupableApkInfo backupableApkInfo)
         {
@@ -250,14 +250,14 @@ namespace PackageAssistant.ViewModels.Controls
             InstallationResult = GetInstallationStatusResult(backupableApkInfo);
         }
 
-        public InstalledPackageResult(ApkFileInfo2 apkFileInfo, IBackupableApkInfo backupableApkInfo)
+        public InstalledPackageResult(LocalApkFileInfo apkFileInfo, IBackupableApkInfo backupableApkInfo)
         {
             Apk = null;
             ApkFileInfo = apkFileInfo;
             InstallationResult = GetInstallationStatusResult(backupableApkInfo);
         }
 
-        public InstalledPackageResult(ApkFileInfo2 apkFileInfo, InstallationStatusResult apkInstallationStatus)
+        public InstalledPackageResult(LocalApkFileInfo apkFileInfo, InstallationStatusResult apkInstallationStatus)
         {
             Apk = null;
             ApkFileInfo = apkFileInfo;

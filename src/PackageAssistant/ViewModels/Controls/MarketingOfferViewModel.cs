@@ -12,7 +12,7 @@ namespace PackageAssistant.ViewModels.Controls
     {
         private readonly Regex _imeiRegexp;
 
-        public MarketingOfferViewModel(MarketingOfferViewModel2 marketingOffer)
+        public MarketingOfferViewModel(MarketingOffer marketingOffer)
         {
             _imeiRegexp = new Regex("^[0-9]+$");
             MarketingOffer = marketingOffer;
@@ -27,7 +27,7 @@ namespace PackageAssistant.ViewModels.Controls
 
         public MvvmCommand GenerateQrCommand { get; set; }
         
-        public MarketingOfferViewModel2 MarketingOffer { get; }
+        public MarketingOffer MarketingOffer { get; }
 
         public string RedirectUrl
         {

@@ -679,7 +679,7 @@ namespace PackageAssistant.ViewModels.Pages
 		}
 
 		public async Task<List<InstalledPackageResult>> RestoreBackupAsyncFor(
-			ApkFileInfo2[] apkFiles,
+			LocalApkFileInfo[] apkFiles,
 			IBackupProgressReceiver receiver,
 			CancellationToken cancellationToken)
 		{
@@ -700,7 +700,7 @@ namespace PackageAssistant.ViewModels.Pages
 						continue;
 					}
 
-					var apkInfo = DictionaryExtensions2.GetValueOrDefault(backupableApksInfo, apk.PackageName);
+					var apkInfo = DictionaryLookupExtensions.GetValueOrDefault(backupableApksInfo, apk.PackageName);
 
 					if (apkInfo != null && !apkInfo.HaveAnError)
 					{
@@ -770,7 +770,7 @@ namespace PackageAssistant.ViewModels.Pages
 						continue;
 					}
 
-					var apkInfo = DictionaryExtensions2.GetValueOrDefault(backupableApksInfo, apk.PackageName);
+					var apkInfo = DictionaryLookupExtensions.GetValueOrDefault(backupableApksInfo, apk.PackageName);
 
 					if (apkInfo != null && !apkInfo.HaveAnError)
 					{
@@ -841,7 +841,7 @@ namespace PackageAssistant.ViewModels.Pages
 						continue;
 					}
 
-					var apkInfo = DictionaryExtensions2.GetValueOrDefault(backupableApksInfo, apk.PackageName);
+					var apkInfo = DictionaryLookupExtensions.GetValueOrDefault(backupableApksInfo, apk.PackageName);
 
 					if (apkInfo != null && !apkInfo.HaveAnError)
 					{
@@ -1001,7 +1001,7 @@ namespace PackageAssistant.ViewModels.Pages
 			}
 		}
 
-		public InstalledPackage GetInstalledPackageBy(string packageName) => DictionaryExtensions2.GetValueOrDefault(InstalledPackagesDictionary, packageName);
+		public InstalledPackage GetInstalledPackageBy(string packageName) => DictionaryLookupExtensions.GetValueOrDefault(InstalledPackagesDictionary, packageName);
 
 		public bool ContainsPackage(string packageName) => InstalledPackagesDictionary.ContainsKey(packageName);
 

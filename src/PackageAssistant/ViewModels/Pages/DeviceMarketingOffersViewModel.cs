@@ -23,7 +23,7 @@ namespace PackageAssistant.ViewModels.Pages
 
         public IReadOnlyCollection<MarketingOfferViewModel> MarketingOfferViewModels
         {
-            get => ((IEnumerable<App.MarketingOfferViewModel2>)_marketingManager
+            get => ((IEnumerable<App.MarketingOffer>)_marketingManager
                 .GetMarketingOffers())
                 .Select(offer => new MarketingOfferViewModel(offer))
                 .ToArray();

@@ -5,7 +5,7 @@ using PackageAssistant.ViewModels.Pages;
 
 namespace App;
 
-public static class DictionaryExtensions2
+public static class DictionaryLookupExtensions
 {
     public static TValue? GetValueOrDefault<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key) => dictionary.TryGetValue(key, out TValue? value) ? value : default;
 }

@@ -3,7 +3,7 @@ namespace App
     /// <summary>
     /// A marketing offer accepted by the retailer, as the market and the offers page show it.
     /// </summary>
-    public class MarketingOfferViewModel2
+    public class MarketingOffer
     {
         public string Id { get; set; }
 
