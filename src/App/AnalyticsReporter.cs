@@ -323,9 +323,9 @@ namespace App
                 {
                     try
                     {
-                        if (analyticItemsCache.Count > AppConfig.DefaultTimeoutSeconds) throw new OfflineStoreOverflowException($"Analytics Offline Store overflowed (more then {AppConfig.DefaultTimeoutSeconds} records)!!!");
-                        if (transferAnalyticItemsCache.Count > AppConfig.DefaultTimeoutSeconds) throw new OfflineStoreOverflowException($"Transfer Analytics Offline Store overflowed (more then {AppConfig.DefaultTimeoutSeconds} records)!!!");
-                        if (eventsCache.Count > AppConfig.DefaultTimeoutSeconds) throw new OfflineStoreOverflowException($"Events Offline Store overflowed (more then {AppConfig.DefaultTimeoutSeconds} records)!!!");
+                        if (analyticItemsCache.Count > AppConfig.MaxOfflineStoreRecords) throw new OfflineStoreOverflowException($"Analytics Offline Store overflowed (more then {AppConfig.MaxOfflineStoreRecords} records)!!!");
+                        if (transferAnalyticItemsCache.Count > AppConfig.MaxOfflineStoreRecords) throw new OfflineStoreOverflowException($"Transfer Analytics Offline Store overflowed (more then {AppConfig.MaxOfflineStoreRecords} records)!!!");
+                        if (eventsCache.Count > AppConfig.MaxOfflineStoreRecords) throw new OfflineStoreOverflowException($"Events Offline Store overflowed (more then {AppConfig.MaxOfflineStoreRecords} records)!!!");
                     }
                     catch (OfflineStoreOverflowException ex)
                     {

@@ -13,17 +13,17 @@ namespace App
     public partial class ApkManager : IApkManager
     {
         private readonly ISettingManager _settingManager;
-        private readonly ILocalDriveManager _googleDriveManager;
+        private readonly ILocalDriveManager _localDriveManager;
         private Dictionary<string, Apk> _apksInMarket;
         public Dictionary<string, Apk> ApksByPackageName;
 
         private bool IsSetupAble(AndroidDevice device, ApkFileInfo apkFile)
             => device.SupportedArchitecture.Intersect(apkFile.Architectutres, StringComparer.OrdinalIgnoreCase).Any() && !(apkFile.SupportedSdkVersion > device.MaxSdkVersion);
 
-        public ApkManager(ISettingManager settingManager, ILocalDriveManager googleDriveManager)
+        public ApkManager(ISettingManager settingManager, ILocalDriveManager localDriveManager)
         {
             _settingManager = settingManager;
-            _googleDriveManager = googleDriveManager;
+            _localDriveManager = localDriveManager;
 
             ClearMarket();
         }
@@ -67,7 +67,7 @@ namespace App
         public OperationStatus SaveApkFilesDownloadInfoLocal()
         {
             var apkFiles = _apksInMarket.Values.SelectMany(a => a.FileList).Select(a => a.ToFileHashInfo()).ToList();
-            return _googleDriveManager.SaveApkFilesDownloadInfo(apkFiles);
+            return _localDriveManager.SaveApkFilesDownloadInfo(apkFiles);
         }
 
         public List<Apk> GetApksBy(string[] apkIds)
@@ -149,7 +149,7 @@ namespace App
         // The sizes recorded when the files were downloaded, so a file cut short reads as corrupted.
         public void ConfigureApkFilesDownloadingInfoFromLocal()
         {
-            var downloadInfo = _googleDriveManager.LoadApkFilesDownloadInfo().ToDictionary(info => info.Id, info => info.Size);
+            var downloadInfo = _localDriveManager.LoadApkFilesDownloadInfo().ToDictionary(info => info.Id, info => info.Size);
             foreach (var apkFile in _apksInMarket.Values.SelectMany(a => a.FileList).Where(a => downloadInfo.ContainsKey(a.ServerId)))
                 apkFile.ServerSize = downloadInfo[apkFile.ServerId];
         }

@@ -28,9 +28,9 @@ namespace App
         public const string BackupFileNameFormat = "{0}" + Separator + "{1}.PaZip";
         public const string TimestampFormat = "yyyy-MM-dd-HH-mm-ss";
 
-        public const int MaxParallelJobs = 5;
+        public const int ImeiScanMinutes = 5;
         public const int LongDelayMilliseconds = 1000;
-        public const int DefaultTimeoutSeconds = 500;
+        public const int MaxOfflineStoreRecords = 500;
         public const int HalfHourInMilliseconds = 30 * 60 * 1000;
         public const long OneHourInMilliseconds = 60 * 60 * 1000;
 

@@ -218,13 +218,13 @@ namespace App
 
             foreach (var item in applications)
             {
-                string fileSourc = Path.Combine(DeviceDataType.Applications.GetEnumName(), item.PackageName);
+                string appFolder = Path.Combine(DeviceDataType.Applications.GetEnumName(), item.PackageName);
 
                 try
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    var entry = new ZipEntry(Base64Helper.EncodeBase64(Path.Combine(fileSourc, item.PackageName + AppConfig.ApkExtension)));
+                    var entry = new ZipEntry(Base64Helper.EncodeBase64(Path.Combine(appFolder, item.PackageName + AppConfig.ApkExtension)));
 
                     zipOutputStream.PutNextEntry(entry);
 
@@ -235,9 +235,9 @@ namespace App
                     {
                         foreach (var split in item.SplitFiles)
                         {
-                            var ddd = new ZipEntry(Base64Helper.EncodeBase64(Path.Combine(fileSourc, Path.GetFileName(split.filePath))));
+                            var splitEntry = new ZipEntry(Base64Helper.EncodeBase64(Path.Combine(appFolder, Path.GetFileName(split.filePath))));
 
-                            zipOutputStream.PutNextEntry(ddd);
+                            zipOutputStream.PutNextEntry(splitEntry);
 
                             using (var syncService = SyncGetter.GetSyncService(device.DeviceData))
                                 syncService.Pull(split.filePath, zipOutputStream, null, cancellationToken);

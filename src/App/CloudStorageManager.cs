@@ -71,7 +71,7 @@ namespace App
             }
         }
 
-        public bool IsOnline2
+        public bool IsConnectionOnline
         {
             get
             {
@@ -98,7 +98,7 @@ namespace App
                             new Dictionary<string, object>
                             {
                                 { "preIsOnlineValue", previousValue },
-                                { "IsOnline", IsOnline2 }
+                                { "IsOnline", IsConnectionOnline }
                             },
                             "IsOnline");
 
@@ -128,7 +128,7 @@ namespace App
                 return result;
             }
 
-            if (!IsOnline2)
+            if (!IsConnectionOnline)
             {
                 progressReporter?.SetCurrentDownloadStatus(ExtendedDownloadStatus.NoConnection);
                 return result;
@@ -248,7 +248,7 @@ namespace App
                     ex,
                     new Dictionary<string, object>
                     {
-                        { "IsOnline", IsOnline2 },
+                        { "IsOnline", IsConnectionOnline },
                         { "Downloading URL", filePath },
                         { "TargetPath", targetPath }
                     });
@@ -256,7 +256,7 @@ namespace App
                     _loggingManager.WriteLocal(wrappedException, true);
                 }
 
-                if (!IsOnline2)
+                if (!IsConnectionOnline)
                 {
                     progressReporter?.SetCurrentDownloadStatus(ExtendedDownloadStatus.NoConnection);
                 }
@@ -362,18 +362,18 @@ namespace App
 
         public void ThrowIfOffline()
         {
-            if (!IsOnline2)
+            if (!IsConnectionOnline)
                 throw new OfflineException();
         }
 
         public async Task CheckOnlineAsync()
         {
-            IsOnline2 = await NetworkChecker.CheckConnectionAsync(3000, 2, AppSettings.Settings.OnlineCheckUrl);
+            IsConnectionOnline = await NetworkChecker.CheckConnectionAsync(3000, 2, AppSettings.Settings.OnlineCheckUrl);
         }
 
         public void CheckOnline()
         {
-            IsOnline2 = NetworkChecker.CheckConnection(3000, 2, AppSettings.Settings.OnlineCheckUrl);
+            IsConnectionOnline = NetworkChecker.CheckConnection(3000, 2, AppSettings.Settings.OnlineCheckUrl);
         }
 
         public async Task HandleSuccessfulLoginAsync(TokenResponse tockenResponce)
@@ -402,7 +402,7 @@ namespace App
             get { return userCredentials?.UserEmail ?? string.Empty; }
         }
 
-        public bool IsOnline => IsOnline2;
+        public bool IsOnline => IsConnectionOnline;
 
         public bool UserIsAuthenticated => IsUserAuthenticated;
 
@@ -511,7 +511,7 @@ namespace App
                     ex,
                     new Dictionary<string, object>
                     {
-                        { "IsOnline", IsOnline2 }
+                        { "IsOnline", IsConnectionOnline }
                     });
                 _loggingManager.WriteLocal(wrappedException, true);
                 return new Tuple<bool, string>(false, ex.Message);
@@ -532,7 +532,7 @@ namespace App
             try
             {
                 await CheckOnlineAsync();
-                if (!IsOnline2)
+                if (!IsConnectionOnline)
                     throw new Exception("Can't get data in AuthorizeCommandAsync. User isn't online.");
 
                 if (userCredentials == null || userCredentials.TokenIsExpired)
@@ -890,7 +890,7 @@ namespace App
         {
             string fileDirectory;
 
-            if (!IsOnline2)
+            if (!IsConnectionOnline)
             {
                 return string.Empty;
             }
@@ -931,7 +931,7 @@ namespace App
 
             _localDriveManager.EnsureFolderExists(directoryPath);
 
-            if (!IsOnline2)
+            if (!IsConnectionOnline)
             {
                 return directoryPath;
             }

@@ -16,7 +16,7 @@ namespace App
     {
         #region Чтобы каждый раз не писать
 
-        private static dynamic lp =>
+        private static dynamic Strings =>
             new WrapLocalizationDynamicObject(CrossLocalization.Current.Dynamic);
 
         #endregion // Чтобы каждый раз не писать
@@ -42,9 +42,9 @@ namespace App
             await ServiceLocator.UIManager.ShowInformationBox(
                         new InformationBoxViewModel()
                         {
-                            Title = lp.Message,
+                            Title = Strings.Message,
 
-                            Message = lp
+                            Message = Strings
                             .PleaseCheckAtLeastOneTransferItem
                         });
         }
@@ -53,9 +53,9 @@ namespace App
             await ServiceLocator.UIManager.ShowInformationBox(
                         new InformationBoxViewModel()
                         {
-                            Title = lp.Message,
+                            Title = Strings.Message,
 
-                            Message = lp
+                            Message = Strings
            .SaveDataDialog
                         });
         }
@@ -64,9 +64,9 @@ namespace App
             await ServiceLocator.UIManager.ShowInformationBox(
                         new InformationBoxViewModel()
                         {
-                            Title = lp.Message,
+                            Title = Strings.Message,
 
-                            Message = lp
+                            Message = Strings
            .SelectedFolderNoLongerExists
                         });
         }
@@ -74,25 +74,25 @@ namespace App
         {
             await ServiceLocator.UIManager.ShowInformationBox(new InformationBoxViewModel()
             {
-                Title = lp.Message,
-                Message = lp.SelectedFileNoLongerExists
+                Title = Strings.Message,
+                Message = Strings.SelectedFileNoLongerExists
             });
         }
         public static async Task ShowLoadDataDialog()
         {
             await ServiceLocator.UIManager.ShowInformationBox(new InformationBoxViewModel()
             {
-                Title = lp.Message,
-                Message = lp.LoadDataDialog
+                Title = Strings.Message,
+                Message = Strings.LoadDataDialog
             });
         }
         public static async Task ShowPreparationDeviceError()
         {
             await ServiceLocator.UIManager.ShowTextInformationBox(new TextInformationBoxViewModel()
             {
-                Title = lp.Error,
-                TextTitle = lp.PreparationDeviceError,
-                Message = lp.PAHelperInstallationError,
+                Title = Strings.Error,
+                TextTitle = Strings.PreparationDeviceError,
+                Message = Strings.PAHelperInstallationError,
                 WindowMaxWidth = 500
             }
             );
@@ -101,9 +101,9 @@ namespace App
         {
             await ServiceLocator.UIManager.ShowTextInformationBox(new TextInformationBoxViewModel()
             {
-                Title = lp.Error,
-                TextTitle = lp.DevicesNotReady,
-                Message = lp.PleaseWaitALittleAndTryAgain
+                Title = Strings.Error,
+                TextTitle = Strings.DevicesNotReady,
+                Message = Strings.PleaseWaitALittleAndTryAgain
             }
             );
         }
@@ -112,9 +112,9 @@ namespace App
             await ServiceLocator.UIManager.ShowInformationBox(
                           new InformationBoxViewModel()
                           {
-                              Title = lp.Message,
+                              Title = Strings.Message,
 
-                              Message = lp
+                              Message = Strings
                               .BackupNotFound
                           });
         }
@@ -123,9 +123,9 @@ namespace App
             await ServiceLocator.UIManager.ShowInformationBox(
                           new InformationBoxViewModel()
                           {
-                              Title = lp.Message,
+                              Title = Strings.Message,
 
-                              Message = lp
+                              Message = Strings
                               .DamagedArchive
                           });
         }
@@ -139,7 +139,7 @@ namespace App
 
                               string.IsNullOrEmpty(title) ?
 
-                                  lp.Error : title
+                                  Strings.Error : title
 
                               ,
                               Message =
@@ -151,9 +151,9 @@ namespace App
             await ServiceLocator.UIManager.ShowInformationBox(
                         new InformationBoxViewModel()
                         {
-                            Title = lp.Message,
+                            Title = Strings.Message,
 
-                            Message = lp
+                            Message = Strings
                             .ToAccessThisFunctionalityContactYourAdministrator
                         });
         }
@@ -161,8 +161,8 @@ namespace App
         {
             await ServiceLocator.UIManager.ShowInformationBox(new InformationBoxViewModel()
             {
-                Title = lp.Message,
-                Message = lp.PleaseSelectAtLeastOneApplication
+                Title = Strings.Message,
+                Message = Strings.PleaseSelectAtLeastOneApplication
             });
         }
         public static async Task ShowLowMemory(string title = null)
@@ -175,13 +175,13 @@ namespace App
 
                               string.IsNullOrEmpty(title) ?
 
-                              lp.Error : title
+                              Strings.Error : title
 
                           ,
 
                           Message =
 
-                          lp.NotEnoughMemoryOnTheComputer
+                          Strings.NotEnoughMemoryOnTheComputer
 
                       });
         }
@@ -229,13 +229,13 @@ namespace App
 
                               string.IsNullOrEmpty(title) ?
 
-                              lp.Error : title
+                              Strings.Error : title
 
                           ,
 
                           Message =
 
-                          lp.ForConnectToWiFiUnlockScreen,
+                          Strings.ForConnectToWiFiUnlockScreen,
 
                           WindowMaxWidth = 500
 
@@ -251,13 +251,13 @@ namespace App
 
                               string.IsNullOrEmpty(title) ?
 
-                              lp.Error : title
+                              Strings.Error : title
 
                           ,
 
                           Message =
 
-                          lp.ForSuccessUnlockScreen,
+                          Strings.ForSuccessUnlockScreen,
 
                           WindowMaxWidth = 500
 
@@ -267,8 +267,8 @@ namespace App
         {
             await ServiceLocator.UIManager.ShowInformationBox(new InformationBoxViewModel()
             {
-                Title = lp.Warning,
-                Message = lp.FailedToGetInfoAboutSalesPoint,
+                Title = Strings.Warning,
+                Message = Strings.FailedToGetInfoAboutSalesPoint,
                 WindowMaxWidth = 500
             });
         }
@@ -276,8 +276,8 @@ namespace App
         {
             await ServiceLocator.UIManager.ShowInformationBox(new InformationBoxViewModel()
             {
-                Title = lp.Error,
-                Message = lp.TheUserIsNotActive,
+                Title = Strings.Error,
+                Message = Strings.TheUserIsNotActive,
                 WindowMaxWidth = 500
             });
         }
@@ -287,9 +287,9 @@ namespace App
 
             box = new InformationBoxViewModel()
             {
-                Title = lp.Warning,
+                Title = Strings.Warning,
                 Message =
-                      string.Format(lp.SilenceMinWillStartSoon, minutes),
+                      string.Format(Strings.SilenceMinWillStartSoon, minutes),
                 WindowMaxWidth = 500
             };
 

@@ -14,11 +14,11 @@ namespace App
         }
 
         // Расширение для IDictionary<TKey, TValue>
-        public static void ForEachEntry<TKay, TValue>(
-          this IDictionary<TKay, TValue> items,
-          Action<KeyValuePair<TKay, TValue>> action)
+        public static void ForEachEntry<TKey, TValue>(
+          this IDictionary<TKey, TValue> items,
+          Action<KeyValuePair<TKey, TValue>> action)
         {
-            foreach (KeyValuePair<TKay, TValue> keyValuePair in (IEnumerable<KeyValuePair<TKay, TValue>>)items)
+            foreach (KeyValuePair<TKey, TValue> keyValuePair in (IEnumerable<KeyValuePair<TKey, TValue>>)items)
                 action(keyValuePair);
         }
 

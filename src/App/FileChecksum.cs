@@ -26,8 +26,8 @@ namespace App
 
 		public static string ComputeSha256(byte[] data)
 		{
-			using (SHA256 SHA256 = SHA256.Create())
-				return BitConverter.ToString(SHA256.ComputeHash(data)).Replace("-", "").ToLower();
+			using (SHA256 sha256 = SHA256.Create())
+				return BitConverter.ToString(sha256.ComputeHash(data)).Replace("-", "").ToLower();
 		}
 	}
 }

@@ -46,7 +46,7 @@ namespace App
 
             string spreadsheetId = (fileListReq.ExecuteAsync()).Result.Files.First().Id;
 
-            List<IList<object>> objNeRecords = new List<IList<object>> {
+            List<IList<object>> newRecords = new List<IList<object>> {
                 new List<object> {
                     googleOperatorAppInstallLogApi.dateTime,
                     googleOperatorAppInstallLogApi.salesPoint,
@@ -58,7 +58,7 @@ namespace App
             };
 
             AppendRequest request = servicesheet.Spreadsheets.Values.Append(
-            new ValueRange { Values = objNeRecords }, spreadsheetId, valRange);
+            new ValueRange { Values = newRecords }, spreadsheetId, valRange);
 
             request.ValueInputOption = AppendRequest.ValueInputOptionEnum.RAW;
             request.InsertDataOption = AppendRequest.InsertDataOptionEnum.INSERTROWS;

@@ -78,7 +78,7 @@ namespace App
             }
             if (string.IsNullOrEmpty(json))
                 return null;
-            var tokenResponse = SerializeDataFromJson<TokenResponse>(json, false);
+            var tokenResponse = DeserializeCode<TokenResponse>(json, false);
             if (tokenResponse == null || string.IsNullOrEmpty(tokenResponse.RefreshToken))
                 return null;
             return tokenResponse;
@@ -150,7 +150,7 @@ namespace App
             }
             if (!string.IsNullOrEmpty(json))
             {
-                var tempResult = SerializeDataFromJson<T>(json, onlyLists);
+                var tempResult = DeserializeCode<T>(json, onlyLists);
                 if (tempResult != null)
                     result = tempResult;
             }
@@ -343,7 +343,7 @@ namespace App
 
                                 if (!string.IsNullOrEmpty(json))
                                 {
-                                    var anItem = this.SerializeDataFromJson<AnalyticsItemApiModel>(json, false);
+                                    var anItem = this.DeserializeCode<AnalyticsItemApiModel>(json, false);
                                     if(anItem != null)
                                         result.Add(anItem);
                                 }
@@ -394,8 +394,8 @@ namespace App
                     }
                     catch (Exception e)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                         _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(AddToAnalyticsItemsCache)), true, LoggingEventType.LocalLogFilesManager);
                     }
@@ -422,8 +422,8 @@ namespace App
                     }
                     catch (Exception e)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                         _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(AddToAnalyticsItemsCache)), true, LoggingEventType.LocalLogFilesManager);
                     }
@@ -451,8 +451,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -484,8 +484,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -512,7 +512,7 @@ namespace App
 
                                 if (!string.IsNullOrEmpty(json))
                                 {
-                                    var anItem = this.SerializeDataFromJson<TransferAnalyticsItemApiModel>(json, false);
+                                    var anItem = this.DeserializeCode<TransferAnalyticsItemApiModel>(json, false);
                                     if (anItem != null)
                                         result.Add(anItem);
                                 }
@@ -563,8 +563,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -590,8 +590,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -618,8 +618,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -651,8 +651,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -682,7 +682,7 @@ namespace App
 
                                 if (!string.IsNullOrEmpty(json))
                                 {
-                                    var ev = this.SerializeDataFromJson<EventItemApiModel>(json, false);
+                                    var ev = this.DeserializeCode<EventItemApiModel>(json, false);
                                     if (ev != null && ev.SuccessfullyDecoded())
                                         result.Add(ev);
                                 }
@@ -733,8 +733,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -760,8 +760,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -788,8 +788,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -821,8 +821,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -899,7 +899,7 @@ namespace App
 
                 if (!string.IsNullOrEmpty(localSettingsJson))
                 {
-                    var tempLocalSettings = SerializeDataFromJson<LocalSettingsData>(localSettingsJson, false);
+                    var tempLocalSettings = DeserializeCode<LocalSettingsData>(localSettingsJson, false);
                     if (tempLocalSettings != null)
                         localSettings = tempLocalSettings;
                 }
@@ -926,7 +926,7 @@ namespace App
 
                 if (!string.IsNullOrEmpty(globalSettingsJson))
                 {
-                    var tempGlobalSettings = SerializeDataFromJson<GlobalSettings>(globalSettingsJson, false);
+                    var tempGlobalSettings = DeserializeCode<GlobalSettings>(globalSettingsJson, false);
                     if (tempGlobalSettings != null)
                         globalSettings = tempGlobalSettings;
                 }
@@ -1034,7 +1034,7 @@ namespace App
                                 {
                                     var infoJson = reader.ReadLine();
                                     if (!string.IsNullOrEmpty(infoJson))
-                                        return this.SerializeDataFromJson<ClientUpdateApiModel>(infoJson, false);
+                                        return this.DeserializeCode<ClientUpdateApiModel>(infoJson, false);
                                 }
                             }
                         }
@@ -1069,7 +1069,7 @@ namespace App
 
                 if (!string.IsNullOrEmpty(localListJson))
                 {
-                    var localAppList = SerializeDataFromJson<List<MobileAppInfo>>(localListJson, true);
+                    var localAppList = DeserializeCode<List<MobileAppInfo>>(localListJson, true);
                     if (localAppList != null)
                         result = localAppList.Select(mobileAppInfo =>
                             mobileAppInfo.ToPAApk(
@@ -1119,7 +1119,7 @@ namespace App
 
                 if (!string.IsNullOrEmpty(localListJson))
                 {
-                    var localFilters = SerializeDataFromJson<List<BundleApiModel>>(localListJson, true);
+                    var localFilters = DeserializeCode<List<BundleApiModel>>(localListJson, true);
                     if (localFilters != null)
                         result = localFilters.Select(json => json.ToPAApkFilter()).ToList();
                 }
@@ -1166,7 +1166,7 @@ namespace App
 
                 if (!string.IsNullOrEmpty(json))
                 {
-                    result = SerializeDataFromJson<List<PackageGroup>>(json, true);
+                    result = DeserializeCode<List<PackageGroup>>(json, true);
                 }
             }
 
@@ -1239,8 +1239,8 @@ namespace App
                     }
                     catch (Exception e)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save player stats local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save player stats local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                         _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SavePlayerStats)), true, LoggingEventType.LocalLogFilesManager);
                     }
@@ -1265,8 +1265,8 @@ namespace App
                     }
                     catch (Exception e)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save player stats local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save player stats local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                         _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SavePlayerStats)), true, LoggingEventType.LocalLogFilesManager);
                     }
@@ -1294,7 +1294,7 @@ namespace App
 
                                 if (!string.IsNullOrEmpty(json))
                                 {
-                                    var stat = this.SerializeDataFromJson<PlayerStatsApiModel>(json, false);
+                                    var stat = this.DeserializeCode<PlayerStatsApiModel>(json, false);
                                     if (stat != null)
                                         result.Add(stat);
                                 }
@@ -1337,8 +1337,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't delete player stats from " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't delete player stats from " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isDone = true;
                     }
                 }
@@ -1346,7 +1346,7 @@ namespace App
         }
         #endregion
 
-        private T SerializeDataFromJson<T>(string json, bool onlyLists) where T : class
+        private T DeserializeCode<T>(string json, bool onlyLists) where T : class
         {
             try
             {
@@ -1357,7 +1357,7 @@ namespace App
             }
             catch (Exception e)
             {
-                _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SerializeDataFromJson)), true, LoggingEventType.LocalLogFilesManager);
+                _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(DeserializeCode)), true, LoggingEventType.LocalLogFilesManager);
                 return null;
             }
         }

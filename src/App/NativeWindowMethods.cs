@@ -31,100 +31,100 @@ namespace App
         /// Отображение окна.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern bool ShowWindow(int p0, int p1);
+        public static extern bool ShowWindow(int hWnd, int nCmdShow);
 
         /// <summary>
         /// Поиск окна.
         /// </summary>
-        /// <param name="p0">Класс окна.</param>
-        /// <param name="p1">Заголовок окна.</param>
+        /// <param name="lpClassName">Класс окна.</param>
+        /// <param name="lpWindowName">Заголовок окна.</param>
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        public static extern IntPtr FindWindow(string p0, string p1);
+        public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
 
         [DllImport("user32.dll")]
-        public static extern IntPtr SetForegroundWindow(IntPtr p0);
+        public static extern IntPtr SetForegroundWindow(IntPtr hWnd);
 
         /// <summary>
         /// Asynchronously shows a Window on the specified Hwnd.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern bool ShowWindowAsync(int p0, int p1);
+        public static extern bool ShowWindowAsync(int hWnd, int nCmdShow);
 
         /// <summary>
         /// Determines if a window is iconised.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern bool IsIconic(IntPtr p0);
+        public static extern bool IsIconic(IntPtr hWnd);
 
         /// <summary>
         /// Open an icon.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern bool OpenIcon(IntPtr p0);
+        public static extern bool OpenIcon(IntPtr hWnd);
 
         /// <summary>
         /// Опрашивает окно о нужном состоянии.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern int ShowWindow(IntPtr p0, int p1);
+        public static extern int ShowWindow(IntPtr hWnd, int nCmdShow);
 
         /// <summary>
         /// Определяет идентификаторы окон дочерних окон.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern IntPtr FindWindowEx(IntPtr p0, IntPtr p1, string p2, string p3);
+        public static extern IntPtr FindWindowEx(IntPtr hWndParent, IntPtr hWndChildAfter, string lpszClass, string lpszWindow);
 
         /// <summary>
         /// Определяет идентификацию процесса, который создал окно.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern int GetWindowThreadProcessId(IntPtr p0, out int p1);
+        public static extern int GetWindowThreadProcessId(IntPtr hWnd, out int lpdwProcessId);
 
         /// <summary>
         /// Присвоить стиль окну.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern int SetWindowLong(int p0, int p1, int p2);
+        public static extern int SetWindowLong(int hWnd, int nIndex, int dwNewLong);
 
         /// <summary>
         /// Считывает стиль окна.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern int GetWindowLong(int p0, int p1);
+        public static extern int GetWindowLong(int hWnd, int nIndex);
 
         /// <summary>
         /// Считывает текст окна.
         /// </summary>
         [DllImport("user32.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern int GetWindowText(IntPtr p0, StringBuilder p1, int p2);
+        public static extern int GetWindowText(IntPtr hWnd, StringBuilder lpString, int nMaxCount);
 
         /// <summary>
         /// Определяет длину текста в строке окна (если окно содержит строку).
         /// </summary>
         [DllImport("user32.dll", CharSet = CharSet.Auto, SetLastError = true)]
-        public static extern int GetWindowTextLength(IntPtr p0);
+        public static extern int GetWindowTextLength(IntPtr hWnd);
 
         /// <summary>
         /// Определяет сообщение, которое гарантированно уникально в
         /// системе, и регистрирует.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern int RegisterWindowMessage(string p0);
+        public static extern int RegisterWindowMessage(string lpString);
 
         /// <summary>
         /// Посылает сообщения в очередь сообщений потока для
         /// этого указанного в окне и возвращает без ожидания потока, чтобы обработать сообщение.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern bool PostMessage(IntPtr p0, int p1,
-            IntPtr p2, IntPtr p3);
+        public static extern bool PostMessage(IntPtr hWnd, int Msg,
+            IntPtr wParam, IntPtr lParam);
 
         /// <summary>
         /// Посылает сообщение окну и ожидает его обработки.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern IntPtr SendMessage(IntPtr p0,
-                                         int p1, IntPtr p2, IntPtr p3);
+        public static extern IntPtr SendMessage(IntPtr hWnd,
+                                         int Msg, IntPtr wParam, IntPtr lParam);
 #endregion
     }
 }

@@ -53,7 +53,7 @@ namespace App
             pendingSettings = null;
         }
 
-        public Version CurrentVersion2
+        public Version AssemblyVersion
         {
             get
             {
@@ -61,7 +61,7 @@ namespace App
             }
         }
 
-        public Version CurrentVersion => CurrentVersion2;
+        public Version CurrentVersion => AssemblyVersion;
 
         public FileMoveResult PathResultInfo => TakePendingSettings;
 

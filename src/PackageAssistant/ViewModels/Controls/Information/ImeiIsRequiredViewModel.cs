@@ -103,7 +103,7 @@ namespace PackageAssistant.ViewModels.Controls.Information
         {
             var scanTask = new Task(() =>
             {
-                var millisecondsToWait = TimeSpan.FromMinutes(AppConfig.MaxParallelJobs).TotalMilliseconds;
+                var millisecondsToWait = TimeSpan.FromMinutes(AppConfig.ImeiScanMinutes).TotalMilliseconds;
                 int counter = 0;
                 while (!IsImeiValid && counter < millisecondsToWait)
                 {
