@@ -14,9 +14,9 @@ internal sealed class Fnv1aHasher
         // Null gives 0.
         if (str != null)
         {
-            hash = (UInt32)2166136261;
+            hash = 2166136261;
             for (int i = 0; i < str.Length; i++)
-                hash = ((uint)str[i] ^ hash) * (uint)16777619;
+                hash = (str[i] ^ hash) * 16777619;
         }
         return hash;
     }

@@ -137,7 +137,7 @@ namespace App
                 {
                     allSize += dataToBackup[i].FileSize;
                     infoReceiver?.SendNotification($"Counts:({count} : {dataToBackup.Length})");
-                    ((IProgressReporter)infoReceiver)?.SetStatus(allSize, totalSize, mySize);
+                    infoReceiver?.SetStatus(allSize, totalSize, mySize);
                 }
                
             }
@@ -283,7 +283,7 @@ namespace App
 
                     infoReceiver?.SendNotification(string.Format("Counts:({0} : {1})", count, applications.Count));
 
-                    ((IProgressReporter)infoReceiver)?.SetStatus(allSize, totalSize, mySize);
+                    infoReceiver?.SetStatus(allSize, totalSize, mySize);
                 }
 
             }

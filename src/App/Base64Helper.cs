@@ -7,16 +7,14 @@ namespace App
         /// </summary>
         public static string EncodeBase64(string text)
         {
-            var encoded = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text));
-            return encoded;
+            return System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(text));
         }
         /// <summary>
         /// Converts Base64 string to string.
         /// </summary>
         public static string DecodeBase64(string text)
         {
-            var decoded = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(text));
-            return decoded;
+            return System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(text));
         }
     }
 }

@@ -57,8 +57,7 @@ namespace App
         /// <returns>Объем памяти как строка.</returns>
         public static string FormatByteSize(long value, int decimalPlaces = 1)
         {
-            var number = SplitByteSize(value, decimalPlaces).Item1;
-            return number;
+            return SplitByteSize(value, decimalPlaces).Item1;
         }
         /// <summary>
         /// Размер в байтах в строку в желаемой единице измерения
@@ -85,8 +84,7 @@ namespace App
         public static string FormatMegabytes(double value)
         {
             var megabytes = Math.Truncate(value / 1048576);
-            var text = string.Format("{0} " + $"MB", megabytes);
-            return text;
+            return string.Format("{0} " + $"MB", megabytes);
         }
     }
 }

@@ -13,8 +13,8 @@ namespace App
         internal static string ToFormattedString(this IDictionary<string, object> data)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            foreach (KeyValuePair<string, object> keyValuePair in (IEnumerable<KeyValuePair<string, object>>)data)
-                stringBuilder.AppendLine(string.Format("{0} : {1},", (object)keyValuePair.Key, keyValuePair.Value));
+            foreach (KeyValuePair<string, object> keyValuePair in data)
+                stringBuilder.AppendLine(string.Format("{0} : {1},", keyValuePair.Key, keyValuePair.Value));
             if (stringBuilder.Length > 0)
                 stringBuilder.Length -= Environment.NewLine.Length;
             stringBuilder.Append(".");
@@ -30,7 +30,7 @@ namespace App
             {
                 Action action = () =>
                 {
-                    foreach (KeyValuePair<string, object> keyValuePair in (IEnumerable<KeyValuePair<string, object>>)data)
+                    foreach (KeyValuePair<string, object> keyValuePair in data)
                     {
                         string key = "UnknownType";
                         string str = keyValuePair.Key;
@@ -38,15 +38,15 @@ namespace App
                             key = keyValuePair.Value.GetType()?.ToString();
                         try
                         {
-                            output.Add(key + " " + str, keyValuePair.Value != null ? (object)JsonConvert.SerializeObject(keyValuePair.Value, Formatting.Indented, new JsonSerializerSettings()
+                            output.Add(key + " " + str, keyValuePair.Value != null ? JsonConvert.SerializeObject(keyValuePair.Value, Formatting.Indented, new JsonSerializerSettings()
                             {
                                 ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
                                 PreserveReferencesHandling = PreserveReferencesHandling.Objects
-                            }) : (object)"NULL");
+                            }) : "NULL");
                         }
                         catch (Exception ex)
                         {
-                            output.Add(key + " " + str, (object)("Couldn't collect data. Error message:" + ex.Message));
+                            output.Add(key + " " + str, "Couldn't collect data. Error message:" + ex.Message);
                         }
                     }
                 };

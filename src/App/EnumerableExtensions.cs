@@ -18,7 +18,7 @@ namespace App
           this IDictionary<TKey, TValue> items,
           Action<KeyValuePair<TKey, TValue>> action)
         {
-            foreach (KeyValuePair<TKey, TValue> keyValuePair in (IEnumerable<KeyValuePair<TKey, TValue>>)items)
+            foreach (KeyValuePair<TKey, TValue> keyValuePair in items)
                 action(keyValuePair);
         }
 

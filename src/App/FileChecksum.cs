@@ -21,7 +21,7 @@ namespace App
 
 		public static string ComputeFileSha256(string filePath)
 		{
-			return ComputeSha256(File.ReadAllBytes(filePath)); ;
+			return ComputeSha256(File.ReadAllBytes(filePath));
 		}
 
 		public static string ComputeSha256(byte[] data)

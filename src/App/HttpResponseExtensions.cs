@@ -35,9 +35,7 @@ namespace App
             {
                 using (StreamReader streamReader = new StreamReader(stream))
                 {
-                    WebRequestResult<TResponse> data = requestResult;
-                    string str = await streamReader.ReadToEndAsync();
-                    data.RawServerResponse = str;
+                    requestResult.RawServerResponse = await streamReader.ReadToEndAsync();
                     streamReader.Close();
                 }
                 stream.Close();

@@ -28,7 +28,7 @@ namespace App
             var service = new DriveService(
                 new BaseClientService.Initializer()
                 {
-                    HttpClientInitializer = (IConfigurableHttpClientInitializer)cred,
+                    HttpClientInitializer = cred,
                     ApplicationName = Plugin.Localization.CrossLocalization.Current.Dynamic.AppName,
                     BaseUri = string.IsNullOrEmpty(host) ? null : host + "/drive/v3/",
                 });
@@ -36,7 +36,7 @@ namespace App
             var servicesheet = new API_Sheets.SheetsService(
                new BaseClientService.Initializer()
                {
-                   HttpClientInitializer = (IConfigurableHttpClientInitializer)cred,
+                   HttpClientInitializer = cred,
                    ApplicationName = Plugin.Localization.CrossLocalization.Current.Dynamic.AppName,
                    BaseUri = string.IsNullOrEmpty(host) ? null : host + "/",
                });

@@ -145,8 +145,7 @@ namespace App{
                 return;
             }
 
-            var temp = mediaQueue.Dequeue();
-            mediaQueue.Enqueue(temp);
+            mediaQueue.Enqueue(mediaQueue.Dequeue());
             
             StartPlayback();
         }

@@ -129,7 +129,7 @@ namespace App
                 {
                     processedSize += zipEntry.Size;
                     infoReceiver?.SendNotification($"Counts:({recoveredCount} : {mediaFilesInfo.Count})");
-                    ((IProgressReporter)infoReceiver)?.SetStatus(processedSize, totalSize, recoveredSize);
+                    infoReceiver?.SetStatus(processedSize, totalSize, recoveredSize);
                     if (i + 1 < mediaFilesInfo.Count)
                     {
                         zipEntry = zipInputStream.GetNextEntry();
@@ -248,7 +248,7 @@ namespace App
                 {
                     processedSize += backupAppsInfo.BackupApps[packageName].Size;
                     infoReceiver?.SendNotification($"Counts:({recoveredCount} : {backupAppsInfo.AppCount})");
-                    ((IProgressReporter)infoReceiver)?.SetStatus(processedSize, backupAppsInfo.Size, recoveredSize);
+                    infoReceiver?.SetStatus(processedSize, backupAppsInfo.Size, recoveredSize);
                 }
             }
             infoReceiver?.CompleteProcess(true);
@@ -304,7 +304,7 @@ namespace App
                                 break;
                             }
                             scannedSize += entry.Size;
-                            ((IProgressReporter)infoReceiver)?.SetStatus(scannedSize, fileInfo.Length, scannedSize);
+                            infoReceiver?.SetStatus(scannedSize, fileInfo.Length, scannedSize);
                         }
                     }
                 }

@@ -313,16 +313,14 @@ namespace App
                 return false;
             }
 
-            var UserAttributeLabelAllowDevicesConnectToInternet = AppConfig.SettingKeys.UserAttributeKeys.allowDevicesConnectToInternet;
-            LocalSettings.UserAttributes[UserAttributeLabelAllowDevicesConnectToInternet] = userAttribute;
+            LocalSettings.UserAttributes[AppConfig.SettingKeys.UserAttributeKeys.allowDevicesConnectToInternet] = userAttribute;
             LocalSettings.IsNeedConnectDeviceToInternet = userAttribute.value.Equals("true", StringComparison.CurrentCultureIgnoreCase);
             return true;
         }
 
         private bool ApplyLanguage(UserAttribute userAttribute)
         {
-            var UserAttributeLabelLanguage = AppConfig.SettingKeys.UserAttributeKeys.locale;
-            LocalSettings.UserAttributes[UserAttributeLabelLanguage] = userAttribute;
+            LocalSettings.UserAttributes[AppConfig.SettingKeys.UserAttributeKeys.locale] = userAttribute;
             LocalSettings.CurrentLanguage = userAttribute.value;
             return SetAppCulture() != null;
         }
@@ -547,8 +545,7 @@ namespace App
                 return;
             }
 
-            var UserAttributeLabelLanguage = AppConfig.SettingKeys.UserAttributeKeys.locale;
-            LocalSettings.UserAttributes.TryGetValue(UserAttributeLabelLanguage, out UserAttribute languageAttribute);
+            LocalSettings.UserAttributes.TryGetValue(AppConfig.SettingKeys.UserAttributeKeys.locale, out UserAttribute languageAttribute);
             languageAttribute?.SetValue(language);
 
             LocalSettings.CurrentLanguage = language;
@@ -563,8 +560,7 @@ namespace App
                 return;
             }
 
-            var UserAttributeLabelAllowDevicesConnectToInternet = AppConfig.SettingKeys.UserAttributeKeys.allowDevicesConnectToInternet;
-            LocalSettings.UserAttributes.TryGetValue(UserAttributeLabelAllowDevicesConnectToInternet, out UserAttribute userAttribute);
+            LocalSettings.UserAttributes.TryGetValue(AppConfig.SettingKeys.UserAttributeKeys.allowDevicesConnectToInternet, out UserAttribute userAttribute);
             userAttribute?.SetValue(isNeedConnectDeviceToInternet.ToString().ToLower());
 
             LocalSettings.IsNeedConnectDeviceToInternet = isNeedConnectDeviceToInternet;

@@ -20,8 +20,7 @@ namespace App
         // Расширение для замены не алфавитно-цифровых симолов
         internal static string ReplaceNonAlphanumeric(this string value, string target)
         {
-            string input = new Regex("[^a-zA-Z0-9а-яА-Я]").Replace(value, target);
-            return input;
+            return new Regex("[^a-zA-Z0-9а-яА-Я]").Replace(value, target);
         }
 
         // The company's choice of replacing installed apps, by the enum's name.
@@ -53,7 +52,7 @@ namespace App
             foreach (char ch in value)
             {
                 string input = ch.ToString();
-                string replacement = nsPattern.IsMatch(input) ? input : "\\" + (object)ch;
+                string replacement = nsPattern.IsMatch(input) ? input : "\\" + ch;
                 stringBuilder.Append(replacement);
             }
             return stringBuilder.ToString();
