@@ -198,7 +198,7 @@ namespace App
 
     #endregion apk flash
 
-    public class ApkFileInfo2 : IApkFile
+    public class LocalApkFileInfo : IApkFile
     {
         /// <summary>
         /// Full path: 'C:\PA\1234-4567-8945-1234.apk'
@@ -214,7 +214,7 @@ namespace App
 
         #region constructors
 
-        public ApkFileInfo2(string fullFilePath, string packageName, string appLabel)
+        public LocalApkFileInfo(string fullFilePath, string packageName, string appLabel)
         {
             FullFilePath = fullFilePath;
             PackageName = packageName;
@@ -244,33 +244,33 @@ namespace App
         }
     }
 
-    public class OperationStatus2
+    public class OperationStatus
     {
         public string Message { get; }
 
         public bool IsMessageEmpty => string.IsNullOrEmpty(Message);
 
-        public OperationStatus2()
+        public OperationStatus()
         {
             Message = string.Empty;
         }
 
-        public OperationStatus2(string message)
+        public OperationStatus(string message)
         {
             Message = message;
         }
     }
 
-    public class OperationResult2<T> : OperationStatus2
+    public class OperationResult<T> : OperationStatus
     {
         public T Data { get; }
 
-        public OperationResult2(T data)
+        public OperationResult(T data)
         {
             Data = data;
         }
 
-        public OperationResult2(string message)
+        public OperationResult(string message)
             : base(message)
         {
         }

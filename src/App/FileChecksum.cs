@@ -21,13 +21,13 @@ namespace App
 
 		public static string ComputeFileSha256(string filePath)
 		{
-			return ComputeSha256(File.ReadAllBytes(filePath)); ;
+			return ComputeSha256(File.ReadAllBytes(filePath));
 		}
 
 		public static string ComputeSha256(byte[] data)
 		{
-			using (SHA256 SHA256 = SHA256.Create())
-				return BitConverter.ToString(SHA256.ComputeHash(data)).Replace("-", "").ToLower();
+			using (SHA256 sha256 = SHA256.Create())
+				return BitConverter.ToString(sha256.ComputeHash(data)).Replace("-", "").ToLower();
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace App
             var service = new DriveService(
                 new BaseClientService.Initializer()
                 {
-                    HttpClientInitializer = (IConfigurableHttpClientInitializer)cred,
+                    HttpClientInitializer = cred,
                     ApplicationName = Plugin.Localization.CrossLocalization.Current.Dynamic.AppName,
                     BaseUri = string.IsNullOrEmpty(host) ? null : host + "/drive/v3/",
                 });
@@ -36,7 +36,7 @@ namespace App
             var servicesheet = new API_Sheets.SheetsService(
                new BaseClientService.Initializer()
                {
-                   HttpClientInitializer = (IConfigurableHttpClientInitializer)cred,
+                   HttpClientInitializer = cred,
                    ApplicationName = Plugin.Localization.CrossLocalization.Current.Dynamic.AppName,
                    BaseUri = string.IsNullOrEmpty(host) ? null : host + "/",
                });
@@ -46,7 +46,7 @@ namespace App
 
             string spreadsheetId = (fileListReq.ExecuteAsync()).Result.Files.First().Id;
 
-            List<IList<object>> objNeRecords = new List<IList<object>> {
+            List<IList<object>> newRecords = new List<IList<object>> {
                 new List<object> {
                     googleOperatorAppInstallLogApi.dateTime,
                     googleOperatorAppInstallLogApi.salesPoint,
@@ -58,7 +58,7 @@ namespace App
             };
 
             AppendRequest request = servicesheet.Spreadsheets.Values.Append(
-            new ValueRange { Values = objNeRecords }, spreadsheetId, valRange);
+            new ValueRange { Values = newRecords }, spreadsheetId, valRange);
 
             request.ValueInputOption = AppendRequest.ValueInputOptionEnum.RAW;
             request.InsertDataOption = AppendRequest.InsertDataOptionEnum.INSERTROWS;

@@ -18,12 +18,12 @@ using SharpAdbClient.Exceptions;
 
 namespace App
 {
-    public class BackupManager2 : IBackupManager
+    public class BackupManager : IBackupManager
     {
         private readonly IDeviceManager _deviceManager;
         private readonly ILoggingManager _loggingManager;
 
-        public BackupManager2(IDeviceManager deviceManager, ILoggingManager loggingManager)
+        public BackupManager(IDeviceManager deviceManager, ILoggingManager loggingManager)
         {
             _deviceManager = deviceManager;
             _loggingManager = loggingManager;
@@ -137,7 +137,7 @@ namespace App
                 {
                     allSize += dataToBackup[i].FileSize;
                     infoReceiver?.SendNotification($"Counts:({count} : {dataToBackup.Length})");
-                    ((IProgressReporter)infoReceiver)?.SetStatus(allSize, totalSize, mySize);
+                    infoReceiver?.SetStatus(allSize, totalSize, mySize);
                 }
                
             }
@@ -218,13 +218,13 @@ namespace App
 
             foreach (var item in applications)
             {
-                string fileSourc = Path.Combine(DeviceDataType.Applications.GetEnumName(), item.PackageName);
+                string appFolder = Path.Combine(DeviceDataType.Applications.GetEnumName(), item.PackageName);
 
                 try
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    var entry = new ZipEntry(Base64Helper.EncodeBase64(Path.Combine(fileSourc, item.PackageName + AppConfig.ApkExtension)));
+                    var entry = new ZipEntry(Base64Helper.EncodeBase64(Path.Combine(appFolder, item.PackageName + AppConfig.ApkExtension)));
 
                     zipOutputStream.PutNextEntry(entry);
 
@@ -235,9 +235,9 @@ namespace App
                     {
                         foreach (var split in item.SplitFiles)
                         {
-                            var ddd = new ZipEntry(Base64Helper.EncodeBase64(Path.Combine(fileSourc, Path.GetFileName(split.filePath))));
+                            var splitEntry = new ZipEntry(Base64Helper.EncodeBase64(Path.Combine(appFolder, Path.GetFileName(split.filePath))));
 
-                            zipOutputStream.PutNextEntry(ddd);
+                            zipOutputStream.PutNextEntry(splitEntry);
 
                             using (var syncService = SyncGetter.GetSyncService(device.DeviceData))
                                 syncService.Pull(split.filePath, zipOutputStream, null, cancellationToken);
@@ -283,7 +283,7 @@ namespace App
 
                     infoReceiver?.SendNotification(string.Format("Counts:({0} : {1})", count, applications.Count));
 
-                    ((IProgressReporter)infoReceiver)?.SetStatus(allSize, totalSize, mySize);
+                    infoReceiver?.SetStatus(allSize, totalSize, mySize);
                 }
 
             }

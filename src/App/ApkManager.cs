@@ -10,20 +10,20 @@ using System.Threading.Tasks;
 
 namespace App
 {
-    public partial class ApkManager2 : IApkManager
+    public partial class ApkManager : IApkManager
     {
         private readonly ISettingManager _settingManager;
-        private readonly ILocalDriveManager _googleDriveManager;
+        private readonly ILocalDriveManager _localDriveManager;
         private Dictionary<string, Apk> _apksInMarket;
         public Dictionary<string, Apk> ApksByPackageName;
 
         private bool IsSetupAble(AndroidDevice device, ApkFileInfo apkFile)
             => device.SupportedArchitecture.Intersect(apkFile.Architectutres, StringComparer.OrdinalIgnoreCase).Any() && !(apkFile.SupportedSdkVersion > device.MaxSdkVersion);
 
-        public ApkManager2(ISettingManager settingManager, ILocalDriveManager googleDriveManager)
+        public ApkManager(ISettingManager settingManager, ILocalDriveManager localDriveManager)
         {
             _settingManager = settingManager;
-            _googleDriveManager = googleDriveManager;
+            _localDriveManager = localDriveManager;
 
             ClearMarket();
         }
@@ -64,17 +64,17 @@ namespace App
         public List<Apk> GetApksWithoutIcons()
             => _apksInMarket.Values.Where(a => !a.IconExist).ToList();
 
-        public OperationStatus2 SaveApkFilesDownloadInfoLocal()
+        public OperationStatus SaveApkFilesDownloadInfoLocal()
         {
             var apkFiles = _apksInMarket.Values.SelectMany(a => a.FileList).Select(a => a.ToFileHashInfo()).ToList();
-            return _googleDriveManager.SaveApkFilesDownloadInfo(apkFiles);
+            return _localDriveManager.SaveApkFilesDownloadInfo(apkFiles);
         }
 
         public List<Apk> GetApksBy(string[] apkIds)
-            => apkIds.Select(apkId => DictionaryExtensions2.GetValueOrDefault(_apksInMarket, apkId)).Where(a => a != null).ToList();
+            => apkIds.Select(apkId => DictionaryLookupExtensions.GetValueOrDefault(_apksInMarket, apkId)).Where(a => a != null).ToList();
 
         public List<Apk> GetApksByPackageName(string[] apkPackageNames)
-            => apkPackageNames.Select(apkPackageName => DictionaryExtensions2.GetValueOrDefault(ApksByPackageName, apkPackageName)).Where(a => a != null).ToList();
+            => apkPackageNames.Select(apkPackageName => DictionaryLookupExtensions.GetValueOrDefault(ApksByPackageName, apkPackageName)).Where(a => a != null).ToList();
 
         public void StartLookingForCorruptedApkFiles(Action<int> listener, CancellationToken cancellationToken)
         {
@@ -128,7 +128,7 @@ namespace App
 
         public bool TryToFill(InstalledPackage installedPackage)
         {
-            return installedPackage.GetInfoFrom(DictionaryExtensions2.GetValueOrDefault(ApksByPackageName, installedPackage.PackageName));
+            return installedPackage.GetInfoFrom(DictionaryLookupExtensions.GetValueOrDefault(ApksByPackageName, installedPackage.PackageName));
         }
 
         public AppShortcut FindTinyApkInfoByPackageName(string packageName)
@@ -137,7 +137,7 @@ namespace App
             {
                 return null;
             }
-            return DictionaryExtensions2.GetValueOrDefault(ApksByPackageName, packageName)?.GetTinyInfo();
+            return DictionaryLookupExtensions.GetValueOrDefault(ApksByPackageName, packageName)?.GetTinyInfo();
         }
 
         public void ClearAllSelected()
@@ -149,7 +149,7 @@ namespace App
         // The sizes recorded when the files were downloaded, so a file cut short reads as corrupted.
         public void ConfigureApkFilesDownloadingInfoFromLocal()
         {
-            var downloadInfo = _googleDriveManager.LoadApkFilesDownloadInfo().ToDictionary(info => info.Id, info => info.Size);
+            var downloadInfo = _localDriveManager.LoadApkFilesDownloadInfo().ToDictionary(info => info.Id, info => info.Size);
             foreach (var apkFile in _apksInMarket.Values.SelectMany(a => a.FileList).Where(a => downloadInfo.ContainsKey(a.ServerId)))
                 apkFile.ServerSize = downloadInfo[apkFile.ServerId];
         }

@@ -19,7 +19,7 @@ namespace App
     using PackageAssistant.DI.Interfaces;
     using PackageAssistant.ViewModels.Controls;
 
-    public partial class LocalDriveManager2 : ILocalDriveManager
+    public partial class LocalDriveManager : ILocalDriveManager
     {
         readonly ILoggingManager _mLoggingManager;
 
@@ -34,7 +34,7 @@ namespace App
 
         #endregion ThreadLockObjects
 
-        public LocalDriveManager2(ILoggingManager loggingManager)
+        public LocalDriveManager(ILoggingManager loggingManager)
         {
             _mLoggingManager = loggingManager;
         }
@@ -78,7 +78,7 @@ namespace App
             }
             if (string.IsNullOrEmpty(json))
                 return null;
-            var tokenResponse = SerializeDataFromJson<TokenResponse>(json, false);
+            var tokenResponse = DeserializeCode<TokenResponse>(json, false);
             if (tokenResponse == null || string.IsNullOrEmpty(tokenResponse.RefreshToken))
                 return null;
             return tokenResponse;
@@ -114,7 +114,7 @@ namespace App
                 return string.Empty;
             }
         }
-        public OperationStatus2 SaveObjectToFile<T>(string directoryPath, string fileName, T dataList) where T : class
+        public OperationStatus SaveObjectToFile<T>(string directoryPath, string fileName, T dataList) where T : class
         {
             var content = this.SerializeCode(dataList);
             if (!string.IsNullOrEmpty(content) && this.EnsureFolderExists(directoryPath))
@@ -122,15 +122,15 @@ namespace App
                 try
                 {
                     File.WriteAllText(Path.Combine(directoryPath, fileName), content, System.Text.Encoding.UTF8);
-                    return new OperationStatus2();
+                    return new OperationStatus();
                 }
                 catch (Exception e)
                 {
                     _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, "SaveTo"), true, LoggingEventType.LocalLogFilesManager);
-                    return new OperationStatus2(e.Message);
+                    return new OperationStatus(e.Message);
                 }
             }
-            return new OperationStatus2("Can't create " + directoryPath + " Folder! Or Serialize dataList!");
+            return new OperationStatus("Can't create " + directoryPath + " Folder! Or Serialize dataList!");
         }
         public T LoadObjectFromFile<T>(string directoryPath, string fileName, bool onlyLists) where T : class, new()
         {
@@ -150,7 +150,7 @@ namespace App
             }
             if (!string.IsNullOrEmpty(json))
             {
-                var tempResult = SerializeDataFromJson<T>(json, onlyLists);
+                var tempResult = DeserializeCode<T>(json, onlyLists);
                 if (tempResult != null)
                     result = tempResult;
             }
@@ -343,7 +343,7 @@ namespace App
 
                                 if (!string.IsNullOrEmpty(json))
                                 {
-                                    var anItem = this.SerializeDataFromJson<AnalyticsItemApiModel>(json, false);
+                                    var anItem = this.DeserializeCode<AnalyticsItemApiModel>(json, false);
                                     if(anItem != null)
                                         result.Add(anItem);
                                 }
@@ -394,8 +394,8 @@ namespace App
                     }
                     catch (Exception e)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                         _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(AddToAnalyticsItemsCache)), true, LoggingEventType.LocalLogFilesManager);
                     }
@@ -422,8 +422,8 @@ namespace App
                     }
                     catch (Exception e)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                         _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(AddToAnalyticsItemsCache)), true, LoggingEventType.LocalLogFilesManager);
                     }
@@ -451,8 +451,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -484,8 +484,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -512,7 +512,7 @@ namespace App
 
                                 if (!string.IsNullOrEmpty(json))
                                 {
-                                    var anItem = this.SerializeDataFromJson<TransferAnalyticsItemApiModel>(json, false);
+                                    var anItem = this.DeserializeCode<TransferAnalyticsItemApiModel>(json, false);
                                     if (anItem != null)
                                         result.Add(anItem);
                                 }
@@ -563,8 +563,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -590,8 +590,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -618,8 +618,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -651,8 +651,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -682,7 +682,7 @@ namespace App
 
                                 if (!string.IsNullOrEmpty(json))
                                 {
-                                    var ev = this.SerializeDataFromJson<EventItemApiModel>(json, false);
+                                    var ev = this.DeserializeCode<EventItemApiModel>(json, false);
                                     if (ev != null && ev.SuccessfullyDecoded())
                                         result.Add(ev);
                                 }
@@ -733,8 +733,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -760,8 +760,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -788,8 +788,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -821,8 +821,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save analytics local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                     }
                 }
@@ -899,7 +899,7 @@ namespace App
 
                 if (!string.IsNullOrEmpty(localSettingsJson))
                 {
-                    var tempLocalSettings = SerializeDataFromJson<LocalSettingsData>(localSettingsJson, false);
+                    var tempLocalSettings = DeserializeCode<LocalSettingsData>(localSettingsJson, false);
                     if (tempLocalSettings != null)
                         localSettings = tempLocalSettings;
                 }
@@ -907,9 +907,9 @@ namespace App
 
             return localSettings;
         }
-        public GlobalSettings2 LoadGlobalSettings()
+        public GlobalSettings LoadGlobalSettings()
         {
-            var globalSettings = new GlobalSettings2();
+            var globalSettings = new GlobalSettings();
             var globalSettingsFilePath = Path.Combine(AppPaths.SettingsFolder, AppPaths.GlobalSettingsFile);
             var isGlobalSettingsFileExist = File.Exists(globalSettingsFilePath);
             if (isGlobalSettingsFileExist)
@@ -926,7 +926,7 @@ namespace App
 
                 if (!string.IsNullOrEmpty(globalSettingsJson))
                 {
-                    var tempGlobalSettings = SerializeDataFromJson<GlobalSettings2>(globalSettingsJson, false);
+                    var tempGlobalSettings = DeserializeCode<GlobalSettings>(globalSettingsJson, false);
                     if (tempGlobalSettings != null)
                         globalSettings = tempGlobalSettings;
                 }
@@ -951,7 +951,7 @@ namespace App
             }
             return false;
         }
-        public bool SaveGlobalSettings(GlobalSettings2 globalSettings)
+        public bool SaveGlobalSettings(GlobalSettings globalSettings)
         {
             var globalSettingsJson = this.SerializeCode(globalSettings);
             if (!string.IsNullOrEmpty(globalSettingsJson) && this.EnsureFolderExists(AppPaths.SettingsFolder))
@@ -969,7 +969,7 @@ namespace App
 
             return false;
         }
-        public OperationStatus2 SaveApksInfo(List<MobileAppInfo> mobilesAppInfo)
+        public OperationStatus SaveApksInfo(List<MobileAppInfo> mobilesAppInfo)
         {
             var apksJson = SerializeCode(mobilesAppInfo);
             if (!string.IsNullOrEmpty(apksJson) && this.EnsureFolderExists(AppPaths.DataFolder))
@@ -977,17 +977,17 @@ namespace App
                 try
                 {
                     File.WriteAllText(Path.Combine(AppPaths.DataFolder, AppPaths.ApksLocalStoreFile), apksJson, System.Text.Encoding.UTF8);
-                    return new OperationStatus2();
+                    return new OperationStatus();
                 }
                 catch (Exception e)
                 {
                     _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SaveApksInfo)), true, LoggingEventType.LocalLogFilesManager);
-                    return new OperationStatus2(e.Message);
+                    return new OperationStatus(e.Message);
                 }
             }
-            return new OperationStatus2("Can't create data folder or serialize apks server responce!");
+            return new OperationStatus("Can't create data folder or serialize apks server responce!");
         }
-        public OperationStatus2 SaveClientUpdateInfo(ClientUpdateApiModel clientUpdateApiModel)
+        public OperationStatus SaveClientUpdateInfo(ClientUpdateApiModel clientUpdateApiModel)
         {
             if (EnsureFolderExists(AppPaths.UpdateFolder))
             {
@@ -1005,15 +1005,15 @@ namespace App
                             }
                         }
                     }
-                    return new OperationStatus2();
+                    return new OperationStatus();
                 }
                 catch (Exception e)
                 {
                     _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SaveClientUpdateInfo)), true, LoggingEventType.LocalLogFilesManager);
-                    return new OperationStatus2("Can't save client update info !!!!! " + e.Message);
+                    return new OperationStatus("Can't save client update info !!!!! " + e.Message);
                 }
             }
-            return new OperationStatus2("Can't save client update info !!!!!");
+            return new OperationStatus("Can't save client update info !!!!!");
         }
 
         public ClientUpdateApiModel LoadClientUpdateInfo()
@@ -1034,7 +1034,7 @@ namespace App
                                 {
                                     var infoJson = reader.ReadLine();
                                     if (!string.IsNullOrEmpty(infoJson))
-                                        return this.SerializeDataFromJson<ClientUpdateApiModel>(infoJson, false);
+                                        return this.DeserializeCode<ClientUpdateApiModel>(infoJson, false);
                                 }
                             }
                         }
@@ -1069,7 +1069,7 @@ namespace App
 
                 if (!string.IsNullOrEmpty(localListJson))
                 {
-                    var localAppList = SerializeDataFromJson<List<MobileAppInfo>>(localListJson, true);
+                    var localAppList = DeserializeCode<List<MobileAppInfo>>(localListJson, true);
                     if (localAppList != null)
                         result = localAppList.Select(mobileAppInfo =>
                             mobileAppInfo.ToPAApk(
@@ -1081,7 +1081,7 @@ namespace App
 
             return result;
         }
-        public OperationStatus2 SaveApkFilters(List<BundleApiModel> apkFilters)
+        public OperationStatus SaveApkFilters(List<BundleApiModel> apkFilters)
         {
             var json = this.SerializeCode(apkFilters);
             if (!string.IsNullOrEmpty(json) && this.EnsureFolderExists(AppPaths.DataFolder))
@@ -1089,15 +1089,15 @@ namespace App
                 try
                 {
                     File.WriteAllText(Path.Combine(AppPaths.DataFolder, AppPaths.ApkFiltersStoreFile), json, System.Text.Encoding.UTF8);
-                    return new OperationStatus2();
+                    return new OperationStatus();
                 }
                 catch (Exception e)
                 {
                     _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SaveApkFilters)), true, LoggingEventType.LocalLogFilesManager);
-                    return new OperationStatus2(e.Message);
+                    return new OperationStatus(e.Message);
                 }
             }
-            return new OperationStatus2("Can't create data Folder! Or Serialize filters server responce!");
+            return new OperationStatus("Can't create data Folder! Or Serialize filters server responce!");
         }
         public List<GlobalApkFilter> LoadGlobalApkFilters()
         {
@@ -1119,7 +1119,7 @@ namespace App
 
                 if (!string.IsNullOrEmpty(localListJson))
                 {
-                    var localFilters = SerializeDataFromJson<List<BundleApiModel>>(localListJson, true);
+                    var localFilters = DeserializeCode<List<BundleApiModel>>(localListJson, true);
                     if (localFilters != null)
                         result = localFilters.Select(json => json.ToPAApkFilter()).ToList();
                 }
@@ -1128,7 +1128,7 @@ namespace App
             return result;
         }
 
-        public OperationStatus2 SaveLocalApkFilters(List<PackageGroup> baseApkFilters)
+        public OperationStatus SaveLocalApkFilters(List<PackageGroup> baseApkFilters)
         {
             var json = this.SerializeCode(baseApkFilters);
             if (!string.IsNullOrEmpty(json) && this.EnsureFolderExists(AppPaths.DataFolder))
@@ -1136,15 +1136,15 @@ namespace App
                 try
                 {
                     File.WriteAllText(Path.Combine(AppPaths.DataFolder, AppPaths.LocalApkFiltersStoreFile), json, System.Text.Encoding.UTF8);
-                    return new OperationStatus2();
+                    return new OperationStatus();
                 }
                 catch (Exception e)
                 {
                     _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SaveLocalApkFilters)), true, LoggingEventType.LocalLogFilesManager);
-                    return new OperationStatus2(e.Message);
+                    return new OperationStatus(e.Message);
                 }
             }
-            return new OperationStatus2("Can't create data Folder! Or Serialize filters server responce!");
+            return new OperationStatus("Can't create data Folder! Or Serialize filters server responce!");
         }
         public List<PackageGroup> LoadLocalApkFilters()
         {
@@ -1166,7 +1166,7 @@ namespace App
 
                 if (!string.IsNullOrEmpty(json))
                 {
-                    result = SerializeDataFromJson<List<PackageGroup>>(json, true);
+                    result = DeserializeCode<List<PackageGroup>>(json, true);
                 }
             }
 
@@ -1239,8 +1239,8 @@ namespace App
                     }
                     catch (Exception e)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save player stats local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save player stats local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                         _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SavePlayerStats)), true, LoggingEventType.LocalLogFilesManager);
                     }
@@ -1265,8 +1265,8 @@ namespace App
                     }
                     catch (Exception e)
                     {
-                        var doublePressButton = MessageBox.Show("We can't save player stats local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't save player stats local to " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact the developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isSave = true;
                         _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SavePlayerStats)), true, LoggingEventType.LocalLogFilesManager);
                     }
@@ -1294,7 +1294,7 @@ namespace App
 
                                 if (!string.IsNullOrEmpty(json))
                                 {
-                                    var stat = this.SerializeDataFromJson<PlayerStatsApiModel>(json, false);
+                                    var stat = this.DeserializeCode<PlayerStatsApiModel>(json, false);
                                     if (stat != null)
                                         result.Add(stat);
                                 }
@@ -1337,8 +1337,8 @@ namespace App
                     }
                     catch (Exception)
                     {
-                        var doublePressButton = MessageBox.Show("We can't delete player stats from " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
-                        if (doublePressButton == MessageBoxResult.Cancel)
+                        var pressedButton = MessageBox.Show("We can't delete player stats from " + fi.FullName + ". Please free the file and press OK. If the error repeats click \"Cancel\" and contact with developer.", "Can't save to " + fi.Name, MessageBoxButton.OKCancel, MessageBoxImage.Hand);
+                        if (pressedButton == MessageBoxResult.Cancel)
                             isDone = true;
                     }
                 }
@@ -1346,7 +1346,7 @@ namespace App
         }
         #endregion
 
-        private T SerializeDataFromJson<T>(string json, bool onlyLists) where T : class
+        private T DeserializeCode<T>(string json, bool onlyLists) where T : class
         {
             try
             {
@@ -1357,12 +1357,12 @@ namespace App
             }
             catch (Exception e)
             {
-                _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(SerializeDataFromJson)), true, LoggingEventType.LocalLogFilesManager);
+                _mLoggingManager.WriteLocal(new ExceptionDetails(e, null, nameof(DeserializeCode)), true, LoggingEventType.LocalLogFilesManager);
                 return null;
             }
         }
 
-        public OperationStatus2 SaveApkFilesDownloadInfo(List<IdentifiedFileFingerprint> apkFilesDownloadInfo)
+        public OperationStatus SaveApkFilesDownloadInfo(List<IdentifiedFileFingerprint> apkFilesDownloadInfo)
         {
             lock (_objLockDownloadInfo)
             {
@@ -1378,7 +1378,7 @@ namespace App
             }
         }
 
-        public OperationStatus2 SaveApkFileDownloadInfo(IdentifiedFileFingerprint downloadingInfo)
+        public OperationStatus SaveApkFileDownloadInfo(IdentifiedFileFingerprint downloadingInfo)
         {
             lock (_objLockDownloadInfo)
             {
@@ -1389,19 +1389,19 @@ namespace App
             }
         }
 
-        public OperationStatus2 SaveMarketingOffers(List<MarketingOfferViewModel2> marketingOffers)
+        public OperationStatus SaveMarketingOffers(List<MarketingOffer> marketingOffers)
             => SaveObjectToFile(AppPaths.DataFolder, AppPaths.MarketingOffersStoreFile, marketingOffers);
 
-        public List<MarketingOfferViewModel2> LoadMarketingOffers()
-            => LoadObjectFromFile<List<MarketingOfferViewModel2>>(AppPaths.DataFolder, AppPaths.MarketingOffersStoreFile, true);
+        public List<MarketingOffer> LoadMarketingOffers()
+            => LoadObjectFromFile<List<MarketingOffer>>(AppPaths.DataFolder, AppPaths.MarketingOffersStoreFile, true);
 
-        public OperationStatus2 SaveMarketingOfferPrefs(OfferPrefsApiModel marketingOfferPrefs)
+        public OperationStatus SaveMarketingOfferPrefs(OfferPrefsApiModel marketingOfferPrefs)
             => SaveObjectToFile(AppPaths.DataFolder, AppPaths.MarketingOfferPrefsStoreFile, marketingOfferPrefs);
 
         public OfferPrefsApiModel LoadMarketingOfferPrefs()
             => LoadObjectFromFile<OfferPrefsApiModel>(AppPaths.DataFolder, AppPaths.MarketingOfferPrefsStoreFile, false);
 
-        public OperationStatus2 SavePlayerMediaInfo(List<MediaFileRecord> playerMedia)
+        public OperationStatus SavePlayerMediaInfo(List<MediaFileRecord> playerMedia)
             => SaveObjectToFile(AppPaths.DataFolder, AppPaths.PlayerMediaStoreFile, playerMedia);
 
         public List<MediaFileRecord> LoadPlayerMediaInfo()
