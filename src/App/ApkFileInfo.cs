@@ -73,7 +73,7 @@ namespace App
         public bool Exist => _localDriveManager.CheckFileExists(MyDownloadPath);
 
         // True while the file still has to be downloaded: it is missing or broken.
-        public bool IsDownloaded => !Exist || IsCorrupted;
+        public bool IsNeedToDownload => !Exist || IsCorrupted;
 
         public long FileSize => Exist ? new FileInfo(MyDownloadPath).Length : ServerSize;
 

@@ -35,7 +35,7 @@ namespace PackageAssistant.Tests
                 new[] { "arm64-v8a" }, 21, "com.example.test", "Test", new string[0], ServiceLocator.LocalDriveManager);
             var corruptedChanges = 0;
             apkFile.ApkFileCorruptedChanged += (s, e) => corruptedChanges++;
-            Assert.True(apkFile.IsDownloaded);
+            Assert.True(apkFile.IsNeedToDownload);
 
             Directory.CreateDirectory(apkFile.LocalPath);
             using (var zip = new ZipOutputStream(File.Create(apkFile.MyDownloadPath)))
@@ -44,12 +44,12 @@ namespace PackageAssistant.Tests
                 zip.Write(new byte[] { 1 }, 0, 1);
             }
             apkFile.CheckForCorruption();
-            Assert.False(apkFile.IsDownloaded);
+            Assert.False(apkFile.IsNeedToDownload);
 
             apkFile.ServerSize = apkFile.FileSize + 1;
             apkFile.CheckForCorruption();
             Assert.True(apkFile.IsCorrupted);
-            Assert.True(apkFile.IsDownloaded);
+            Assert.True(apkFile.IsNeedToDownload);
             Assert.Equal(1, corruptedChanges);
         }
 

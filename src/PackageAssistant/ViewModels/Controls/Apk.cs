@@ -148,7 +148,7 @@ namespace PackageAssistant.ViewModels.Controls
         [DependsOnProperty("DownloadPercentage")]
         public string DownloadInfoString => $"{FilesThatDownloaded}/{FileList.Count} {DownloadPercentage}%";
 
-        public bool IsNeedToDownload => !IsSyncronizing && FileList.Any(apkFile => apkFile.IsDownloaded);
+        public bool IsNeedToDownload => !IsSyncronizing && FileList.Any(apkFile => apkFile.IsNeedToDownload);
 
         public bool FileListExist => FileList.All(apkFile => apkFile.Exist);
 
@@ -219,12 +219,12 @@ namespace PackageAssistant.ViewModels.Controls
 
         public int GetCountApkFilesForDownloading()
         {
-            return FileList.Where(apkFile => apkFile.IsDownloaded).Count();
+            return FileList.Where(apkFile => apkFile.IsNeedToDownload).Count();
         }
 
         public List<ApkFileInfo> GetApkFilesForDownloading()
         {
-            return FileList.Where(apkFile => apkFile.IsDownloaded).ToList();
+            return FileList.Where(apkFile => apkFile.IsNeedToDownload).ToList();
         }
 
         public void CheckForCorruption(CancellationToken cancellationToken)
@@ -282,7 +282,7 @@ namespace PackageAssistant.ViewModels.Controls
             private set => SetValue(value);
         }
 
-        public int FilesThatDownloaded => FileList.Where(apkFile => !apkFile.IsDownloaded).Count();
+        public int FilesThatDownloaded => FileList.Where(apkFile => !apkFile.IsNeedToDownload).Count();
 
         public ExtendedDownloadStatus GetCurrentDownloadStatus() => _extendedDownloadStatus;
 
