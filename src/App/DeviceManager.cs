@@ -523,14 +523,14 @@ namespace App
         public Task<OperationResult<string>> GetCallHistoryAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
             => RequestDataAsync(device, "getCallLog", null, cancellationToken, infoReceiver);
 
-        public Task<OperationResult<string>> SetCallHistoryAsync(AndroidDevice device, string allContacts, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
-            => RequestDataAsync(device, "setCallLog", allContacts, cancellationToken, infoReceiver);
+        public Task<OperationResult<string>> SetCallHistoryAsync(AndroidDevice device, string callHistory, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
+            => RequestDataAsync(device, "setCallLog", callHistory, cancellationToken, infoReceiver);
 
         public Task<OperationResult<string>> GetSMSAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
             => RequestDataAsync(device, "getSms", null, cancellationToken, infoReceiver);
 
-        public Task<OperationResult<string>> SetSMSAsync(AndroidDevice device, string allContacts, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
-            => RequestDataAsync(device, "setSms", allContacts, cancellationToken, infoReceiver);
+        public Task<OperationResult<string>> SetSMSAsync(AndroidDevice device, string sms, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
+            => RequestDataAsync(device, "setSms", sms, cancellationToken, infoReceiver);
 
         public Task<OperationResult<ParsedDeviceFile[]>> GetPhotoFilesAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null)
             => GetFilesAsync(device, "getPhotos", cancellationToken, infoReceiver);

@@ -32,9 +32,9 @@ namespace App{
             }
         }
 
-        public void SetMarketingOfferPrefs(OfferPrefsApiModel offerPrefsApiModels){
-            if(offerPrefsApiModels.currencies != null)
-                currencies = offerPrefsApiModels.currencies.ToDictionary(currency => currency.Id, currency => currency.Name.ToLower());
+        public void SetMarketingOfferPrefs(OfferPrefsApiModel offerPrefsApiModel){
+            if(offerPrefsApiModel.currencies != null)
+                currencies = offerPrefsApiModel.currencies.ToDictionary(currency => currency.Id, currency => currency.Name.ToLower());
             else
                 currencies.Clear();
         }

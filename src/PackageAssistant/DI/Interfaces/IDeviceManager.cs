@@ -43,9 +43,9 @@ namespace PackageAssistant.DI.Interfaces
         Task<OperationResult<string>> GetContactsAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
         Task<OperationResult<string>> SetContactsAsync(AndroidDevice device, string allContacts, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
         Task<OperationResult<string>> GetCallHistoryAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
-        Task<OperationResult<string>> SetCallHistoryAsync(AndroidDevice device, string allContacts, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
+        Task<OperationResult<string>> SetCallHistoryAsync(AndroidDevice device, string callHistory, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
         Task<OperationResult<string>> GetSMSAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
-        Task<OperationResult<string>> SetSMSAsync(AndroidDevice device, string allContacts, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
+        Task<OperationResult<string>> SetSMSAsync(AndroidDevice device, string sms, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
         Task<OperationResult<ParsedDeviceFile[]>> GetPhotoFilesAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
         Task<OperationResult<ParsedDeviceFile[]>> GetVideoFilesAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
         Task<OperationResult<ParsedDeviceFile[]>> GetAudioFilesAsync(AndroidDevice device, CancellationToken cancellationToken, IProcessReporter infoReceiver = null);
